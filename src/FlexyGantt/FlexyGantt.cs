@@ -405,7 +405,7 @@ public class FlexyGantt : GanttBase
         /// Start is kept and end is derived from the duration, then handlers may adjust both.
         /// Example: start 09:00 with 2 hours gives end 11:00 before handlers run.
         /// </summary>
-        public void ConvertToValidTimes(object dataSource, DateTime startTime, TimeSpan duration, ref DateTime adjustedStart, ref DateTime computedEnd, TaskTimeChangingType type)
+        public void ConvertToValidTimes(object dataSource, DateTime startTime, TimeSpan duration, out DateTime adjustedStart, out DateTime computedEnd, TaskTimeChangingType type)
         {
             adjustedStart = startTime;
             computedEnd = adjustedStart + duration;

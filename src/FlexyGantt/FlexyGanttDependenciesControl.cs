@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using MelleRa.Windows.Controls.Gantt.Primitives;
 using MelleRa.Windows.Controls.Gantt.View;
 

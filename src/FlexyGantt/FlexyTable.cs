@@ -7,11 +7,9 @@ using System.Windows.Data;
 using System.Windows.Shapes;
 using MelleRa.Windows.Controls.Gantt;
 using System.Windows.Media;
-using MelleRa.Windows.Controls.Utils;
 using MelleRa.Windows.Controls.Gantt.Primitives;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;
-using MelleRa.Windows.Controls.Gantt.EventArguments;
 
 namespace MelleRa.Windows.Controls.FlexyGantt
 {

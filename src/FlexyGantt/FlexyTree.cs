@@ -5,11 +5,9 @@ using System.Windows.Controls;
 using MelleRa.Windows.Controls.Gantt;
 using System.Windows.Controls.Primitives;
 using System.Collections;
-using MelleRa.Windows.Controls.Utils;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.Primitives;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;
-using MelleRa.Windows.Controls.Gantt.EventArguments;
 
 namespace MelleRa.Windows.Controls.FlexyGantt
 {

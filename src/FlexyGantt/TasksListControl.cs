@@ -6,16 +6,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Collections.Specialized;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;
 using MelleRa.Windows.Controls.Gantt.Resources;
 using MelleRa.Windows.Controls.Gantt.Utils;
-using MelleRa.Windows.Controls.Gantt.TaskSchedulingModel;
 
 namespace MelleRa.Windows.Controls.FlexyGantt
 {

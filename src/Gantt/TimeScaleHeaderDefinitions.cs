@@ -13,7 +13,7 @@ namespace MelleRa.Windows.Controls.Gantt
         {
         }
 
-        public TimeScaleHeaderDefinitions(TimeScaleHeaderDefinition[] defs)
+        public TimeScaleHeaderDefinitions(params TimeScaleHeaderDefinition[] defs)
         {
             foreach (TimeScaleHeaderDefinition def in defs)
             {

@@ -127,7 +127,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             // From the project start, the default is the project start date. Otherwise the start
             // is worked back from the project end by this activity's Effort through the model's
             // work time schedule.
-            if (((DataBoundGanttModel)this.Model).ScheduleFrom == Utils.ScheduleMode.FromProjectStart)
+            if (((DataBoundGanttModel)this.Model).ScheduleFrom == ScheduleFrom.ProjectStartDate)
                 return ((DataBoundGanttModel)this.Model).ProjectStartDate;
             else
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using MelleRa.Windows.Controls.Gantt;
+using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Collections;

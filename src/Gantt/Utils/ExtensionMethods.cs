@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Resources;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Collections.Generic;
@@ -21,7 +19,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// Only enabled, visible MenuItems count. Separators and other items are ignored, so an
         /// empty menu is not openable.
         /// </summary>
-        public static bool IsOpenable( ContextMenu cm )
+        public static bool IsOpenable( this ContextMenu cm )
         {
             foreach ( var mi in cm.Items )
             {
@@ -33,7 +31,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             return false;
         }
 
-        internal static void RefreshContextMenuOffsets( ContextMenu cm, UIElement container, MouseButtonEventArgs e )
+        internal static void RefreshContextMenuOffsets( this ContextMenu cm, UIElement container, MouseButtonEventArgs e )
         {
             // Offsets are set only when the container is inside a ChildWindow. They use the
             // position relative to the application root.
@@ -50,7 +48,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// since the previous separator. The last one is also collapsed when nothing visible
         /// follows it, so leading, doubled and trailing separators are hidden.
         /// </summary>
-        public static void RefreshSeparatorVisibility( ContextMenu cm )
+        public static void RefreshSeparatorVisibility( this ContextMenu cm )
         {
             //refresh visibility of all separators first
             foreach ( var mi in cm.Items )
@@ -168,7 +166,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <returns>
         /// Instance of the requested ancestor or null.
         /// </returns>
-        public static T FindAncestor<T>( DependencyObject obj )
+        public static T FindAncestor<T>( this DependencyObject obj )
                                       where T : DependencyObject
         {
             // obj itself is tested first, so an element of type T returns itself.
@@ -207,7 +205,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <param name="parent">Where to start looking</param>
         /// <param name="onlyVisible">Setting to true enforces looking for items that are visible.</param>
         /// <returns>First matching child in the visual tree or null if nothing matches.</returns>
-        public static T GetChild<T>( DependencyObject parent, bool onlyVisible ) where T : UIElement
+        public static T GetChild<T>( this DependencyObject parent, bool onlyVisible = false ) where T : UIElement
         {
             // Returns the first match in depth-first order. Subtrees under matches are skipped, so
             // nested matches are not collected.
@@ -227,7 +225,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <param name="children">Instance of a list to add results to.</param>
         /// <param name="recurseThroughMatches">Continue recursing when we've found a match</param>
         /// <param name="onlyVisible">True means to return only visible children.</param>
-        public static void GetChildren<T>( DependencyObject parent, ref List<T> children, bool recurseThroughMatches, bool onlyVisible )
+        public static void GetChildren<T>( this DependencyObject parent, ref List<T> children, bool recurseThroughMatches, bool onlyVisible )
             where T : UIElement
         {
             // guard against null or non-UI elements
@@ -278,7 +276,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <param name="parent">Where to start looking</param>
         /// <param name="dataContextOfChild">The DataContext that the UIElement in question must have to be a match.</param>
         /// <returns>The first match or null.</returns>
-        internal static T GetMatchingChildWithDataContext<T>( DependencyObject parent, object dataContextOfChild )
+        internal static T GetMatchingChildWithDataContext<T>( this DependencyObject parent, object dataContextOfChild )
             where T : FrameworkElement
         {
             // Depth-first search. The first element of type T whose DataContext is the same

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
 using MelleRa.Windows.Controls.Gantt.Resources;
 
 namespace MelleRa.Windows.Controls.Gantt.Utils

@@ -27,7 +27,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <summary>
         /// gets the specified property's value and applies converter on it
         /// </summary>
-        public static T GetValue<T>(object source, string path, IValueConverter converter)
+        public static T GetValue<T>(this object source, string path, IValueConverter converter)
         {
             // Only public instance properties are found; an unknown path makes pi null and the
             // next line throws.

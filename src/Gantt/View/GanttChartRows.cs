@@ -3,10 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MelleRa.Windows.Controls.Gantt.Mvvm;
 using MelleRa.Windows.Controls.Gantt.Utils;
-using MelleRa.Windows.Controls.Gantt.Viewmodel;
-using MelleRa.Windows.Controls.Gantt.Utils.Hlp;
 using MelleRa.Windows.Controls.Gantt.Resources;
 
 namespace MelleRa.Windows.Controls.Gantt.View

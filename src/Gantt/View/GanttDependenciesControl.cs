@@ -2,12 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using MelleRa.Windows.Controls.Gantt.Mvvm;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using System.Windows.Input;
 using MelleRa.Windows.Controls.Gantt.Model;
 using System.Windows.Controls.Primitives;
-using MelleRa.Windows.Controls.Gantt.Viewmodel;
 
 namespace MelleRa.Windows.Controls.Gantt.View
 {

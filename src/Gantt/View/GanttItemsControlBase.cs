@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MelleRa.Windows.Controls.Gantt.Mvvm;
 using MelleRa.Windows.Controls.Gantt.Utils;
 
 namespace MelleRa.Windows.Controls.Gantt.View

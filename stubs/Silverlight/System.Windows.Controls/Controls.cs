@@ -1,0 +1,653 @@
+// Stand-in for Silverlight 5: the runtime's and SDK's plain controls (Button, CheckBox, TextBox,
+// ComboBox, ListBox, ScrollViewer, Slider, ToolTip, GridSplitter, DatePicker, TreeView, ChildWindow),
+// written from this project's callers. Values, selection and events work; nothing is drawn.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+
+namespace System.Windows
+{
+    public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
+
+    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
+    {
+        public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
+        {
+            this.OldValue = oldValue;
+            this.NewValue = newValue;
+        }
+
+        public T OldValue { get; private set; }
+
+        public T NewValue { get; private set; }
+    }
+}
+
+namespace System.Windows
+{
+    public class HierarchicalDataTemplate : DataTemplate
+    {
+        public System.Windows.Data.Binding ItemsSource { get; set; }
+
+        public DataTemplate ItemTemplate { get; set; }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+
+    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
+
+    public class SelectionChangedEventArgs : RoutedEventArgs
+    {
+        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
+        {
+            this.RemovedItems = removedItems;
+            this.AddedItems = addedItems;
+        }
+
+        public IList AddedItems { get; private set; }
+
+        public IList RemovedItems { get; private set; }
+    }
+
+    public sealed class TextChangedEventArgs : RoutedEventArgs
+    {
+        internal TextChangedEventArgs()
+        {
+        }
+    }
+
+    public enum ScrollBarVisibility
+    {
+        Disabled = 0,
+        Auto = 1,
+        Hidden = 2,
+        Visible = 3
+    }
+
+    public enum SelectionMode
+    {
+        Single = 0,
+        Multiple = 1,
+        Extended = 2
+    }
+
+    public class Button : ButtonBase
+    {
+    }
+
+    public class CheckBox : ToggleButton
+    {
+    }
+
+    public class HyperlinkButton : ButtonBase
+    {
+        public static readonly DependencyProperty NavigateUriProperty = DependencyProperty.Register("NavigateUri", typeof(Uri), typeof(HyperlinkButton), null);
+        public static readonly DependencyProperty TargetNameProperty = DependencyProperty.Register("TargetName", typeof(string), typeof(HyperlinkButton), null);
+
+        public Uri NavigateUri
+        {
+            get { return (Uri)this.GetValue(NavigateUriProperty); }
+            set { this.SetValue(NavigateUriProperty, value); }
+        }
+
+        public string TargetName
+        {
+            get { return (string)this.GetValue(TargetNameProperty); }
+            set { this.SetValue(TargetNameProperty, value); }
+        }
+    }
+
+    public class TextBox : Control
+    {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBox), new PropertyMetadata("", OnTextChanged));
+        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(TextBox), null);
+        public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(TextBox), new PropertyMetadata(TextWrapping.NoWrap));
+        public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(TextBox), new PropertyMetadata(TextAlignment.Left));
+        public static readonly DependencyProperty AcceptsReturnProperty = DependencyProperty.Register("AcceptsReturn", typeof(bool), typeof(TextBox), null);
+        public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(TextBox), null);
+
+        public event TextChangedEventHandler TextChanged;
+
+        public string Text
+        {
+            get { return (string)this.GetValue(TextProperty); }
+            set { this.SetValue(TextProperty, value); }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return (bool)this.GetValue(IsReadOnlyProperty); }
+            set { this.SetValue(IsReadOnlyProperty, value); }
+        }
+
+        public TextWrapping TextWrapping
+        {
+            get { return (TextWrapping)this.GetValue(TextWrappingProperty); }
+            set { this.SetValue(TextWrappingProperty, value); }
+        }
+
+        public TextAlignment TextAlignment
+        {
+            get { return (TextAlignment)this.GetValue(TextAlignmentProperty); }
+            set { this.SetValue(TextAlignmentProperty, value); }
+        }
+
+        public bool AcceptsReturn
+        {
+            get { return (bool)this.GetValue(AcceptsReturnProperty); }
+            set { this.SetValue(AcceptsReturnProperty, value); }
+        }
+
+        public int MaxLength
+        {
+            get { return (int)this.GetValue(MaxLengthProperty); }
+            set { this.SetValue(MaxLengthProperty, value); }
+        }
+
+        public int SelectionStart { get; set; }
+
+        public int SelectionLength { get; set; }
+
+        public string SelectedText
+        {
+            get { return (this.Text ?? "").Substring(Math.Min(this.SelectionStart, (this.Text ?? "").Length), Math.Min(this.SelectionLength, Math.Max(0, (this.Text ?? "").Length - this.SelectionStart))); }
+        }
+
+        public void Select(int start, int length)
+        {
+            this.SelectionStart = start;
+            this.SelectionLength = length;
+        }
+
+        public void SelectAll()
+        {
+            this.Select(0, (this.Text ?? "").Length);
+        }
+
+        static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            TextBox tb = (TextBox)d;
+            if (tb.TextChanged != null)
+            {
+                tb.TextChanged(tb, new TextChangedEventArgs { OriginalSource = tb });
+            }
+        }
+    }
+
+    public class ListBoxItem : ContentControl
+    {
+        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(ListBoxItem), null);
+
+        public bool IsSelected
+        {
+            get { return (bool)this.GetValue(IsSelectedProperty); }
+            set { this.SetValue(IsSelectedProperty, value); }
+        }
+    }
+
+    public class ComboBoxItem : ListBoxItem
+    {
+    }
+
+    public class ListBox : Selector
+    {
+        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(SelectionMode), typeof(ListBox), null);
+
+        readonly List<object> selectedItems = new List<object>();
+
+        public SelectionMode SelectionMode
+        {
+            get { return (SelectionMode)this.GetValue(SelectionModeProperty); }
+            set { this.SetValue(SelectionModeProperty, value); }
+        }
+
+        public IList SelectedItems
+        {
+            get { return this.selectedItems; }
+        }
+
+        public void ScrollIntoView(object item)
+        {
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new ListBoxItem();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is ListBoxItem;
+        }
+    }
+
+    public class ComboBox : Selector
+    {
+        public static readonly DependencyProperty IsDropDownOpenProperty = DependencyProperty.Register("IsDropDownOpen", typeof(bool), typeof(ComboBox), new PropertyMetadata(OnIsDropDownOpenChanged));
+        public static readonly DependencyProperty MaxDropDownHeightProperty = DependencyProperty.Register("MaxDropDownHeight", typeof(double), typeof(ComboBox), new PropertyMetadata(double.PositiveInfinity));
+
+        public event EventHandler DropDownOpened;
+        public event EventHandler DropDownClosed;
+
+        public bool IsDropDownOpen
+        {
+            get { return (bool)this.GetValue(IsDropDownOpenProperty); }
+            set { this.SetValue(IsDropDownOpenProperty, value); }
+        }
+
+        public double MaxDropDownHeight
+        {
+            get { return (double)this.GetValue(MaxDropDownHeightProperty); }
+            set { this.SetValue(MaxDropDownHeightProperty, value); }
+        }
+
+        static void OnIsDropDownOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ComboBox cb = (ComboBox)d;
+            EventHandler handler = (bool)e.NewValue ? cb.DropDownOpened : cb.DropDownClosed;
+            if (handler != null)
+            {
+                handler(cb, EventArgs.Empty);
+            }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new ComboBoxItem();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is ComboBoxItem;
+        }
+    }
+
+    public class ScrollContentPresenter : ContentPresenter
+    {
+    }
+
+    /// <summary>Holds offsets and sizes as set or scrolled by code; no viewport is measured.</summary>
+    public class ScrollViewer : ContentControl
+    {
+        public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty = DependencyProperty.RegisterAttached("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Disabled));
+        public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.RegisterAttached("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
+        public static readonly DependencyProperty HorizontalOffsetProperty = DependencyProperty.Register("HorizontalOffset", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty VerticalOffsetProperty = DependencyProperty.Register("VerticalOffset", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ViewportWidthProperty = DependencyProperty.Register("ViewportWidth", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ViewportHeightProperty = DependencyProperty.Register("ViewportHeight", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ExtentWidthProperty = DependencyProperty.Register("ExtentWidth", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ExtentHeightProperty = DependencyProperty.Register("ExtentHeight", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ScrollableWidthProperty = DependencyProperty.Register("ScrollableWidth", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ScrollableHeightProperty = DependencyProperty.Register("ScrollableHeight", typeof(double), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ComputedHorizontalScrollBarVisibilityProperty = DependencyProperty.Register("ComputedHorizontalScrollBarVisibility", typeof(Visibility), typeof(ScrollViewer), null);
+        public static readonly DependencyProperty ComputedVerticalScrollBarVisibilityProperty = DependencyProperty.Register("ComputedVerticalScrollBarVisibility", typeof(Visibility), typeof(ScrollViewer), null);
+
+        public ScrollBarVisibility HorizontalScrollBarVisibility
+        {
+            get { return (ScrollBarVisibility)this.GetValue(HorizontalScrollBarVisibilityProperty); }
+            set { this.SetValue(HorizontalScrollBarVisibilityProperty, value); }
+        }
+
+        public ScrollBarVisibility VerticalScrollBarVisibility
+        {
+            get { return (ScrollBarVisibility)this.GetValue(VerticalScrollBarVisibilityProperty); }
+            set { this.SetValue(VerticalScrollBarVisibilityProperty, value); }
+        }
+
+        public double HorizontalOffset
+        {
+            get { return (double)this.GetValue(HorizontalOffsetProperty); }
+        }
+
+        public double VerticalOffset
+        {
+            get { return (double)this.GetValue(VerticalOffsetProperty); }
+        }
+
+        public double ViewportWidth
+        {
+            get { return (double)this.GetValue(ViewportWidthProperty); }
+        }
+
+        public double ViewportHeight
+        {
+            get { return (double)this.GetValue(ViewportHeightProperty); }
+        }
+
+        public double ExtentWidth
+        {
+            get { return (double)this.GetValue(ExtentWidthProperty); }
+        }
+
+        public double ExtentHeight
+        {
+            get { return (double)this.GetValue(ExtentHeightProperty); }
+        }
+
+        public double ScrollableWidth
+        {
+            get { return Math.Max(0, this.ExtentWidth - this.ViewportWidth); }
+        }
+
+        public double ScrollableHeight
+        {
+            get { return Math.Max(0, this.ExtentHeight - this.ViewportHeight); }
+        }
+
+        public Visibility ComputedHorizontalScrollBarVisibility
+        {
+            get { return (Visibility)this.GetValue(ComputedHorizontalScrollBarVisibilityProperty); }
+        }
+
+        public Visibility ComputedVerticalScrollBarVisibility
+        {
+            get { return (Visibility)this.GetValue(ComputedVerticalScrollBarVisibilityProperty); }
+        }
+
+        public void ScrollToHorizontalOffset(double offset)
+        {
+            this.SetValue(HorizontalOffsetProperty, Math.Max(0, Math.Min(offset, this.ScrollableWidth)));
+        }
+
+        public void ScrollToVerticalOffset(double offset)
+        {
+            this.SetValue(VerticalOffsetProperty, Math.Max(0, Math.Min(offset, this.ScrollableHeight)));
+        }
+
+        public void InvalidateScrollInfo()
+        {
+        }
+
+        public static ScrollBarVisibility GetHorizontalScrollBarVisibility(DependencyObject element)
+        {
+            return (ScrollBarVisibility)element.GetValue(HorizontalScrollBarVisibilityProperty);
+        }
+
+        public static void SetHorizontalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value)
+        {
+            element.SetValue(HorizontalScrollBarVisibilityProperty, value);
+        }
+
+        public static ScrollBarVisibility GetVerticalScrollBarVisibility(DependencyObject element)
+        {
+            return (ScrollBarVisibility)element.GetValue(VerticalScrollBarVisibilityProperty);
+        }
+
+        public static void SetVerticalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value)
+        {
+            element.SetValue(VerticalScrollBarVisibilityProperty, value);
+        }
+    }
+
+    public class Slider : RangeBase
+    {
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(Slider), new PropertyMetadata(Orientation.Horizontal));
+
+        public Slider()
+        {
+            this.Maximum = 10;
+        }
+
+        public Orientation Orientation
+        {
+            get { return (Orientation)this.GetValue(OrientationProperty); }
+            set { this.SetValue(OrientationProperty, value); }
+        }
+    }
+
+    public class ToolTip : ContentControl
+    {
+        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(ToolTip), null);
+
+        public bool IsOpen
+        {
+            get { return (bool)this.GetValue(IsOpenProperty); }
+            set { this.SetValue(IsOpenProperty, value); }
+        }
+    }
+
+    public static class ToolTipService
+    {
+        public static readonly DependencyProperty ToolTipProperty = DependencyProperty.RegisterAttached("ToolTip", typeof(object), typeof(ToolTipService), null);
+
+        public static object GetToolTip(DependencyObject element)
+        {
+            return element.GetValue(ToolTipProperty);
+        }
+
+        public static void SetToolTip(DependencyObject element, object value)
+        {
+            element.SetValue(ToolTipProperty, value);
+        }
+    }
+
+    public class GridSplitter : Control
+    {
+        public static readonly DependencyProperty ShowsPreviewProperty = DependencyProperty.Register("ShowsPreview", typeof(bool), typeof(GridSplitter), null);
+
+        public bool ShowsPreview
+        {
+            get { return (bool)this.GetValue(ShowsPreviewProperty); }
+            set { this.SetValue(ShowsPreviewProperty, value); }
+        }
+    }
+
+    public class DatePicker : Control
+    {
+        public static readonly DependencyProperty SelectedDateProperty = DependencyProperty.Register("SelectedDate", typeof(DateTime?), typeof(DatePicker), new PropertyMetadata(OnSelectedDateChanged));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(DatePicker), new PropertyMetadata("", OnTextChanged));
+
+        bool syncing;
+
+        public event EventHandler<SelectionChangedEventArgs> SelectedDateChanged;
+
+        public DateTime? SelectedDate
+        {
+            get { return (DateTime?)this.GetValue(SelectedDateProperty); }
+            set { this.SetValue(SelectedDateProperty, value); }
+        }
+
+        /// <summary>The date as text in the current culture's short date pattern.</summary>
+        public string Text
+        {
+            get { return (string)this.GetValue(TextProperty); }
+            set { this.SetValue(TextProperty, value); }
+        }
+
+        static void OnSelectedDateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            DatePicker dp = (DatePicker)d;
+            if (!dp.syncing)
+            {
+                dp.syncing = true;
+                dp.Text = dp.SelectedDate.HasValue ? dp.SelectedDate.Value.ToString("d") : "";
+                dp.syncing = false;
+            }
+            EventHandler<SelectionChangedEventArgs> handler = dp.SelectedDateChanged;
+            if (handler != null)
+            {
+                handler(dp, new SelectionChangedEventArgs(new object[] { e.OldValue }, new object[] { e.NewValue }));
+            }
+        }
+
+        static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            DatePicker dp = (DatePicker)d;
+            if (dp.syncing)
+            {
+                return;
+            }
+            DateTime parsed;
+            dp.syncing = true;
+            if (DateTime.TryParse((string)e.NewValue, out parsed))
+            {
+                dp.SelectedDate = parsed.Date;
+            }
+            else if (string.IsNullOrEmpty((string)e.NewValue))
+            {
+                dp.SelectedDate = null;
+            }
+            dp.syncing = false;
+        }
+    }
+
+    public class TreeView : ItemsControl
+    {
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(TreeView), null);
+
+        public event RoutedPropertyChangedEventHandler<object> SelectedItemChanged;
+
+        public object SelectedItem
+        {
+            get { return this.GetValue(SelectedItemProperty); }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new TreeViewItem();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is TreeViewItem;
+        }
+
+        internal void Select(TreeViewItem item, object data)
+        {
+            object old = this.SelectedItem;
+            this.SetValue(SelectedItemProperty, data);
+            if (this.SelectedItemChanged != null)
+            {
+                this.SelectedItemChanged(this, new RoutedPropertyChangedEventArgs<object>(old, data));
+            }
+        }
+    }
+
+    public class TreeViewItem : ItemsControl
+    {
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(TreeViewItem), null);
+        public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(TreeViewItem), null);
+        public static readonly DependencyProperty IsExpandedProperty = DependencyProperty.Register("IsExpanded", typeof(bool), typeof(TreeViewItem), new PropertyMetadata(OnIsExpandedChanged));
+        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(TreeViewItem), null);
+        public static readonly DependencyProperty HasItemsProperty = DependencyProperty.Register("HasItems", typeof(bool), typeof(TreeViewItem), null);
+
+        public event RoutedEventHandler Expanded;
+        public event RoutedEventHandler Collapsed;
+
+        public object Header
+        {
+            get { return this.GetValue(HeaderProperty); }
+            set { this.SetValue(HeaderProperty, value); }
+        }
+
+        public DataTemplate HeaderTemplate
+        {
+            get { return (DataTemplate)this.GetValue(HeaderTemplateProperty); }
+            set { this.SetValue(HeaderTemplateProperty, value); }
+        }
+
+        public bool IsExpanded
+        {
+            get { return (bool)this.GetValue(IsExpandedProperty); }
+            set { this.SetValue(IsExpandedProperty, value); }
+        }
+
+        public bool IsSelected
+        {
+            get { return (bool)this.GetValue(IsSelectedProperty); }
+            set { this.SetValue(IsSelectedProperty, value); }
+        }
+
+        public bool HasItems
+        {
+            get { return this.Items.Count > 0; }
+        }
+
+        static void OnIsExpandedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            TreeViewItem item = (TreeViewItem)d;
+            RoutedEventArgs args = new RoutedEventArgs { OriginalSource = item };
+            if ((bool)e.NewValue)
+            {
+                item.OnExpanded(args);
+            }
+            else
+            {
+                item.OnCollapsed(args);
+            }
+        }
+
+        protected virtual void OnExpanded(RoutedEventArgs e)
+        {
+            if (this.Expanded != null)
+            {
+                this.Expanded(this, e);
+            }
+        }
+
+        protected virtual void OnCollapsed(RoutedEventArgs e)
+        {
+            if (this.Collapsed != null)
+            {
+                this.Collapsed(this, e);
+            }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new TreeViewItem();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is TreeViewItem;
+        }
+
+        /// <summary>A data item's container takes the item as Header; a HierarchicalDataTemplate also gives its children.</summary>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            TreeViewItem container = element as TreeViewItem;
+            if (container == null || container == item)
+            {
+                return;
+            }
+            container.DataContext = item;
+            container.Header = item;
+            container.HeaderTemplate = this.ItemTemplate;
+            HierarchicalDataTemplate hierarchical = this.ItemTemplate as HierarchicalDataTemplate;
+            if (hierarchical != null)
+            {
+                if (hierarchical.ItemsSource != null)
+                {
+                    container.SetBinding(ItemsSourceProperty, hierarchical.ItemsSource);
+                }
+                container.ItemTemplate = hierarchical.ItemTemplate ?? hierarchical;
+            }
+            else
+            {
+                container.ItemTemplate = this.ItemTemplate;
+            }
+            if (this.ItemContainerStyle != null)
+            {
+                container.Style = this.ItemContainerStyle;
+                container.ItemContainerStyle = this.ItemContainerStyle;
+            }
+        }
+    }
+
+    public class ChildWindow : ContentControl
+    {
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(ChildWindow), null);
+
+        public object Title
+        {
+            get { return this.GetValue(TitleProperty); }
+            set { this.SetValue(TitleProperty, value); }
+        }
+    }
+}
