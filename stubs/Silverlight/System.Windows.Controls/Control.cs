@@ -208,19 +208,53 @@ namespace System.Windows.Controls
         public bool ApplyTemplate()
         {
             this.ApplyDefaultStyle();
-            if (this.TemplateRoot != null || this.Template == null)
+            if (this.TemplateRoot != null)
             {
                 return false;
             }
-            FrameworkElement root = this.Template.Build(this);
+            FrameworkElement root = this.Template == null ? this.BuiltInTemplateRoot() : this.Template.Build(this);
             if (root == null)
             {
                 return false;
             }
             this.TemplateRoot = root;
             this.AddVisual(root);
+            this.OnTemplateBuilt();
             this.OnApplyTemplate();
             return true;
+        }
+
+        /// <summary>The tree of the runtime's own default template, for a control that has no template.</summary>
+        internal virtual FrameworkElement BuiltInTemplateRoot()
+        {
+            return null;
+        }
+
+        internal virtual void OnTemplateBuilt()
+        {
+        }
+
+        /// <summary>The elements of the applied template that were built for this control.</summary>
+        internal IEnumerable<FrameworkElement> TemplateElements()
+        {
+            Stack<UIElement> pending = new Stack<UIElement>();
+            if (this.TemplateRoot != null)
+            {
+                pending.Push(this.TemplateRoot);
+            }
+            while (pending.Count > 0)
+            {
+                FrameworkElement fe = pending.Pop() as FrameworkElement;
+                if (fe == null || fe.TemplatedParent != this)
+                {
+                    continue;
+                }
+                yield return fe;
+                foreach (UIElement child in fe.VisualChildren)
+                {
+                    pending.Push(child);
+                }
+            }
         }
 
         void ApplyDefaultStyle()

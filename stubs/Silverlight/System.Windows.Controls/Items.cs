@@ -42,6 +42,15 @@ namespace System.Windows.Controls
             ((ContentControl)d).OnContentTemplateChanged((DataTemplate)e.OldValue, (DataTemplate)e.NewValue);
         }
 
+        internal override FrameworkElement BuiltInTemplateRoot()
+        {
+            ContentPresenter presenter = this is ScrollViewer ? new ScrollContentPresenter() : new ContentPresenter();
+            presenter.TemplatedParent = this;
+            presenter.SetBinding(ContentPresenter.ContentProperty, new Binding("Content") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+            presenter.SetBinding(ContentPresenter.ContentTemplateProperty, new Binding("ContentTemplate") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+            return presenter;
+        }
+
         protected virtual void OnContentChanged(object oldContent, object newContent)
         {
         }
@@ -64,6 +73,7 @@ namespace System.Windows.Controls
         }
     }
 
+    [ContentProperty("Content")]
     public class UserControl : Control
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(OnContentChanged));
@@ -168,6 +178,7 @@ namespace System.Windows.Controls
         }
     }
 
+    [ContentProperty("Items")]
     public class ItemsControl : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(OnItemsSourceChanged));
@@ -318,6 +329,24 @@ namespace System.Windows.Controls
         {
             this.generator.OnItemsChanged(e);
             this.OnItemsChanged(e);
+        }
+
+        internal override FrameworkElement BuiltInTemplateRoot()
+        {
+            return new ItemsPresenter { TemplatedParent = this };
+        }
+
+        internal override void OnTemplateBuilt()
+        {
+            foreach (FrameworkElement fe in this.TemplateElements())
+            {
+                ItemsPresenter presenter = fe as ItemsPresenter;
+                if (presenter != null)
+                {
+                    presenter.Attach(this);
+                    return;
+                }
+            }
         }
 
         protected virtual void OnItemsChanged(NotifyCollectionChangedEventArgs e)

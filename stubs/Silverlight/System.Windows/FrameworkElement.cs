@@ -310,6 +310,10 @@ namespace System.Windows
                 return double.IsNaN(h) ? 0.0 : h;
             }
             object value;
+            if (dp == StyleProperty)
+            {
+                return base.GetNonLocalValue(dp);
+            }
             if (Style.TryGetValue(this.Style, dp, out value) || this.TryGetDefaultStyleValue(dp, out value))
             {
                 return value;

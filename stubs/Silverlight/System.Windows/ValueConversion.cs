@@ -94,7 +94,8 @@ namespace System.Windows
             {
                 return System.Convert.ChangeType(text, type, inv);
             }
-            double[] n = Numbers(text);
+            bool numeric = type == typeof(Thickness) || type == typeof(CornerRadius) || type == typeof(Point) || type == typeof(Size) || type == typeof(Rect) || type == typeof(PointCollection) || type == typeof(DoubleCollection);
+            double[] n = numeric ? Numbers(text) : null;
             if (type == typeof(Thickness))
             {
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
