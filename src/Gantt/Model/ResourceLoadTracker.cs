@@ -290,6 +290,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             if (iLoadInfoCount == 0)
             {
                 _orderedLoadInfos.Add(li);
+                return;
             }
             else
             {

@@ -1,0 +1,62 @@
+using System;
+using MelleRa.Windows.Controls.Gantt;
+using Xunit;
+
+namespace MelleRa.GanttControls.Tests
+{
+    public class CalendarTests
+    {
+        const string Week = "MON 09:00:00 17:00:00;TUE 09:00:00 17:00:00;WED 09:00:00 17:00:00;THU 09:00:00 17:00:00;FRI 09:00:00 13:00:00;HOL 2024-01-15";
+
+        static DateTime Jan(int day, int hour)
+        {
+            return new DateTime(2024, 1, day, hour, 0, 0);
+        }
+
+        [Fact]
+        public void CalendarsWithHolidaysAndExceptionsScheduleWork()
+        {
+            Calendar calendar = new Calendar("Std", Week);
+            CalendarWithExceptions exceptions = new CalendarWithExceptions(calendar,
+                "WorkDaySpecific 2024-01-13 TimePeriod 10:00:00 14:00:00 NonWorkDaySpecific 2024-01-16 WeekDaySpecific Wed NWork");
+
+            Assert.Equal(Jan(17, 13), calendar.Schedule.GetEnd(Jan(12, 9), TimeSpan.FromHours(16)));
+            Assert.Equal(Jan(18, 17), CalendarWithExceptions.CreateWorkTimeSchedule(exceptions).GetEnd(Jan(12, 9), TimeSpan.FromHours(16)));
+        }
+
+        [Fact]
+        public void ExceptionsOverrideWeekDaysWhichOverrideTheBaseCalendar()
+        {
+            WorkTimeSchedule schedule = CalendarWithExceptions.CreateWorkTimeSchedule(new CalendarWithExceptions(new Calendar(Week),
+                "WorkDaySpecific 2024-01-15 TimePeriod 10:00:00 12:00:00 NonWorkDaySpecific 2024-01-20 WeekDaySpecific Sat 08:00:00 10:00:00;Mon 07:00:00 08:00:00"));
+
+            Assert.Equal(Jan(15, 12), schedule.GetEnd(Jan(15, 0), TimeSpan.FromHours(2)));
+            Assert.Equal(Jan(13, 8), schedule.ConvertToNextWorkingTime(Jan(13, 0)));
+            Assert.Equal(Jan(22, 7), schedule.ConvertToNextWorkingTime(Jan(20, 0)));
+            Assert.Equal(Jan(16, 9), schedule.ConvertToNextWorkingTime(Jan(16, 0)));
+        }
+
+        [Fact]
+        public void ADayWithoutPeriodsWorksAllDayAnOmittedDayNotAndTheTextReadsBack()
+        {
+            WorkTimeSchedule schedule = Calendar.CreateSchedule("SAT;MON 08:00:00 12:00:00,13:00:00 17:00:00");
+
+            Assert.Equal(Jan(8, 15), schedule.GetEnd(Jan(8, 8), TimeSpan.FromHours(6)));
+            Assert.Equal(Jan(13, 0), schedule.ConvertToNextWorkingTime(Jan(9, 0)));
+            Assert.Equal(Jan(15, 15), schedule.GetEnd(Jan(13, 0), TimeSpan.FromHours(30)));
+            string written = new Calendar(Week).ToString();
+            Assert.Equal(Jan(17, 13), new Calendar(written).Schedule.GetEnd(Jan(12, 9), TimeSpan.FromHours(16)));
+        }
+
+        [Fact]
+        public void MalformedDefinitionsGiveTheirErrorText()
+        {
+            Assert.StartsWith("Invalid day name encountered: 'XYZ'", Assert.Throws<Exception>(() => new Calendar("XYZ 08:00:00 12:00:00")).Message);
+            Assert.StartsWith("Expected 2 time span strings", Assert.Throws<Exception>(() => new Calendar("MON 08:00:00")).Message);
+            Assert.StartsWith("Cannot parse working time string 'ab'", Assert.Throws<Exception>(() => new Calendar("MON ab 12:00:00")).Message);
+            Assert.EndsWith("The end time for a day is earlier than the start time.", Assert.Throws<Exception>(() => new Calendar("MON 12:00:00 08:00:00")).Message);
+            Assert.StartsWith("Invalid notadate Date value", Assert.Throws<Exception>(() => new Calendar("MON;HOL notadate")).Message);
+            Assert.StartsWith("Invalid Date format encountered", Assert.Throws<Exception>(() => new CalendarWithExceptions(new Calendar(Week), "WorkDaySpecific notadate")).Message);
+        }
+    }
+}
