@@ -1,10 +1,11 @@
 // Stand-in for Silverlight 5: the automation peers and patterns that this project drives (scrolling a
-// ScrollViewer or DataGrid, counting a DataGrid's rows), written from this project's callers. Bounds
-// need a renderer: a peer reports an empty rectangle.
+// ScrollViewer or DataGrid, counting a DataGrid's rows) and that its tests use to click a check box,
+// written from this project's callers. Bounds need a renderer: a peer reports an empty rectangle.
 using System;
 using System.Collections.Generic;
 using System.Windows.Automation.Provider;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace System.Windows.Automation
 {
@@ -59,6 +60,11 @@ namespace System.Windows.Automation.Provider
     public interface ISelectionItemProvider
     {
         bool IsSelected { get; }
+    }
+
+    public interface IToggleProvider
+    {
+        void Toggle();
     }
 }
 
@@ -344,6 +350,26 @@ namespace System.Windows.Automation.Peers
                 children.Add(new DataGridRowHeaderAutomationPeer(new System.Windows.Controls.Primitives.DataGridRowHeader()));
             }
             return children;
+        }
+    }
+
+    /// <summary>Toggles its button as a click does: IsChecked changes, then Click is raised.</summary>
+    public class ToggleButtonAutomationPeer : FrameworkElementAutomationPeer, IToggleProvider
+    {
+        public ToggleButtonAutomationPeer(ToggleButton owner) : base(owner)
+        {
+        }
+
+        void IToggleProvider.Toggle()
+        {
+            ((ToggleButton)this.Owner).ClickFromPeer();
+        }
+    }
+
+    public class CheckBoxAutomationPeer : ToggleButtonAutomationPeer
+    {
+        public CheckBoxAutomationPeer(CheckBox owner) : base(owner)
+        {
         }
     }
 

@@ -229,6 +229,12 @@ namespace System.Windows.Controls.Primitives
             base.OnClick();
         }
 
+        /// <summary>A click from the button's automation peer.</summary>
+        internal void ClickFromPeer()
+        {
+            this.OnClick();
+        }
+
         protected internal virtual void OnToggle()
         {
             bool? now = this.IsChecked;

@@ -443,6 +443,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(DatePicker), new PropertyMetadata("", OnTextChanged));
 
         bool syncing;
+        TextBox textBox;
 
         public event EventHandler<SelectionChangedEventArgs> SelectedDateChanged;
 
@@ -475,9 +476,31 @@ namespace System.Windows.Controls
             }
         }
 
+        /// <summary>The SDK's default template, reduced to its text box part ("TextBox"), which shows Text.</summary>
+        internal override FrameworkElement BuiltInTemplateRoot()
+        {
+            TextBox box = new TextBox { TemplatedParent = this };
+            box.NameScope = new Dictionary<string, object> { { "TextBox", box } };
+            return box;
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            this.textBox = this.GetTemplateChild("TextBox") as TextBox;
+            if (this.textBox != null)
+            {
+                this.textBox.Text = this.Text;
+            }
+        }
+
         static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             DatePicker dp = (DatePicker)d;
+            if (dp.textBox != null)
+            {
+                dp.textBox.Text = dp.Text;
+            }
             if (dp.syncing)
             {
                 return;

@@ -77,6 +77,18 @@ namespace System.Windows.Controls
             set { this.SetValue(ContentProperty, value); }
         }
 
+        /// <summary>The Toolkit's default template, reduced to its parts: the IncreaseButton and DecreaseButton.</summary>
+        internal override FrameworkElement BuiltInTemplateRoot()
+        {
+            RepeatButton up = new RepeatButton { TemplatedParent = this };
+            RepeatButton down = new RepeatButton { TemplatedParent = this };
+            StackPanel root = new StackPanel { TemplatedParent = this };
+            root.Children.Add(up);
+            root.Children.Add(down);
+            root.NameScope = new Dictionary<string, object> { { "IncreaseButton", up }, { "DecreaseButton", down } };
+            return root;
+        }
+
         public override void OnApplyTemplate()
         {
             ButtonBase up = this.GetTemplateChild("IncreaseButton") as ButtonBase;

@@ -1,0 +1,78 @@
+using System;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Automation.Provider;
+using System.Windows.Controls;
+using System.Windows.Media;
+using MelleRa.Windows.Controls.FlexyGantt;
+using MelleRa.Windows.Controls.Gantt.Primitives;
+using MelleRa.Windows.Controls.Gantt.Utils;
+using MelleRa.Windows.Controls.Gantt.View;
+using Xunit;
+
+namespace MelleRa.GanttControls.Tests
+{
+    public class XamlPageTests
+    {
+        [Fact]
+        public void PagesLoadTheirXamlWithTheirNamedParts()
+        {
+            LicenseWarning warning = new LicenseWarning();
+            GanttTimeScaleHeaderSettingsUI settings = new GanttTimeScaleHeaderSettingsUI();
+            CheckboxDropDown dropDown = new CheckboxDropDown();
+            DateTimePicker picker = new DateTimePicker();
+
+            Assert.IsType<Button>(warning.FindName("continueTrial"));
+            Assert.IsType<Button>(warning.FindName("PurchaseLiceance"));
+            Assert.IsType<ListBox>(settings.FindName("chkList"));
+            Assert.IsType<NumericUpDown>(settings.FindName("maxHeadersCount"));
+            Assert.IsType<CheckBox>(settings.FindName("autoHideOption"));
+            Assert.Same(dropDown, ((FrameworkElement)dropDown.Content).DataContext);
+            Assert.IsType<FilterComboBox>(dropDown.FindName("dropdown"));
+            Assert.Equal(new UIElement[] { picker.DatePickerControl, picker.TimePickerControl }, picker.Children);
+        }
+
+        [Fact]
+        public void ChartRowsBuildAVirtualizingPanelFromTheirXamlWhenVirtualizationIsOn()
+        {
+            GanttTaskItemsControl tasks = new GanttTaskItemsControl { UseChartVirtualization = true };
+            tasks.ApplyTemplate();
+            // A FlexyGanttChartRows applies its own template only inside its FlexyGantt, so its
+            // panel template is built by a plain ItemsControl.
+            ItemsControl rows = new ItemsControl { ItemsPanel = new FlexyGanttChartRows { UseChartVirtualization = true }.ItemsPanel };
+            rows.ApplyTemplate();
+
+            Assert.IsType<SmoothScrollVirtualizingStackPanel>(VisualTreeHelper.GetChild(tasks.GetChild<ItemsPresenter>(), 0));
+            Assert.IsType<SmoothScrollVirtualizingStackPanel>(VisualTreeHelper.GetChild(rows.GetChild<ItemsPresenter>(), 0));
+        }
+
+        [Fact]
+        public void DateTimePickerCombinesTheChildrensDateAndTimeWithoutSeconds()
+        {
+            DateTimePicker picker = new DateTimePicker();
+
+            picker.DatePickerControl.SelectedDate = new DateTime(2024, 1, 10);
+            picker.TimePickerControl.Value = new DateTime(1, 1, 1, 14, 30, 45);
+
+            Assert.Equal(new DateTime(2024, 1, 10, 14, 30, 0), picker.SelectedDateTime);
+        }
+
+        [Fact]
+        public void CheckboxDropDownShowsTheSelectionAndAddsACheckedItem()
+        {
+            CheckboxDropDown dropDown = new CheckboxDropDown { ItemsSource = new[] { "Alpha", "Beta", "Gamma" }, SelectedItems = new[] { "Alpha", "Gamma" } };
+            int changes = 0;
+            dropDown.SelectionChanged += (s, e) => changes++;
+            FilterComboBox combo = dropDown.GetChild<FilterComboBox>();
+            combo.ApplyTemplate();
+            ComboBoxItem beta = (ComboBoxItem)combo.ItemContainerGenerator.ContainerFromIndex(1);
+            beta.ApplyTemplate();
+
+            Assert.Equal("Alpha, Gamma", dropDown.SelectionText);
+            Assert.Equal("Alpha, Gamma", combo.GetChild<TextBlock>().Text);
+            ((IToggleProvider)new CheckBoxAutomationPeer(beta.GetChild<CheckBox>())).Toggle();
+            Assert.Equal(new object[] { "Alpha", "Beta", "Gamma" }, dropDown.SelectedItems);
+            Assert.Equal(1, changes);
+        }
+    }
+}
