@@ -131,8 +131,8 @@ namespace MelleRa.GanttControls.Tests
         {
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
             SimpleGanttResource ann = AddResource(model, "Ann");
-            IActivity tuesday = NewTask(model, ann, 50, Jan(9, 8), 4);
             NewTask(model, ann, 100, Jan(8, 8), 24);
+            IActivity tuesday = NewTask(model, ann, 50, Jan(9, 8), 4);
             ObservableCollection<LoadInfo> loads = new ResourceLoadTracker(model, null).ResourceLoadLists[ann].LoadInfos;
 
             Assert.Equal(new[] { Jan(8, 0), Jan(9, 0), Jan(10, 0) }, loads.Select(l => l.TimePeriod.Start));

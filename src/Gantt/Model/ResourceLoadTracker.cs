@@ -344,14 +344,15 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                             if (log.TimePeriod.Start < li.TimePeriod.Start)
                             {
                                 _orderedLoadInfos.Insert(i, new LoadInfo(log.TimePeriod.Start, li.TimePeriod.Start, log.LoadPerc));
-                                log = new LoadInfo(intersect.Value.Start, log.TimePeriod.End, log.LoadPerc + li.LoadPerc);
+                                LoadInfo original = log;
+                                log = new LoadInfo(intersect.Value.Start, intersect.Value.End, log.LoadPerc + li.LoadPerc);
                                 
                                 _orderedLoadInfos.RemoveAt(i +1);
                                 _orderedLoadInfos.Insert(i+1,log);
 
-                                if (log.TimePeriod.End > li.TimePeriod.End)
+                                if (original.TimePeriod.End > li.TimePeriod.End)
                                 {
-                                    _orderedLoadInfos.Insert(i + 2, new LoadInfo(intersect.Value.End, log.TimePeriod.End, log.LoadPerc));
+                                    _orderedLoadInfos.Insert(i + 2, new LoadInfo(intersect.Value.End, original.TimePeriod.End, original.LoadPerc));
                                 }
                                 return;
                             }
