@@ -219,8 +219,10 @@ namespace System.Windows.Controls
             }
             this.TemplateRoot = root;
             this.AddVisual(root);
-            this.OnTemplateBuilt();
+            // Items are generated after OnApplyTemplate, as the first layout pass would do
+            // (FlexyTreeViewItem expands in OnApplyTemplate before its children are prepared).
             this.OnApplyTemplate();
+            this.OnTemplateBuilt();
             return true;
         }
 
@@ -257,6 +259,7 @@ namespace System.Windows.Controls
             }
         }
 
+        /// <summary>Looks the default style up as soon as the key is set, so its values hold before the template is applied.</summary>
         void ApplyDefaultStyle()
         {
             if (this.defaultStyleApplied)
@@ -264,18 +267,22 @@ namespace System.Windows.Controls
                 return;
             }
             this.defaultStyleApplied = true;
+            Style oldStyle = this.defaultStyle;
             Type key = this.DefaultStyleKey as Type;
             this.defaultStyle = key == null ? null : XamlLoader.FindDefaultStyle(key);
-            if (this.defaultStyle != null)
+            HashSet<DependencyProperty> touched = new HashSet<DependencyProperty>();
+            Style.CollectProperties(oldStyle, touched);
+            Style.CollectProperties(this.defaultStyle, touched);
+            foreach (DependencyProperty dp in touched)
             {
-                HashSet<DependencyProperty> touched = new HashSet<DependencyProperty>();
-                Style.CollectProperties(this.defaultStyle, touched);
-                foreach (DependencyProperty dp in touched)
+                object oldValue;
+                if (!this.HasLocalValue(dp) && !Style.TryGetValue(this.Style, dp, out _))
                 {
-                    if (!this.HasLocalValue(dp) && !Style.TryGetValue(this.Style, dp, out _))
+                    if (!Style.TryGetValue(oldStyle, dp, out oldValue))
                     {
-                        this.Changed(dp, dp.DefaultValue, this.GetValue(dp));
+                        oldValue = dp.DefaultValue;
                     }
+                    this.Changed(dp, oldValue, this.GetValue(dp));
                 }
             }
         }
@@ -322,6 +329,11 @@ namespace System.Windows.Controls
             {
                 this.RemoveVisual(this.TemplateRoot);
                 this.TemplateRoot = null;
+            }
+            else if (e.Property == DefaultStyleKeyProperty)
+            {
+                this.defaultStyleApplied = false;
+                this.ApplyDefaultStyle();
             }
         }
 

@@ -287,6 +287,11 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ComputedHorizontalScrollBarVisibilityProperty = DependencyProperty.Register("ComputedHorizontalScrollBarVisibility", typeof(Visibility), typeof(ScrollViewer), null);
         public static readonly DependencyProperty ComputedVerticalScrollBarVisibilityProperty = DependencyProperty.Register("ComputedVerticalScrollBarVisibility", typeof(Visibility), typeof(ScrollViewer), null);
 
+        public ScrollViewer()
+        {
+            this.DefaultStyleKey = typeof(ScrollViewer);
+        }
+
         public ScrollBarVisibility HorizontalScrollBarVisibility
         {
             get { return (ScrollBarVisibility)this.GetValue(HorizontalScrollBarVisibilityProperty); }
@@ -540,6 +545,11 @@ namespace System.Windows.Controls
             return item is TreeViewItem;
         }
 
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            TreeViewItem.PrepareItemContainer(this, element, item);
+        }
+
         internal void Select(TreeViewItem item, object data)
         {
             object old = this.SelectedItem;
@@ -631,8 +641,13 @@ namespace System.Windows.Controls
             return item is TreeViewItem;
         }
 
-        /// <summary>A data item's container takes the item as Header; a HierarchicalDataTemplate also gives its children.</summary>
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            PrepareItemContainer(this, element, item);
+        }
+
+        /// <summary>A data item's container takes the item as Header; a HierarchicalDataTemplate also gives its children.</summary>
+        internal static void PrepareItemContainer(ItemsControl owner, DependencyObject element, object item)
         {
             TreeViewItem container = element as TreeViewItem;
             if (container == null || container == item)
@@ -641,8 +656,8 @@ namespace System.Windows.Controls
             }
             container.DataContext = item;
             container.Header = item;
-            container.HeaderTemplate = this.ItemTemplate;
-            HierarchicalDataTemplate hierarchical = this.ItemTemplate as HierarchicalDataTemplate;
+            container.HeaderTemplate = owner.ItemTemplate;
+            HierarchicalDataTemplate hierarchical = owner.ItemTemplate as HierarchicalDataTemplate;
             if (hierarchical != null)
             {
                 if (hierarchical.ItemsSource != null)
@@ -653,12 +668,12 @@ namespace System.Windows.Controls
             }
             else
             {
-                container.ItemTemplate = this.ItemTemplate;
+                container.ItemTemplate = owner.ItemTemplate;
             }
-            if (this.ItemContainerStyle != null)
+            if (owner.ItemContainerStyle != null)
             {
-                container.Style = this.ItemContainerStyle;
-                container.ItemContainerStyle = this.ItemContainerStyle;
+                container.Style = owner.ItemContainerStyle;
+                container.ItemContainerStyle = owner.ItemContainerStyle;
             }
         }
     }

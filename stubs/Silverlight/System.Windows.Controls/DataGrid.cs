@@ -340,6 +340,11 @@ namespace System.Windows.Controls
         internal readonly List<DataGridCell> Cells = new List<DataGridCell>();
         internal int Index = -1;
 
+        public DataGridRow()
+        {
+            this.DefaultStyleKey = typeof(DataGridRow);
+        }
+
         public object Header
         {
             get { return this.GetValue(HeaderProperty); }
@@ -432,6 +437,7 @@ namespace System.Windows.Controls
 
         public DataGrid()
         {
+            this.DefaultStyleKey = typeof(DataGrid);
             this.columns.CollectionChanged += (s, e) =>
             {
                 if (e.NewItems != null)

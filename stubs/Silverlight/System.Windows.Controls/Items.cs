@@ -44,7 +44,7 @@ namespace System.Windows.Controls
 
         internal override FrameworkElement BuiltInTemplateRoot()
         {
-            ContentPresenter presenter = this is ScrollViewer ? new ScrollContentPresenter() : new ContentPresenter();
+            ContentPresenter presenter = new ContentPresenter();
             presenter.TemplatedParent = this;
             presenter.SetBinding(ContentPresenter.ContentProperty, new Binding("Content") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
             presenter.SetBinding(ContentPresenter.ContentTemplateProperty, new Binding("ContentTemplate") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
@@ -279,14 +279,16 @@ namespace System.Windows.Controls
             this.items.Mirroring = true;
             try
             {
-                this.items.Clear();
+                // A new source reaches OnItemsChanged as one Reset (TasksListControl.OnItemsChanged).
+                List<object> all = new List<object>();
                 if (this.ItemsSource != null)
                 {
                     foreach (object item in this.ItemsSource)
                     {
-                        this.items.Add(item);
+                        all.Add(item);
                     }
                 }
+                this.items.ResetTo(all);
             }
             finally
             {
@@ -410,8 +412,14 @@ namespace System.Windows.Controls
             return this.IsItemItsOwnContainerOverride(item) ? (DependencyObject)item : this.GetContainerForItemOverride();
         }
 
+        /// <summary>A generated container's DataContext is its item before the override runs (FlexyTree, FlexyGanttChartRows).</summary>
         internal void PrepareContainer(DependencyObject container, object item)
         {
+            FrameworkElement fe = container as FrameworkElement;
+            if (fe != null && container != item)
+            {
+                fe.DataContext = item;
+            }
             this.PrepareContainerForItemOverride(container, item);
         }
 

@@ -163,7 +163,9 @@ namespace System.Windows.Data
                 {
                     return this.target;
                 }
-                return fe == null ? null : fe.TemplatedParent;
+                // A control outside any template that binds itself this way in code reads its own
+                // properties (the project's bars and dependency lines rely on it).
+                return fe == null ? null : fe.TemplatedParent ?? (fe is Controls.Control ? fe : null);
             }
             if (b.ElementName != null)
             {

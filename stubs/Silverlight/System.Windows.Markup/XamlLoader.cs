@@ -2,9 +2,9 @@
 // templates and default styles, written from this project's callers. It builds the element tree that
 // the XAML describes: element types by the presentation xmlns and by clr-namespace, attribute values by
 // plain conversion, {Binding}, {TemplateBinding}, {StaticResource}, {RelativeSource} and {x:Null},
-// x:Name into the name scope, x:Key resources, event handlers by name on the x:Class component,
-// property elements and content. Templates keep their XAML and build it on demand. Path data and other
-// values that only a renderer reads stay unset.
+// x:Name into the name scope, x:Key resources (primitives such as sys:Int32 from their text), event
+// handlers by name on the x:Class component, property elements and content. Templates keep their XAML
+// and build it on demand. Path data and other values that only a renderer reads stay unset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -157,6 +157,10 @@ namespace System.Windows.Markup
                 if (type == typeof(string))
                 {
                     return element.Value;
+                }
+                if (type.IsPrimitive)
+                {
+                    return ValueConversion.FromString(element.Value, type);
                 }
                 try
                 {

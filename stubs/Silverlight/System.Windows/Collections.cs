@@ -118,6 +118,23 @@ namespace System.Windows
             this.Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
+        /// <summary>Replaces every item and raises one Reset.</summary>
+        internal void ResetTo(IList<T> newItems)
+        {
+            foreach (T item in this.items.ToArray())
+            {
+                this.OnRemoving(item);
+            }
+            this.items.Clear();
+            foreach (T item in newItems)
+            {
+                this.OnAdding(item);
+                this.items.Add(item);
+                this.OnAdded(item);
+            }
+            this.Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
         public bool Contains(T item)
         {
             return this.items.Contains(item);

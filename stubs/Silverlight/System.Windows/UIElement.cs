@@ -9,6 +9,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 
+// There is no input device: the tests act as the host's device and raise input through RaiseRouted.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MelleRa.GanttControls.Tests")]
+
 namespace System.Windows
 {
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);

@@ -163,6 +163,10 @@ namespace System.Windows
             {
                 return text == "Bold" ? FontWeights.Bold : FontWeights.Normal;
             }
+            if (type == typeof(Controls.DataGridLength))
+            {
+                return text == "Auto" ? Controls.DataGridLength.Auto : new Controls.DataGridLength(double.Parse(text, inv));
+            }
             if (type == typeof(Duration))
             {
                 return new Duration(TimeSpan.Parse(text, inv));
