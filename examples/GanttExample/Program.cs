@@ -1,15 +1,17 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Windows;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Model;
+using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.View;
 
 namespace GanttExample
 {
     /// <summary>
-    /// Does the host's part: builds a small project model, hands it to a GanttControl and prints the
-    /// rows of the control's ActivityViews with the times the library scheduled.
+    /// Does the host's part: builds a small project model, hands it to a GanttControl, shows the
+    /// control and prints the rows of its ActivityViews with the times the library scheduled.
     /// </summary>
     public static class Program
     {
@@ -30,6 +32,8 @@ namespace GanttExample
 
             GanttControl gantt = new GanttControl();
             gantt.ItemsSource = model;
+            Application.Current.RootVisual = gantt;
+            gantt.Dispatcher.RunPending();
 
             Console.WriteLine("{0,-14} {1,-21} {2,-21} {3,6}", "Task", "Start", "End", "Effort");
             foreach (IActivityView view in gantt.ActivityViews.Cast<IActivityView>())
@@ -40,6 +44,10 @@ namespace GanttExample
                     a.StartTime.ToString("ddd yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
                     a.EndTime.ToString("ddd yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
                     a.Effort.TotalHours);
+            }
+            if (gantt.TopGridContainer.Children.OfType<LicenseWarning>().Any())
+            {
+                Console.WriteLine("The trial warning is shown: no licence key for this host.");
             }
         }
 

@@ -533,8 +533,18 @@ namespace MelleRa.Windows.Controls.Gantt
             isLoaded = true;
         }
 
+        /// <summary>
+        /// Gets or sets the licence key that the application was given for its host.
+        /// </summary>
+        public string LicenseKey { get; set; }
+
         private void CheckLicensing()
         {
+            string errorMessage;
+            if (!GanttUtils.A(this.LicenseKey, out errorMessage))
+            {
+                new LicenseWarning().Invoke(this, false);
+            }
         }
 
         private void GanttBase_Unloaded(object s, RoutedEventArgs e)

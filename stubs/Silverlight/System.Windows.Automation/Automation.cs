@@ -66,6 +66,11 @@ namespace System.Windows.Automation.Provider
     {
         void Toggle();
     }
+
+    public interface IInvokeProvider
+    {
+        void Invoke();
+    }
 }
 
 namespace System.Windows.Automation.Peers
@@ -363,6 +368,19 @@ namespace System.Windows.Automation.Peers
         void IToggleProvider.Toggle()
         {
             ((ToggleButton)this.Owner).ClickFromPeer();
+        }
+    }
+
+    /// <summary>Invokes its button as a click does: Click is raised.</summary>
+    public class ButtonAutomationPeer : FrameworkElementAutomationPeer, IInvokeProvider
+    {
+        public ButtonAutomationPeer(Button owner) : base(owner)
+        {
+        }
+
+        void IInvokeProvider.Invoke()
+        {
+            ((Button)this.Owner).ClickFromPeer();
         }
     }
 

@@ -149,6 +149,12 @@ namespace System.Windows.Controls.Primitives
             set { this.SetValue(CommandParameterProperty, value); }
         }
 
+        /// <summary>A click from the button's automation peer.</summary>
+        internal void ClickFromPeer()
+        {
+            this.OnClick();
+        }
+
         /// <summary>Raises Click and runs the Command, as a completed press does.</summary>
         protected virtual void OnClick()
         {
@@ -227,12 +233,6 @@ namespace System.Windows.Controls.Primitives
         {
             this.OnToggle();
             base.OnClick();
-        }
-
-        /// <summary>A click from the button's automation peer.</summary>
-        internal void ClickFromPeer()
-        {
-            this.OnClick();
         }
 
         protected internal virtual void OnToggle()
