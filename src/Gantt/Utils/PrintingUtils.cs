@@ -96,9 +96,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
                 }
             }
 
-            // GetBuffer returns the stream's internal array, which can be longer than the bytes
-            // written, so a caller must not assume its length equals the file size.
-            return toExcel.GetBuffer();
+            return toExcel.ToArray();
         }
     }
 }
