@@ -133,7 +133,7 @@ namespace MelleRa.ProjectModel
                 int taskUID = assgn.TaskUID;
                 if (taskUID == -1)
                     continue;
-                ProjectTask t = Tasks.GetTaskByID(taskUID);
+                ProjectTask t = Tasks.ContainsTask(taskUID) ? Tasks.GetTaskByID(taskUID) : null;
                 if (t == null)
                     continue;
                 int resUID = assgn.ResourceUID;
@@ -192,7 +192,7 @@ namespace MelleRa.ProjectModel
                 {
                     int index = _assgnList.IndexOf(pA);
                     // When the item is last it is appended; otherwise it goes before the element
-                    // that currently sits at index + 1. The list already holds the new item but
+                    // that currently sits at index. The list already holds the new item but
                     // the XML does not yet, so the element after it in the XML is at that
                     // position.
                     if (index == _assgnList.Count - 1 || _assgnList.Count == 0)
@@ -200,7 +200,7 @@ namespace MelleRa.ProjectModel
                     else
                     {
                         var decendants = assgnsElem.Descendants(ProjectXMLNamespace + "Assignment");
-                        XElement child = decendants.ElementAt(index + 1);
+                        XElement child = decendants.ElementAt(index);
                         child.AddBeforeSelf(pA.XElement);
                     }
                 }
@@ -248,7 +248,7 @@ namespace MelleRa.ProjectModel
                     else
                     {
                         var decendants = ResourcesElem.Descendants(ProjectXMLNamespace + "Resource");
-                        XElement child = decendants.ElementAt(index + 1);
+                        XElement child = decendants.ElementAt(index);
                         child.AddBeforeSelf(pA.XElement);
                     }
                 }
