@@ -1,0 +1,385 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using MelleRa.Windows.Controls.Gantt;
+using MelleRa.Windows.Controls.Gantt.Model;
+using MelleRa.Windows.Controls.Gantt.Primitives;
+using MelleRa.Windows.Controls.Gantt.Utils;
+using MelleRa.Windows.Controls.Gantt.View;
+using Xunit;
+
+namespace MelleRa.GanttControls.Tests
+{
+    public class ChartInteractionTests
+    {
+        static readonly DateTime Monday = new DateTime(2024, 1, 8, 8, 0, 0);
+
+        // A model of 8-hour tasks on Monday 08:00, shown by a live GanttControl.
+        static GanttControl Show(SimpleGanttModel model, params string[] names)
+        {
+            foreach (string name in names)
+            {
+                IActivity task = model.CreateNewActivity(null);
+                task.ActivityName = name;
+                task.Effort = TimeSpan.FromHours(8);
+                task.PreferredStartTime = task.StartTime = Monday;
+            }
+            GanttControl gantt = new GanttControl { ItemsSource = model };
+            Application.Current.RootVisual = gantt;
+            gantt.Dispatcher.RunPending();
+            return gantt;
+        }
+
+        static List<T> Find<T>(DependencyObject root) where T : UIElement
+        {
+            List<T> found = new List<T>();
+            root.GetChildren<T>(ref found, false, false);
+            return found;
+        }
+
+        // The tests stand in for the mouse.
+        static void Mouse(UIElement element, params string[] events)
+        {
+            foreach (string name in events)
+            {
+                element.RaiseRouted(name, new MouseButtonEventArgs(element, new Point()));
+            }
+        }
+
+        static string[] Names(GanttControl gantt)
+        {
+            return gantt.ActivityViews.Cast<IActivityView>().Select(v => v.Activity.ActivityName + v.IndentLevel).ToArray();
+        }
+
+        [Fact]
+        public void DroppingARowBelowAnotherReordersModelRowsAndSortOrder()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B", "C");
+
+            gantt.GanttTable.MoveRows(2, 1, 0);
+
+            Assert.Equal(new[] { "A", "C", "B" }, model.Activities.Select(a => a.ActivityName));
+            Assert.Equal(new[] { 1, 2, 3 }, model.Activities.Select(a => a.SortOrder));
+            Assert.Equal(new[] { "A", "C", "B" }, gantt.GanttTable.RowsPresenter.Children.Cast<FrameworkElement>()
+                .Select(r => ((IActivityView)r.DataContext).Activity.ActivityName));
+        }
+
+        [Fact]
+        public void RowsDroppedOnAnExpandedParentBecomeItsFirstChildren()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            IActivity a = model.CreateNewActivity(null);
+            a.ActivityName = "A";
+            a.CreateNewChildActivity(null).ActivityName = "X";
+            GanttControl gantt = Show(model, "B");
+
+            gantt.GanttTable.MoveRows(2, 1, 0);
+
+            Assert.Equal(new[] { "A0", "B1", "X1" }, Names(gantt));
+            Assert.Equal(new[] { "B", "X" }, a.ChildActivities.Select(t => t.ActivityName));
+        }
+
+        [Fact]
+        public void DraggingABarFiftyPixelsRightMovesItsTaskTwoDays()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A");
+            gantt.GanttChart.SetStartTime(Monday.Date);
+            List<ActivityTimeChangedEventArgs> changes = new List<ActivityTimeChangedEventArgs>();
+            gantt.ActivityTimeChanged += (s, e) => changes.Add(e);
+            ShiftAndConnectionTracker drag = ShiftAndConnectionTracker.Global;
+
+            drag.StartTracking(Find<GanttTaskItemBar>(gantt.TaskItemsControlHost)[0], 0, 5);
+            for (int move = 1; move <= 6; move++)
+            {
+                drag.MouseMovedTo(50 * move / 6.0, 0);
+            }
+            Assert.Equal(new DateTime(2024, 1, 10, 16, 0, 0), drag.ProposedEndTime);
+            drag.EndTracking(false);
+
+            IActivity task = model.Activities[0];
+            Assert.Equal(new DateTime(2024, 1, 10, 8, 0, 0), task.StartTime);
+            Assert.Equal(new DateTime(2024, 1, 10, 8, 0, 0), task.PreferredStartTime);
+            Assert.Equal(new DateTime(2024, 1, 10, 16, 0, 0), task.EndTime);
+            ActivityTimeChangedEventArgs change = Assert.Single(changes);
+            Assert.Equal(ActivityTimeChangeType.StartTimeChanged, change.Type);
+            Assert.Equal(new DateTime(2024, 1, 10, 8, 0, 0), change.UserSpecifiedTime);
+        }
+
+        [Fact]
+        public void ABarDragChangesNothingWhenCancelledTooShortOrOnReadOnlyStarts()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A");
+            GanttTaskItemBar bar = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost)[0];
+            ShiftAndConnectionTracker drag = ShiftAndConnectionTracker.Global;
+
+            drag.StartTracking(bar, 0, 5);
+            drag.MouseMovedTo(50, 0);
+            Assert.False(drag.IsShifting);
+            for (int move = 0; move < 5; move++)
+            {
+                drag.MouseMovedTo(50, 0);
+            }
+            Assert.True(drag.IsShifting);
+            drag.EndTracking(true);
+
+            gantt.IsStartTimesReadOnly = true;
+            drag.StartTracking(bar, 0, 5);
+            for (int move = 0; move < 6; move++)
+            {
+                drag.MouseMovedTo(50, 0);
+            }
+            Assert.False(drag.IsTracking);
+            drag.EndTracking(false);
+
+            Assert.Equal(Monday, model.Activities[0].StartTime);
+        }
+
+        // Nothing hit-tests here, so the drop target that the mouse would find is named directly.
+        static void DrawLink(GanttTaskItemBar from, GanttTaskItemBar to)
+        {
+            ShiftAndConnectionTracker drag = ShiftAndConnectionTracker.Global;
+            drag.StartTracking(from, 0, 5);
+            for (int move = 0; move < 6; move++)
+            {
+                drag.MouseMovedTo(0, 10);
+            }
+            if (drag.IsConnecting)
+            {
+                drag.CurrentDropTarget = to;
+            }
+            drag.EndTracking(false);
+        }
+
+        [Fact]
+        public void DrawingALinkBetweenBarsAddsAFinishToStartDependency()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B");
+            int linesAdded = 0;
+            gantt.DependencyLineAdded += (s, e) => linesAdded++;
+            List<GanttTaskItemBar> bars = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost);
+
+            DrawLink(bars[0], bars[1]);
+
+            IActivityDependency link = Assert.Single(model.Dependencies);
+            Assert.Same(model.Activities[0], link.FromActivity);
+            Assert.Same(model.Activities[1], link.ToActivity);
+            Assert.Equal(DependencyType.FinishToStart, link.Type);
+            Assert.Equal(TimeSpan.Zero, link.Lag);
+            Assert.Equal(new DateTime(2024, 1, 9, 8, 0, 0), model.Activities[1].StartTime);
+            Assert.NotEqual(0, linesAdded);
+        }
+
+        [Fact]
+        public void NoLinkIsDrawnWhenTheValidatorRefusesTheDropOrLinesAreReadOnly()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B");
+            List<GanttTaskItemBar> bars = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost);
+            List<NewDependencyAddScenarioType> asked = new List<NewDependencyAddScenarioType>();
+            model.NewDependencyValidator = (f, t, s) => { asked.Add(s); return s != NewDependencyAddScenarioType.UserDragDrop; };
+
+            DrawLink(bars[0], bars[1]);
+            Assert.Equal(new[] { NewDependencyAddScenarioType.UserDragDrop }, asked);
+
+            model.NewDependencyValidator = null;
+            gantt.IsDepLinesReadOnly = true;
+            DrawLink(bars[0], bars[1]);
+
+            Assert.Empty(model.Dependencies);
+        }
+
+        [Fact]
+        public void TheDeleteItemOfALinesMenuRemovesItsDependency()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B");
+            model.CreateNewDependency(model.Activities[0], model.Activities[1]);
+            gantt.Dispatcher.RunPending();
+            ContextMenu menu = null;
+            gantt.BeforeContextMenu += (s, e) => menu = e.ContextMenu;
+            int linesRemoved = 0;
+            gantt.DependencyLineRemoved += (s, e) => linesRemoved++;
+
+            Mouse(Find<GanttDependencyLine>(gantt.GanttChart)[0], "MouseMove", "MouseRightButtonDown", "MouseRightButtonUp");
+            Assert.True(menu.IsOpen);
+            Mouse((MenuItem)menu.Items[0], "MouseLeftButtonUp");
+
+            Assert.Empty(model.Dependencies);
+            Assert.False(menu.IsOpen);
+            Assert.NotEqual(0, linesRemoved);
+        }
+
+        [Fact]
+        public void ASpecialLineIsDrawnAtItsDateWithItsBrush()
+        {
+            GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
+            gantt.GanttChart.SetStartTime(Monday.Date);
+
+            gantt.SpecialLineInfos.Add(new SpecialLineInfo { LineDateTime = new DateTime(2024, 1, 12), LineBrush = new SolidColorBrush(Colors.Red) });
+
+            Rectangle line = Find<Rectangle>(gantt.GanttChart.GetChild<SpecialLines>()).Last();
+            Assert.Equal(100, gantt.GanttChart.ConvertTimeToX(new DateTime(2024, 1, 12)));
+            Assert.Equal(100, line.Margin.Left);
+            Assert.Equal(Colors.Red, ((SolidColorBrush)line.Fill).Color);
+        }
+
+        [Fact]
+        public void CustomRangesRejectAnEndBeforeTheStartAndShadeTheirSpans()
+        {
+            GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
+            gantt.GanttChart.SetStartTime(Monday.Date);
+            Assert.Throws<ArgumentException>(() => new CustomRangeInfo(Monday, Monday.AddHours(-1), null));
+            CustomRangesInfos ranges = new CustomRangesInfos();
+            ranges.ProvideRepeatingCustomRanges += (s, e) => e.CustomRanges.Add(new CustomRangeInfo(e.ViewStartTime, e.ViewStartTime.AddDays(1), null));
+
+            gantt.CustomChartBackgroundRanges = ranges;
+            ranges.DiscreetCustomRanges.Add(new CustomRangeInfo(new DateTime(2024, 1, 9), new DateTime(2024, 1, 10, 12, 0, 0), null));
+
+            GanttCustomRangeBackground[] shades = Find<GanttCustomRangeBackground>(gantt.GanttChart).ToArray();
+            Assert.Equal(new[] { 25.0, 0.0 }, shades.Select(Canvas.GetLeft));
+            Assert.Equal(new[] { 37.5, 25.0 }, shades.Select(r => r.Width));
+        }
+
+        [Fact]
+        public void SelectingAnActivitySelectsItsRowAndRaisesSelectionChanged()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            Assert.Null(new GanttControl { ItemsSource = model }.SelectedActivities);
+            GanttControl gantt = Show(model, "A", "B");
+            IActivity b = model.Activities[1];
+            int changes = 0;
+            gantt.SelectionChanged += (s, e) => changes++;
+
+            gantt.SelectedActivity = b;
+
+            Assert.Equal(new[] { b }, gantt.SelectedActivities);
+            Assert.Same(gantt.ActivityViews[b], gantt.GanttTable.SelectedItem);
+            Assert.True(((GanttActivityView)gantt.ActivityViews[b]).IsSelected);
+            Assert.Equal(1, changes);
+        }
+
+        [Fact]
+        public void AClickOnABarSelectsItsTaskAndCtrlClicksToggle()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B", "C");
+            gantt.SelectionMode = DataGridSelectionMode.Extended;
+            List<GanttTaskItemBar> bars = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost);
+
+            Mouse(bars[0], "MouseLeftButtonDown");
+            Keyboard.Modifiers = ModifierKeys.Control;
+            try
+            {
+                Mouse(bars[2], "MouseLeftButtonDown");
+                Assert.Equal(new[] { "A", "C" }, gantt.SelectedActivities.Select(a => a.ActivityName));
+                Mouse(bars[0], "MouseLeftButtonDown");
+            }
+            finally
+            {
+                Keyboard.Modifiers = ModifierKeys.None;
+            }
+
+            Assert.Equal(new[] { "C" }, gantt.SelectedActivities.Select(a => a.ActivityName));
+        }
+
+        // Edits the cell of the given column in the selected row with a new time, then ends the edit.
+        static void EditTime(GanttControl gantt, int column, DateTime time, bool commit)
+        {
+            GanttTable table = gantt.GanttTable;
+            table.CurrentColumn = table.Columns[column];
+            Assert.True(table.BeginEdit());
+            gantt.Dispatcher.RunPending();
+            ((DateTimePicker)table.Columns[column].GetCellContent(table.SelectedItem)).SelectedDateTime = time;
+            Assert.True(commit ? table.CommitEdit() : table.CancelEdit());
+        }
+
+        [Fact]
+        public void CommittingAStartCellSetsThePreferredStartAndRaisesActivityTimeChanged()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A");
+            gantt.SelectedActivity = model.Activities[0];
+            List<ActivityTimeChangedEventArgs> changes = new List<ActivityTimeChangedEventArgs>();
+            gantt.ActivityTimeChanged += (s, e) => changes.Add(e);
+
+            EditTime(gantt, 2, new DateTime(2024, 1, 10, 9, 0, 0), true);
+
+            Assert.Equal(new DateTime(2024, 1, 10, 9, 0, 0), model.Activities[0].PreferredStartTime);
+            ActivityTimeChangedEventArgs change = Assert.Single(changes);
+            Assert.Equal(ActivityTimeChangeType.StartTimeChanged, change.Type);
+            Assert.Equal(new DateTime(2024, 1, 10, 9, 0, 0), change.UserSpecifiedTime);
+        }
+
+        [Fact]
+        public void ACancelledEditChangesNothingAndAnEndEditIsReportedAsAResize()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A");
+            gantt.SelectedActivity = model.Activities[0];
+            List<ActivityTimeChangedEventArgs> changes = new List<ActivityTimeChangedEventArgs>();
+            gantt.ActivityTimeChanged += (s, e) => changes.Add(e);
+
+            EditTime(gantt, 2, new DateTime(2024, 1, 10, 9, 0, 0), false);
+            Assert.Empty(changes);
+            EditTime(gantt, 3, new DateTime(2024, 1, 11, 12, 0, 0), true);
+
+            Assert.Equal(Monday, model.Activities[0].PreferredStartTime);
+            ActivityTimeChangedEventArgs change = Assert.Single(changes);
+            Assert.Equal(ActivityTimeChangeType.DurationResized, change.Type);
+            Assert.Equal(new DateTime(2024, 1, 11, 12, 0, 0), change.UserSpecifiedTime);
+        }
+
+        [Fact]
+        public void BeforeContextMenuAddsToTheBarMenuOrCancelsIt()
+        {
+            GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
+            GanttTaskItemBar bar = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost)[0];
+            MenuItem own = new MenuItem { Header = "Own" };
+            BeforeContextMenuEventArgs shown = null;
+            gantt.BeforeContextMenu += (s, e) =>
+            {
+                shown = e;
+                if (e.ContextMenuType == ContextMenuType.GanttControlTaskBar && !e.ContextMenu.Items.Contains(own))
+                {
+                    e.ContextMenu.Items.Add(own);
+                }
+            };
+
+            Mouse(bar, "MouseMove", "MouseRightButtonDown", "MouseRightButtonUp");
+            Assert.True(shown.ContextMenu.IsOpen);
+            Assert.Same(bar, shown.Context);
+            Assert.Equal(new object[] { "Convert to Milestone", "Own" }, shown.ContextMenu.Items.Cast<MenuItem>().Select(i => i.Header));
+
+            shown.ContextMenu.IsOpen = false;
+            gantt.BeforeContextMenu += (s, e) => e.Cancel = true;
+            Mouse(bar, "MouseMove", "MouseRightButtonDown", "MouseRightButtonUp");
+            Assert.False(shown.ContextMenu.IsOpen);
+        }
+
+        [Fact]
+        public void TheBarMenuNeedsAMoveBeforeThePressAndItsItemMakesAMilestone()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A");
+            GanttTaskItemBar bar = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost)[0];
+            ContextMenu menu = null;
+            gantt.BeforeContextMenu += (s, e) => menu = e.ContextMenu;
+
+            Mouse(bar, "MouseRightButtonDown", "MouseRightButtonUp");
+            Assert.Null(menu);
+            Mouse(bar, "MouseMove", "MouseRightButtonDown", "MouseRightButtonUp");
+            Mouse((MenuItem)menu.Items[0], "MouseLeftButtonUp");
+
+            Assert.True(model.Activities[0].IsMilestone);
+        }
+    }
+}
