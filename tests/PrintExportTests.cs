@@ -60,6 +60,8 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(0.5 * 2000 / 2020, visuals.CalculatedZoomOutLevel, 9);
             Assert.Equal(1, visuals.PageCount);
             Assert.Equal(1, visuals.CurrentPrintedPage);
+            System.Threading.Thread.Sleep(2200);
+            gantt.Dispatcher.RunPending();
             Assert.Equal(1, printed);
         }
 

@@ -780,6 +780,7 @@ namespace MelleRa.Windows.Controls.Gantt
             });
             document.EndPrint += new EventHandler<EndPrintEventArgs>((s, e) =>
             {
+                timer.Dispose();
                 IsPrinting = false;
                 PrintVisuals.Dispose();
                 PrintVisuals = null;
