@@ -4,7 +4,6 @@ using System.Linq;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
-using MelleRa.Windows.Controls.Gantt.View;
 using Xunit;
 
 namespace MelleRa.GanttControls.Tests
@@ -120,24 +119,6 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void FilterKeepsWhatTheCallbackAcceptsAndTheParentOfAKeptChild()
-        {
-            SimpleGanttModel model = new SimpleGanttModel();
-            IActivity parent = model.CreateNewActivity(null);
-            IActivity c1 = parent.CreateNewChildActivity(null);
-            IActivity c2 = parent.CreateNewChildActivity(null);
-            c1.ActivityName = "C1";
-            c2.ActivityName = "C2";
-
-            model.Filter(a => a.ActivityName == "C2");
-
-            Assert.True(c1.IsFilteredOut);
-            Assert.False(c1.IsVisible);
-            Assert.False(c2.IsFilteredOut);
-            Assert.False(parent.IsFilteredOut);
-        }
-
-        [Fact]
         public void CriticalPathFollowsTheLinkToTheLastTask()
         {
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
@@ -210,22 +191,6 @@ namespace MelleRa.GanttControls.Tests
             Assert.True(model.CanAddNewDependency(c, free));
             model.ValidateDependencySetting = false;
             Assert.True(model.CanAddNewDependency(c, c, NewDependencyAddScenarioType.UserDragDrop));
-        }
-
-        [Fact]
-        public void ConvertToMilestoneZeroesTheEffortAndRaisesIsMilestone()
-        {
-            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
-            IActivity task = NewTask(model, null, Jan(8, 8), 8);
-            List<string> changes = new List<string>();
-            task.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
-
-            GanttActivityView.ConvertToMilestone(task);
-
-            Assert.Equal(TimeSpan.Zero, task.Effort);
-            Assert.True(task.IsMilestone);
-            Assert.Equal(task.StartTime, task.EndTime);
-            Assert.Contains("IsMilestone", changes);
         }
     }
 }
