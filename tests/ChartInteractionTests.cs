@@ -298,7 +298,10 @@ namespace MelleRa.GanttControls.Tests
             table.CurrentColumn = table.Columns[column];
             Assert.True(table.BeginEdit());
             gantt.Dispatcher.RunPending();
-            ((DateTimePicker)table.Columns[column].GetCellContent(table.SelectedItem)).SelectedDateTime = time;
+            DateTimePicker picker = (DateTimePicker)table.Columns[column].GetCellContent(table.SelectedItem);
+            IActivity activity = ((IActivityView)table.SelectedItem).Activity;
+            Assert.Equal(column == 2 ? activity.StartTime : activity.EndTime, picker.SelectedDateTime);
+            picker.SelectedDateTime = time;
             Assert.True(commit ? table.CommitEdit() : table.CancelEdit());
         }
 
