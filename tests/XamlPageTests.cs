@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Controls;
 using System.Windows.Media;
 using MelleRa.Windows.Controls.FlexyGantt;
+using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Primitives;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.View;
@@ -30,6 +33,22 @@ namespace MelleRa.GanttControls.Tests
             Assert.Same(dropDown, ((FrameworkElement)dropDown.Content).DataContext);
             Assert.IsType<FilterComboBox>(dropDown.FindName("dropdown"));
             Assert.Equal(new UIElement[] { picker.DatePickerControl, picker.TimePickerControl }, picker.Children);
+        }
+
+        [Fact]
+        public void TheHeaderSettingsViewListsTheHeadersAsCheckBoxesOfTheirSelection()
+        {
+            GanttChartTimeScaleHeaderSettings settings = new GanttChartTimeScaleHeaderSettings(new TimeScaleHeaderDefinitions(
+                new TimeScaleHeaderDefinition { Type = TimeScaleType.Weeks }, new TimeScaleHeaderDefinition { Type = TimeScaleType.Days }));
+            GanttTimeScaleHeaderSettingsUI view = new GanttTimeScaleHeaderSettingsUI { DataContext = settings };
+            Application.Current.RootVisual = view;
+            view.Dispatcher.RunPending();
+
+            List<CheckBox> boxes = new List<CheckBox>();
+            ((ListBox)view.FindName("chkList")).GetChildren<CheckBox>(ref boxes, false, false);
+            Assert.Equal(new object[] { "Weeks", "Days" }, boxes.Select(b => b.Content));
+            ((IToggleProvider)new CheckBoxAutomationPeer(boxes[0])).Toggle();
+            Assert.False(settings.HeadersList[0].IsSelected);
         }
 
         [Fact]
