@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using MelleRa.Windows.Controls.Gantt;
@@ -85,6 +86,23 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new[] { "B", "X" }, a.ChildActivities.Select(t => t.ActivityName));
         }
 
+        // A live bar's template part, by its x:Name.
+        static Thumb BarThumb(GanttControl gantt, string name)
+        {
+            return Find<Thumb>(Find<GanttTaskItemBar>(gantt.TaskItemsControlHost)[0]).Single(t => t.Name == name);
+        }
+
+        // The mouse drags the thumb: a press, six moves on to (x, y) and the release there.
+        static void Drag(Thumb thumb, double x, double y)
+        {
+            thumb.RaiseRouted("MouseLeftButtonDown", new MouseButtonEventArgs(thumb, new Point()));
+            for (int move = 1; move <= 6; move++)
+            {
+                thumb.RaiseRouted("MouseMove", new MouseEventArgs(thumb, new Point(x * move / 6, y * move / 6)));
+            }
+            thumb.RaiseRouted("MouseLeftButtonUp", new MouseButtonEventArgs(thumb, new Point(x, y)));
+        }
+
         [Fact]
         public void DraggingABarFiftyPixelsRightMovesItsTaskTwoDays()
         {
@@ -93,23 +111,55 @@ namespace MelleRa.GanttControls.Tests
             gantt.GanttChart.SetStartTime(Monday.Date);
             List<ActivityTimeChangedEventArgs> changes = new List<ActivityTimeChangedEventArgs>();
             gantt.ActivityTimeChanged += (s, e) => changes.Add(e);
-            ShiftAndConnectionTracker drag = ShiftAndConnectionTracker.Global;
 
-            drag.StartTracking(Find<GanttTaskItemBar>(gantt.TaskItemsControlHost)[0], 0, 5);
-            for (int move = 1; move <= 6; move++)
-            {
-                drag.MouseMovedTo(50 * move / 6.0, 0);
-            }
-            Assert.Equal(new DateTime(2024, 1, 10, 16, 0, 0), drag.ProposedEndTime);
-            drag.EndTracking(false);
+            Drag(BarThumb(gantt, "DepConnectorThumb"), 50, 0);
 
             IActivity task = model.Activities[0];
+            Assert.Equal(new DateTime(2024, 1, 10, 16, 0, 0), ShiftAndConnectionTracker.Global.ProposedEndTime);
             Assert.Equal(new DateTime(2024, 1, 10, 8, 0, 0), task.StartTime);
             Assert.Equal(new DateTime(2024, 1, 10, 8, 0, 0), task.PreferredStartTime);
             Assert.Equal(new DateTime(2024, 1, 10, 16, 0, 0), task.EndTime);
             ActivityTimeChangedEventArgs change = Assert.Single(changes);
             Assert.Equal(ActivityTimeChangeType.StartTimeChanged, change.Type);
             Assert.Equal(new DateTime(2024, 1, 10, 8, 0, 0), change.UserSpecifiedTime);
+        }
+
+        [Fact]
+        public void DraggingTheResizeThumbADayRightStretchesTheTaskUnlessEffortIsReadOnly()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A");
+            List<ActivityTimeChangedEventArgs> changes = new List<ActivityTimeChangedEventArgs>();
+            gantt.ActivityTimeChanged += (s, e) => changes.Add(e);
+            Thumb thumb = BarThumb(gantt, "TaskResizeThumb");
+
+            gantt.IsEffortReadOnly = true;
+            Drag(thumb, 25, 0);
+            Assert.Empty(changes);
+            gantt.IsEffortReadOnly = false;
+            Drag(thumb, 25, 0);
+
+            IActivity task = model.Activities[0];
+            Assert.Equal(new DateTime(2024, 1, 9, 16, 0, 0), task.EndTime);
+            Assert.Equal(TimeSpan.FromHours(16), task.Duration);
+            ActivityTimeChangedEventArgs change = Assert.Single(changes);
+            Assert.Equal(ActivityTimeChangeType.DurationResized, change.Type);
+            Assert.Equal(new DateTime(2024, 1, 9, 16, 0, 0), change.UserSpecifiedTime);
+        }
+
+        [Fact]
+        public void DraggingTheProgressThumbSetsTheRoundedPercentOfTheBarUpToAHundred()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A");
+            gantt.GanttChart.SetStartTime(Monday.Date);
+            Thumb thumb = BarThumb(gantt, "ProgressPercentResizeThumb");
+            double width = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost)[0].OriginalWidth;
+
+            Drag(thumb, width * 1.5, 0);
+            Assert.Equal(100, model.Activities[0].ProgressPercent);
+            Drag(thumb, -width * 0.667, 0);
+            Assert.Equal(33, model.Activities[0].ProgressPercent);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for Silverlight 5: control primitives (Popup, ButtonBase, ToggleButton, RepeatButton,
 // RangeBase, ScrollBar, Thumb, Selector, IScrollInfo), written from this project's callers. Their logic
-// runs (values, selection, clicks raised by code); nothing is drawn or dragged by a device.
+// runs (values, selection, clicks and thumb drags from mouse input that the host raises); nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -405,12 +405,56 @@ namespace System.Windows.Controls.Primitives
 
         public void CancelDrag()
         {
+            this.EndDrag(true);
+        }
+
+        // The press point and the last point a move reported, relative to the thumb (no layout moves it).
+        Point origin, last;
+
+        /// <summary>A left press on an enabled thumb starts a drag at the press point and is handled.</summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            if (this.IsEnabled && !this.IsDragging)
+            {
+                e.Handled = true;
+                this.origin = this.last = e.GetPosition(this);
+                this.SetValue(IsDraggingProperty, true);
+                if (this.DragStarted != null)
+                {
+                    this.DragStarted(this, new DragStartedEventArgs(this.origin.X, this.origin.Y));
+                }
+            }
+        }
+
+        /// <summary>Each move while dragging reports the change since the previous point.</summary>
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            if (this.IsDragging)
+            {
+                Point p = e.GetPosition(this);
+                double dx = p.X - this.last.X, dy = p.Y - this.last.Y;
+                this.last = p;
+                if (this.DragDelta != null)
+                {
+                    this.DragDelta(this, new DragDeltaEventArgs(dx, dy));
+                }
+            }
+        }
+
+        /// <summary>The release ends the drag; it goes on to the thumb's parents.</summary>
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            this.EndDrag(false);
+        }
+
+        void EndDrag(bool canceled)
+        {
             if (this.IsDragging)
             {
                 this.SetValue(IsDraggingProperty, false);
                 if (this.DragCompleted != null)
                 {
-                    this.DragCompleted(this, new DragCompletedEventArgs(0, 0, true));
+                    this.DragCompleted(this, new DragCompletedEventArgs(this.last.X - this.origin.X, this.last.Y - this.origin.Y, canceled));
                 }
             }
         }
