@@ -1,17 +1,13 @@
 using System;
 using MelleRa.Windows.Controls.Gantt;
 using Xunit;
+using static MelleRa.GanttControls.Tests.Tasks;
 
 namespace MelleRa.GanttControls.Tests
 {
     public class CalendarTests
     {
         const string Week = "MON 09:00:00 17:00:00;TUE 09:00:00 17:00:00;WED 09:00:00 17:00:00;THU 09:00:00 17:00:00;FRI 09:00:00 13:00:00;HOL 2024-01-15";
-
-        static DateTime Jan(int day, int hour)
-        {
-            return new DateTime(2024, 1, day, hour, 0, 0);
-        }
 
         [Fact]
         public void CalendarsWithHolidaysAndExceptionsScheduleWork()

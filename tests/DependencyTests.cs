@@ -5,24 +5,12 @@ using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.View;
 using Xunit;
+using static MelleRa.GanttControls.Tests.Tasks;
 
 namespace MelleRa.GanttControls.Tests
 {
     public class DependencyTests
     {
-        static IActivity NewTask(SimpleGanttModel model, IActivity parent, DateTime start, double hours)
-        {
-            IActivity task = parent == null ? model.CreateNewActivity(null) : parent.CreateNewChildActivity(null);
-            task.Effort = TimeSpan.FromHours(hours);
-            task.PreferredStartTime = task.StartTime = start;
-            return task;
-        }
-
-        static DateTime Jan(int day, int hour)
-        {
-            return new DateTime(2024, 1, day, hour, 0, 0);
-        }
-
         [Fact]
         public void SuccessorFollowsItsPredecessorAndReturnsWhenTheLinkGoes()
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Model;
 using Xunit;
+using static MelleRa.GanttControls.Tests.Tasks;
 
 namespace MelleRa.GanttControls.Tests
 {
@@ -16,11 +17,6 @@ namespace MelleRa.GanttControls.Tests
             task.PreferredStartTime = task.StartTime = start;
             task.Assignments.Add(new ResourceAssignment(resource, units));
             return task;
-        }
-
-        static DateTime Jan(int day, int hour)
-        {
-            return new DateTime(2024, 1, day, hour, 0, 0);
         }
 
         static SimpleGanttResource AddResource(SimpleGanttModel model, string name)
