@@ -175,6 +175,36 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
+        public void HeaderCellsStartWithThePartOfAUnitInViewAndCustomCellsSpanTheirIntervals()
+        {
+            GanttControl gantt = new GanttControl { ItemsSource = new SimpleGanttModel() };
+            TimeScaleHeaderDefinition halfDays = new TimeScaleHeaderDefinition
+            {
+                Type = TimeScaleType.Custom,
+                CustomTimeScaleTypeHint = new CustomTimeScaleTypeHint(12, TimeScaleType.Hours)
+            };
+            halfDays.ProvideCustomTimeIntervals += (s, e) =>
+            {
+                for (DateTime noon = e.ViewStartTime.Date.AddHours(12); noon < e.ViewEndTime; noon = noon.AddHours(12))
+                {
+                    e.TimeIntervals.Add(noon);
+                }
+            };
+            gantt.TimeScaleHeaders = new TimeScaleHeaderDefinitions(halfDays, Header(TimeScaleType.Hours));
+            System.Windows.Application.Current.RootVisual = gantt;
+            gantt.Dispatcher.RunPending();
+
+            gantt.GanttChart.SetStartTime(At(8, 10, 45));
+            gantt.Dispatcher.RunPending();
+
+            List<TimeSpanHeader> rows = new List<TimeSpanHeader>();
+            gantt.GanttChart.GetChildren<TimeSpanHeader>(ref rows, false, false);
+            Assert.Equal(new double[] { 31, 300, 300 }, rows[0].TimeUnits.Take(3).Select(u => u.Width));
+            Assert.Equal(new double[] { 6, 25 }, rows[1].TimeUnits.Take(2).Select(u => u.Width));
+            Assert.Equal(new[] { "10", "11" }, rows[1].TimeUnits.Take(2).Select(u => u.Text));
+        }
+
+        [Fact]
         public void InsertInOrderPutsCoarserHeadersFirstAndNeedsAHintOnCustom()
         {
             TimeScaleHeaderDefinition twoDays = new TimeScaleHeaderDefinition
