@@ -187,7 +187,10 @@ namespace MelleRa.GanttControls.Tests
             {
                 for (DateTime noon = e.ViewStartTime.Date.AddHours(12); noon < e.ViewEndTime; noon = noon.AddHours(12))
                 {
-                    e.TimeIntervals.Add(noon);
+                    if (noon > e.ViewStartTime)
+                    {
+                        e.TimeIntervals.Add(noon);
+                    }
                 }
             };
             gantt.TimeScaleHeaders = new TimeScaleHeaderDefinitions(halfDays, Header(TimeScaleType.Hours));
