@@ -269,6 +269,24 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
+        public void HoveringABarHighlightsItsWholeDependencyChain()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B", "C");
+            gantt.HighlightBehavior = GanttHighlightBehavior.HighlightFullDependencyStackOnMouseOver;
+            model.CreateNewDependency(model.Activities[0], model.Activities[1]);
+            model.CreateNewDependency(model.Activities[1], model.Activities[2]);
+            gantt.Dispatcher.RunPending();
+            GanttTaskItemBar b = Find<GanttTaskItemBar>(gantt.TaskItemsControlHost).Single(bar => ((IActivityView)bar.Content).Activity == model.Activities[1]);
+
+            Mouse(b, "MouseEnter");
+            Assert.Equal(new[] { true, false, true }, gantt.ActivityViews.Cast<IActivityView>().Select(v => v.IsRelatedItemHighlighted));
+            Assert.All(gantt.DependencyViews.Cast<IDependencyView>(), d => Assert.True(d.IsRelatedItemHighlighted));
+            Mouse(b, "MouseLeave");
+            Assert.DoesNotContain(true, gantt.ActivityViews.Cast<IActivityView>().Select(v => v.IsRelatedItemHighlighted));
+        }
+
+        [Fact]
         public void ASpecialLineIsDrawnAtItsDateWithItsBrush()
         {
             GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
