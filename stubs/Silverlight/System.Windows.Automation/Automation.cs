@@ -48,18 +48,14 @@ namespace System.Windows.Automation.Provider
     public interface ITableProvider
     {
         int RowCount { get; }
-
-        int ColumnCount { get; }
     }
 
     public interface ISelectionProvider
     {
-        bool CanSelectMultiple { get; }
     }
 
     public interface ISelectionItemProvider
     {
-        bool IsSelected { get; }
     }
 
     public interface IToggleProvider
@@ -253,16 +249,6 @@ namespace System.Windows.Automation.Peers
         public int RowCount
         {
             get { return this.grid.ItemCount; }
-        }
-
-        public int ColumnCount
-        {
-            get { return this.grid.Columns.Count; }
-        }
-
-        public bool CanSelectMultiple
-        {
-            get { return this.grid.SelectionMode == DataGridSelectionMode.Extended; }
         }
 
         static double Percent(System.Windows.Controls.Primitives.ScrollBar bar)

@@ -120,7 +120,6 @@ namespace System.Windows.Controls.Primitives
     public abstract class ButtonBase : ContentControl
     {
         public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register("IsPressed", typeof(bool), typeof(ButtonBase), null);
-        public static readonly DependencyProperty ClickModeProperty = DependencyProperty.Register("ClickMode", typeof(ClickMode), typeof(ButtonBase), null);
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(System.Windows.Input.ICommand), typeof(ButtonBase), null);
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonBase), null);
 
@@ -129,12 +128,6 @@ namespace System.Windows.Controls.Primitives
         public bool IsPressed
         {
             get { return (bool)this.GetValue(IsPressedProperty); }
-        }
-
-        public ClickMode ClickMode
-        {
-            get { return (ClickMode)this.GetValue(ClickModeProperty); }
-            set { this.SetValue(ClickModeProperty, value); }
         }
 
         public System.Windows.Input.ICommand Command
@@ -189,13 +182,6 @@ namespace System.Windows.Controls.Primitives
         }
     }
 
-    public enum ClickMode
-    {
-        Release = 0,
-        Press = 1,
-        Hover = 2
-    }
-
     public class ToggleButton : ButtonBase
     {
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleButton), new PropertyMetadata(false, OnIsCheckedChanged));
@@ -244,20 +230,6 @@ namespace System.Windows.Controls.Primitives
 
     public sealed class RepeatButton : ButtonBase
     {
-        public static readonly DependencyProperty DelayProperty = DependencyProperty.Register("Delay", typeof(int), typeof(RepeatButton), new PropertyMetadata(500));
-        public static readonly DependencyProperty IntervalProperty = DependencyProperty.Register("Interval", typeof(int), typeof(RepeatButton), new PropertyMetadata(33));
-
-        public int Delay
-        {
-            get { return (int)this.GetValue(DelayProperty); }
-            set { this.SetValue(DelayProperty, value); }
-        }
-
-        public int Interval
-        {
-            get { return (int)this.GetValue(IntervalProperty); }
-            set { this.SetValue(IntervalProperty, value); }
-        }
     }
 
     public abstract class RangeBase : Control
@@ -265,8 +237,6 @@ namespace System.Windows.Controls.Primitives
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(RangeBase), new PropertyMetadata(0.0, OnRangeChanged));
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(RangeBase), new PropertyMetadata(1.0, OnRangeChanged));
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double), typeof(RangeBase), new PropertyMetadata(0.0, OnValuePropertyChanged));
-        public static readonly DependencyProperty SmallChangeProperty = DependencyProperty.Register("SmallChange", typeof(double), typeof(RangeBase), new PropertyMetadata(0.1));
-        public static readonly DependencyProperty LargeChangeProperty = DependencyProperty.Register("LargeChange", typeof(double), typeof(RangeBase), new PropertyMetadata(1.0));
 
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
 
@@ -286,18 +256,6 @@ namespace System.Windows.Controls.Primitives
         {
             get { return (double)this.GetValue(ValueProperty); }
             set { this.SetValue(ValueProperty, value); }
-        }
-
-        public double SmallChange
-        {
-            get { return (double)this.GetValue(SmallChangeProperty); }
-            set { this.SetValue(SmallChangeProperty, value); }
-        }
-
-        public double LargeChange
-        {
-            get { return (double)this.GetValue(LargeChangeProperty); }
-            set { this.SetValue(LargeChangeProperty, value); }
         }
 
         /// <summary>Keeps Maximum at or above Minimum and Value between them.</summary>
@@ -342,40 +300,10 @@ namespace System.Windows.Controls.Primitives
         }
     }
 
-    public enum ScrollEventType
-    {
-        SmallDecrement = 0,
-        SmallIncrement = 1,
-        LargeDecrement = 2,
-        LargeIncrement = 3,
-        ThumbPosition = 4,
-        ThumbTrack = 5,
-        First = 6,
-        Last = 7,
-        EndScroll = 8
-    }
-
-    public delegate void ScrollEventHandler(object sender, ScrollEventArgs e);
-
-    public sealed class ScrollEventArgs : RoutedEventArgs
-    {
-        public ScrollEventArgs(ScrollEventType scrollEventType, double newValue)
-        {
-            this.ScrollEventType = scrollEventType;
-            this.NewValue = newValue;
-        }
-
-        public ScrollEventType ScrollEventType { get; private set; }
-
-        public double NewValue { get; private set; }
-    }
-
     public sealed class ScrollBar : RangeBase
     {
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(ScrollBar), null);
         public static readonly DependencyProperty ViewportSizeProperty = DependencyProperty.Register("ViewportSize", typeof(double), typeof(ScrollBar), null);
-
-        public event ScrollEventHandler Scroll;
 
         public Orientation Orientation
         {
@@ -515,8 +443,6 @@ namespace System.Windows.Controls.Primitives
     {
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Selector), new PropertyMetadata(OnSelectedItemChanged));
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1, OnSelectedIndexChanged));
-        public static readonly DependencyProperty SelectedValueProperty = DependencyProperty.Register("SelectedValue", typeof(object), typeof(Selector), null);
-        public static readonly DependencyProperty SelectedValuePathProperty = DependencyProperty.Register("SelectedValuePath", typeof(string), typeof(Selector), null);
 
         bool syncing;
 
@@ -532,18 +458,6 @@ namespace System.Windows.Controls.Primitives
         {
             get { return (int)this.GetValue(SelectedIndexProperty); }
             set { this.SetValue(SelectedIndexProperty, value); }
-        }
-
-        public object SelectedValue
-        {
-            get { return this.GetValue(SelectedValueProperty); }
-            set { this.SetValue(SelectedValueProperty, value); }
-        }
-
-        public string SelectedValuePath
-        {
-            get { return (string)this.GetValue(SelectedValuePathProperty); }
-            set { this.SetValue(SelectedValuePathProperty, value); }
         }
 
         static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -83,19 +83,13 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty TemplateProperty = DependencyProperty.Register("Template", typeof(ControlTemplate), typeof(Control), null);
         public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Control), null);
-        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), null);
         public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Control), null);
         public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Control), null);
-        public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(Control), null);
-        public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(Control), new PropertyMetadata(11.0));
-        public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(Control), null);
         public static readonly DependencyProperty FontWeightProperty = DependencyProperty.Register("FontWeight", typeof(FontWeight), typeof(Control), null);
-        public static readonly DependencyProperty FontStyleProperty = DependencyProperty.Register("FontStyle", typeof(FontStyle), typeof(Control), null);
         public static readonly DependencyProperty HorizontalContentAlignmentProperty = DependencyProperty.Register("HorizontalContentAlignment", typeof(HorizontalAlignment), typeof(Control), new PropertyMetadata(HorizontalAlignment.Center));
         public static readonly DependencyProperty VerticalContentAlignmentProperty = DependencyProperty.Register("VerticalContentAlignment", typeof(VerticalAlignment), typeof(Control), new PropertyMetadata(VerticalAlignment.Center));
         public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
         public static readonly DependencyProperty IsTabStopProperty = DependencyProperty.Register("IsTabStop", typeof(bool), typeof(Control), new PropertyMetadata(true));
-        public static readonly DependencyProperty TabIndexProperty = DependencyProperty.Register("TabIndex", typeof(int), typeof(Control), new PropertyMetadata(int.MaxValue));
         public static readonly DependencyProperty DefaultStyleKeyProperty = DependencyProperty.Register("DefaultStyleKey", typeof(object), typeof(Control), null);
 
         internal FrameworkElement TemplateRoot;
@@ -117,12 +111,6 @@ namespace System.Windows.Controls
             set { this.SetValue(BackgroundProperty, value); }
         }
 
-        public Brush Foreground
-        {
-            get { return (Brush)this.GetValue(ForegroundProperty); }
-            set { this.SetValue(ForegroundProperty, value); }
-        }
-
         public Brush BorderBrush
         {
             get { return (Brush)this.GetValue(BorderBrushProperty); }
@@ -133,36 +121,6 @@ namespace System.Windows.Controls
         {
             get { return (Thickness)this.GetValue(BorderThicknessProperty); }
             set { this.SetValue(BorderThicknessProperty, value); }
-        }
-
-        public Thickness Padding
-        {
-            get { return (Thickness)this.GetValue(PaddingProperty); }
-            set { this.SetValue(PaddingProperty, value); }
-        }
-
-        public double FontSize
-        {
-            get { return (double)this.GetValue(FontSizeProperty); }
-            set { this.SetValue(FontSizeProperty, value); }
-        }
-
-        public FontFamily FontFamily
-        {
-            get { return (FontFamily)this.GetValue(FontFamilyProperty); }
-            set { this.SetValue(FontFamilyProperty, value); }
-        }
-
-        public FontWeight FontWeight
-        {
-            get { return (FontWeight)this.GetValue(FontWeightProperty); }
-            set { this.SetValue(FontWeightProperty, value); }
-        }
-
-        public FontStyle FontStyle
-        {
-            get { return (FontStyle)this.GetValue(FontStyleProperty); }
-            set { this.SetValue(FontStyleProperty, value); }
         }
 
         public HorizontalAlignment HorizontalContentAlignment
@@ -187,12 +145,6 @@ namespace System.Windows.Controls
         {
             get { return (bool)this.GetValue(IsTabStopProperty); }
             set { this.SetValue(IsTabStopProperty, value); }
-        }
-
-        public int TabIndex
-        {
-            get { return (int)this.GetValue(TabIndexProperty); }
-            set { this.SetValue(TabIndexProperty, value); }
         }
 
         protected object DefaultStyleKey

@@ -69,13 +69,6 @@ namespace System.Windows.Controls
         Visible = 3
     }
 
-    public enum SelectionMode
-    {
-        Single = 0,
-        Multiple = 1,
-        Extended = 2
-    }
-
     public class Button : ButtonBase
     {
     }
@@ -87,29 +80,11 @@ namespace System.Windows.Controls
     public class HyperlinkButton : ButtonBase
     {
         public static readonly DependencyProperty NavigateUriProperty = DependencyProperty.Register("NavigateUri", typeof(Uri), typeof(HyperlinkButton), null);
-        public static readonly DependencyProperty TargetNameProperty = DependencyProperty.Register("TargetName", typeof(string), typeof(HyperlinkButton), null);
-
-        public Uri NavigateUri
-        {
-            get { return (Uri)this.GetValue(NavigateUriProperty); }
-            set { this.SetValue(NavigateUriProperty, value); }
-        }
-
-        public string TargetName
-        {
-            get { return (string)this.GetValue(TargetNameProperty); }
-            set { this.SetValue(TargetNameProperty, value); }
-        }
     }
 
     public class TextBox : Control
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBox), new PropertyMetadata("", OnTextChanged));
-        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(TextBox), null);
-        public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(TextBox), new PropertyMetadata(TextWrapping.NoWrap));
-        public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(TextBox), new PropertyMetadata(TextAlignment.Left));
-        public static readonly DependencyProperty AcceptsReturnProperty = DependencyProperty.Register("AcceptsReturn", typeof(bool), typeof(TextBox), null);
-        public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(TextBox), null);
 
         public event TextChangedEventHandler TextChanged;
 
@@ -117,56 +92,6 @@ namespace System.Windows.Controls
         {
             get { return (string)this.GetValue(TextProperty); }
             set { this.SetValue(TextProperty, value); }
-        }
-
-        public bool IsReadOnly
-        {
-            get { return (bool)this.GetValue(IsReadOnlyProperty); }
-            set { this.SetValue(IsReadOnlyProperty, value); }
-        }
-
-        public TextWrapping TextWrapping
-        {
-            get { return (TextWrapping)this.GetValue(TextWrappingProperty); }
-            set { this.SetValue(TextWrappingProperty, value); }
-        }
-
-        public TextAlignment TextAlignment
-        {
-            get { return (TextAlignment)this.GetValue(TextAlignmentProperty); }
-            set { this.SetValue(TextAlignmentProperty, value); }
-        }
-
-        public bool AcceptsReturn
-        {
-            get { return (bool)this.GetValue(AcceptsReturnProperty); }
-            set { this.SetValue(AcceptsReturnProperty, value); }
-        }
-
-        public int MaxLength
-        {
-            get { return (int)this.GetValue(MaxLengthProperty); }
-            set { this.SetValue(MaxLengthProperty, value); }
-        }
-
-        public int SelectionStart { get; set; }
-
-        public int SelectionLength { get; set; }
-
-        public string SelectedText
-        {
-            get { return (this.Text ?? "").Substring(Math.Min(this.SelectionStart, (this.Text ?? "").Length), Math.Min(this.SelectionLength, Math.Max(0, (this.Text ?? "").Length - this.SelectionStart))); }
-        }
-
-        public void Select(int start, int length)
-        {
-            this.SelectionStart = start;
-            this.SelectionLength = length;
-        }
-
-        public void SelectAll()
-        {
-            this.Select(0, (this.Text ?? "").Length);
         }
 
         static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -181,13 +106,6 @@ namespace System.Windows.Controls
 
     public class ListBoxItem : ContentControl
     {
-        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(ListBoxItem), null);
-
-        public bool IsSelected
-        {
-            get { return (bool)this.GetValue(IsSelectedProperty); }
-            set { this.SetValue(IsSelectedProperty, value); }
-        }
     }
 
     public class ComboBoxItem : ListBoxItem
@@ -196,25 +114,6 @@ namespace System.Windows.Controls
 
     public class ListBox : Selector
     {
-        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(SelectionMode), typeof(ListBox), null);
-
-        readonly List<object> selectedItems = new List<object>();
-
-        public SelectionMode SelectionMode
-        {
-            get { return (SelectionMode)this.GetValue(SelectionModeProperty); }
-            set { this.SetValue(SelectionModeProperty, value); }
-        }
-
-        public IList SelectedItems
-        {
-            get { return this.selectedItems; }
-        }
-
-        public void ScrollIntoView(object item)
-        {
-        }
-
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new ListBoxItem();
@@ -282,10 +181,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ViewportHeightProperty = DependencyProperty.Register("ViewportHeight", typeof(double), typeof(ScrollViewer), null);
         public static readonly DependencyProperty ExtentWidthProperty = DependencyProperty.Register("ExtentWidth", typeof(double), typeof(ScrollViewer), null);
         public static readonly DependencyProperty ExtentHeightProperty = DependencyProperty.Register("ExtentHeight", typeof(double), typeof(ScrollViewer), null);
-        public static readonly DependencyProperty ScrollableWidthProperty = DependencyProperty.Register("ScrollableWidth", typeof(double), typeof(ScrollViewer), null);
-        public static readonly DependencyProperty ScrollableHeightProperty = DependencyProperty.Register("ScrollableHeight", typeof(double), typeof(ScrollViewer), null);
-        public static readonly DependencyProperty ComputedHorizontalScrollBarVisibilityProperty = DependencyProperty.Register("ComputedHorizontalScrollBarVisibility", typeof(Visibility), typeof(ScrollViewer), null);
-        public static readonly DependencyProperty ComputedVerticalScrollBarVisibilityProperty = DependencyProperty.Register("ComputedVerticalScrollBarVisibility", typeof(Visibility), typeof(ScrollViewer), null);
 
         public ScrollViewer()
         {
@@ -344,16 +239,6 @@ namespace System.Windows.Controls
             get { return Math.Max(0, this.ExtentHeight - this.ViewportHeight); }
         }
 
-        public Visibility ComputedHorizontalScrollBarVisibility
-        {
-            get { return (Visibility)this.GetValue(ComputedHorizontalScrollBarVisibilityProperty); }
-        }
-
-        public Visibility ComputedVerticalScrollBarVisibility
-        {
-            get { return (Visibility)this.GetValue(ComputedVerticalScrollBarVisibilityProperty); }
-        }
-
         public void ScrollToHorizontalOffset(double offset)
         {
             this.SetValue(HorizontalOffsetProperty, Math.Max(0, Math.Min(offset, this.ScrollableWidth)));
@@ -367,53 +252,18 @@ namespace System.Windows.Controls
         public void InvalidateScrollInfo()
         {
         }
-
-        public static ScrollBarVisibility GetHorizontalScrollBarVisibility(DependencyObject element)
-        {
-            return (ScrollBarVisibility)element.GetValue(HorizontalScrollBarVisibilityProperty);
-        }
-
-        public static void SetHorizontalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value)
-        {
-            element.SetValue(HorizontalScrollBarVisibilityProperty, value);
-        }
-
-        public static ScrollBarVisibility GetVerticalScrollBarVisibility(DependencyObject element)
-        {
-            return (ScrollBarVisibility)element.GetValue(VerticalScrollBarVisibilityProperty);
-        }
-
-        public static void SetVerticalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value)
-        {
-            element.SetValue(VerticalScrollBarVisibilityProperty, value);
-        }
     }
 
     public class Slider : RangeBase
     {
-        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(Slider), new PropertyMetadata(Orientation.Horizontal));
-
         public Slider()
         {
             this.Maximum = 10;
-        }
-
-        public Orientation Orientation
-        {
-            get { return (Orientation)this.GetValue(OrientationProperty); }
-            set { this.SetValue(OrientationProperty, value); }
         }
     }
 
     public class ToolTip : ContentControl
     {
-        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(ToolTip), null);
-
-        public bool IsOpen
-        {
-            get { return (bool)this.GetValue(IsOpenProperty); }
-            set { this.SetValue(IsOpenProperty, value); }
-        }
     }
 
     public static class ToolTipService
@@ -433,13 +283,6 @@ namespace System.Windows.Controls
 
     public class GridSplitter : Control
     {
-        public static readonly DependencyProperty ShowsPreviewProperty = DependencyProperty.Register("ShowsPreview", typeof(bool), typeof(GridSplitter), null);
-
-        public bool ShowsPreview
-        {
-            get { return (bool)this.GetValue(ShowsPreviewProperty); }
-            set { this.SetValue(ShowsPreviewProperty, value); }
-        }
     }
 
     public class DatePicker : Control
@@ -526,15 +369,6 @@ namespace System.Windows.Controls
 
     public class TreeView : ItemsControl
     {
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(TreeView), null);
-
-        public event RoutedPropertyChangedEventHandler<object> SelectedItemChanged;
-
-        public object SelectedItem
-        {
-            get { return this.GetValue(SelectedItemProperty); }
-        }
-
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new TreeViewItem();
@@ -549,16 +383,6 @@ namespace System.Windows.Controls
         {
             TreeViewItem.PrepareItemContainer(this, element, item);
         }
-
-        internal void Select(TreeViewItem item, object data)
-        {
-            object old = this.SelectedItem;
-            this.SetValue(SelectedItemProperty, data);
-            if (this.SelectedItemChanged != null)
-            {
-                this.SelectedItemChanged(this, new RoutedPropertyChangedEventArgs<object>(old, data));
-            }
-        }
     }
 
     public class TreeViewItem : ItemsControl
@@ -566,8 +390,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(TreeViewItem), null);
         public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(TreeViewItem), null);
         public static readonly DependencyProperty IsExpandedProperty = DependencyProperty.Register("IsExpanded", typeof(bool), typeof(TreeViewItem), new PropertyMetadata(OnIsExpandedChanged));
-        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(TreeViewItem), null);
-        public static readonly DependencyProperty HasItemsProperty = DependencyProperty.Register("HasItems", typeof(bool), typeof(TreeViewItem), null);
 
         public event RoutedEventHandler Expanded;
         public event RoutedEventHandler Collapsed;
@@ -588,17 +410,6 @@ namespace System.Windows.Controls
         {
             get { return (bool)this.GetValue(IsExpandedProperty); }
             set { this.SetValue(IsExpandedProperty, value); }
-        }
-
-        public bool IsSelected
-        {
-            get { return (bool)this.GetValue(IsSelectedProperty); }
-            set { this.SetValue(IsSelectedProperty, value); }
-        }
-
-        public bool HasItems
-        {
-            get { return this.Items.Count > 0; }
         }
 
         static void OnIsExpandedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -680,12 +491,5 @@ namespace System.Windows.Controls
 
     public class ChildWindow : ContentControl
     {
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(ChildWindow), null);
-
-        public object Title
-        {
-            get { return this.GetValue(TitleProperty); }
-            set { this.SetValue(TitleProperty, value); }
-        }
     }
 }

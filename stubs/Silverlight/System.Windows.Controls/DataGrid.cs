@@ -26,14 +26,6 @@ namespace System.Windows.Controls
         All = 3
     }
 
-    public enum DataGridGridLinesVisibility
-    {
-        None = 0,
-        Horizontal = 1,
-        Vertical = 2,
-        All = 3
-    }
-
     public enum DataGridEditAction
     {
         Cancel = 0,
@@ -73,16 +65,6 @@ namespace System.Windows.Controls
         public bool IsAbsolute
         {
             get { return this.UnitType == DataGridLengthUnitType.Pixel; }
-        }
-
-        public bool IsAuto
-        {
-            get { return this.UnitType == DataGridLengthUnitType.Auto; }
-        }
-
-        public static implicit operator DataGridLength(double value)
-        {
-            return new DataGridLength(value);
         }
     }
 
@@ -153,11 +135,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(DataGridColumn), null);
         public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(DataGridLength), typeof(DataGridColumn), new PropertyMetadata(DataGridLength.Auto));
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(DataGridColumn), null);
-        public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(DataGridColumn), null);
-        public static readonly DependencyProperty HeaderStyleProperty = DependencyProperty.Register("HeaderStyle", typeof(Style), typeof(DataGridColumn), null);
-        public static readonly DependencyProperty CellStyleProperty = DependencyProperty.Register("CellStyle", typeof(Style), typeof(DataGridColumn), null);
-
-        int displayIndex = -1;
 
         public object Header
         {
@@ -177,58 +154,10 @@ namespace System.Windows.Controls
             set { this.SetValue(IsReadOnlyProperty, value); }
         }
 
-        public Visibility Visibility
-        {
-            get { return (Visibility)this.GetValue(VisibilityProperty); }
-            set { this.SetValue(VisibilityProperty, value); }
-        }
-
-        public Style HeaderStyle
-        {
-            get { return (Style)this.GetValue(HeaderStyleProperty); }
-            set { this.SetValue(HeaderStyleProperty, value); }
-        }
-
-        public Style CellStyle
-        {
-            get { return (Style)this.GetValue(CellStyleProperty); }
-            set { this.SetValue(CellStyleProperty, value); }
-        }
-
-        public bool CanUserResize { get; set; }
-
-        public bool CanUserSort { get; set; }
-
-        public bool CanUserReorder { get; set; }
-
-        public string SortMemberPath { get; set; }
-
-        public double MinWidth { get; set; }
-
-        public double MaxWidth { get; set; }
-
         /// <summary>No layout: an absolute width, else 0.</summary>
         public double ActualWidth
         {
             get { return this.Width.IsAbsolute ? this.Width.Value : 0; }
-        }
-
-        /// <summary>The column's position among the grid's columns.</summary>
-        public int DisplayIndex
-        {
-            get { return this.OwningGrid == null ? this.displayIndex : this.OwningGrid.Columns.IndexOf(this); }
-            set
-            {
-                this.displayIndex = value;
-                if (this.OwningGrid != null)
-                {
-                    int at = this.OwningGrid.Columns.IndexOf(this);
-                    if (at >= 0 && value >= 0 && value < this.OwningGrid.Columns.Count && at != value)
-                    {
-                        this.OwningGrid.Columns.Move(at, value);
-                    }
-                }
-            }
         }
 
         internal DataGrid OwningGrid { get; set; }
@@ -251,10 +180,6 @@ namespace System.Windows.Controls
 
         protected abstract object PrepareCellForEdit(FrameworkElement editingElement, RoutedEventArgs editingEventArgs);
 
-        protected virtual void CancelCellEdit(FrameworkElement editingElement, object uneditedValue)
-        {
-        }
-
         internal FrameworkElement Generate(DataGridCell cell, object dataItem, bool editing)
         {
             return editing ? this.GenerateEditingElement(cell, dataItem) : this.GenerateElement(cell, dataItem);
@@ -269,10 +194,6 @@ namespace System.Windows.Controls
     public abstract class DataGridBoundColumn : DataGridColumn
     {
         public Binding Binding { get; set; }
-
-        public Style ElementStyle { get; set; }
-
-        public Style EditingElementStyle { get; set; }
     }
 
     public class DataGridTextColumn : DataGridBoundColumn
@@ -334,9 +255,6 @@ namespace System.Windows.Controls
     /// <summary>One item's row: its cells, one per column, hold the columns' generated elements.</summary>
     public class DataGridRow : Control
     {
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(DataGridRow), null);
-        public static readonly DependencyProperty DetailsVisibilityProperty = DependencyProperty.Register("DetailsVisibility", typeof(Visibility), typeof(DataGridRow), new PropertyMetadata(Visibility.Collapsed));
-
         internal readonly List<DataGridCell> Cells = new List<DataGridCell>();
         internal int Index = -1;
 
@@ -345,34 +263,9 @@ namespace System.Windows.Controls
             this.DefaultStyleKey = typeof(DataGridRow);
         }
 
-        public object Header
-        {
-            get { return this.GetValue(HeaderProperty); }
-            set { this.SetValue(HeaderProperty, value); }
-        }
-
-        public Visibility DetailsVisibility
-        {
-            get { return (Visibility)this.GetValue(DetailsVisibilityProperty); }
-            set { this.SetValue(DetailsVisibilityProperty, value); }
-        }
-
         public int GetIndex()
         {
             return this.Index;
-        }
-
-        public static DataGridRow GetRowContainingElement(FrameworkElement element)
-        {
-            for (DependencyObject d = element; d != null; d = VisualTreeHelper.GetParent(d))
-            {
-                DataGridRow row = d as DataGridRow;
-                if (row != null)
-                {
-                    return row;
-                }
-            }
-            return null;
         }
 
         internal DataGridCell CellFor(DataGridColumn column)
@@ -410,21 +303,14 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ColumnHeaderHeightProperty = DependencyProperty.Register("ColumnHeaderHeight", typeof(double), typeof(DataGrid), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty RowHeaderWidthProperty = DependencyProperty.Register("RowHeaderWidth", typeof(double), typeof(DataGrid), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeadersVisibilityProperty = DependencyProperty.Register("HeadersVisibility", typeof(DataGridHeadersVisibility), typeof(DataGrid), new PropertyMetadata(DataGridHeadersVisibility.Column));
-        public static readonly DependencyProperty GridLinesVisibilityProperty = DependencyProperty.Register("GridLinesVisibility", typeof(DataGridGridLinesVisibility), typeof(DataGrid), null);
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(DataGrid), null);
         public static readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register("AutoGenerateColumns", typeof(bool), typeof(DataGrid), new PropertyMetadata(true));
         public static readonly DependencyProperty CanUserSortColumnsProperty = DependencyProperty.Register("CanUserSortColumns", typeof(bool), typeof(DataGrid), new PropertyMetadata(true));
-        public static readonly DependencyProperty CanUserReorderColumnsProperty = DependencyProperty.Register("CanUserReorderColumns", typeof(bool), typeof(DataGrid), new PropertyMetadata(true));
-        public static readonly DependencyProperty CanUserResizeColumnsProperty = DependencyProperty.Register("CanUserResizeColumns", typeof(bool), typeof(DataGrid), new PropertyMetadata(true));
         public static readonly DependencyProperty RowBackgroundProperty = DependencyProperty.Register("RowBackground", typeof(Brush), typeof(DataGrid), null);
-        public static readonly DependencyProperty AlternatingRowBackgroundProperty = DependencyProperty.Register("AlternatingRowBackground", typeof(Brush), typeof(DataGrid), null);
         public static readonly DependencyProperty RowStyleProperty = DependencyProperty.Register("RowStyle", typeof(Style), typeof(DataGrid), null);
-        public static readonly DependencyProperty CellStyleProperty = DependencyProperty.Register("CellStyle", typeof(Style), typeof(DataGrid), null);
         public static readonly DependencyProperty ColumnHeaderStyleProperty = DependencyProperty.Register("ColumnHeaderStyle", typeof(Style), typeof(DataGrid), null);
-        public static readonly DependencyProperty RowHeaderStyleProperty = DependencyProperty.Register("RowHeaderStyle", typeof(Style), typeof(DataGrid), null);
         public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty = DependencyProperty.Register("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(DataGrid), new PropertyMetadata(ScrollBarVisibility.Auto));
         public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.Register("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(DataGrid), new PropertyMetadata(ScrollBarVisibility.Auto));
-        public static readonly DependencyProperty FrozenColumnCountProperty = DependencyProperty.Register("FrozenColumnCount", typeof(int), typeof(DataGrid), null);
 
         readonly ObservableCollection<DataGridColumn> columns = new ObservableCollection<DataGridColumn>();
         readonly ObservableCollection<object> selectedItems = new ObservableCollection<object>();
@@ -464,7 +350,6 @@ namespace System.Windows.Controls
         public event EventHandler<DataGridCellEditEndingEventArgs> CellEditEnding;
         public event EventHandler<DataGridCellEditEndedEventArgs> CellEditEnded;
         public event SelectionChangedEventHandler SelectionChanged;
-        public event EventHandler<EventArgs> CurrentCellChanged;
 
         public ObservableCollection<DataGridColumn> Columns
         {
@@ -524,12 +409,6 @@ namespace System.Windows.Controls
             set { this.SetValue(HeadersVisibilityProperty, value); }
         }
 
-        public DataGridGridLinesVisibility GridLinesVisibility
-        {
-            get { return (DataGridGridLinesVisibility)this.GetValue(GridLinesVisibilityProperty); }
-            set { this.SetValue(GridLinesVisibilityProperty, value); }
-        }
-
         public bool IsReadOnly
         {
             get { return (bool)this.GetValue(IsReadOnlyProperty); }
@@ -548,52 +427,16 @@ namespace System.Windows.Controls
             set { this.SetValue(CanUserSortColumnsProperty, value); }
         }
 
-        public bool CanUserReorderColumns
-        {
-            get { return (bool)this.GetValue(CanUserReorderColumnsProperty); }
-            set { this.SetValue(CanUserReorderColumnsProperty, value); }
-        }
-
-        public bool CanUserResizeColumns
-        {
-            get { return (bool)this.GetValue(CanUserResizeColumnsProperty); }
-            set { this.SetValue(CanUserResizeColumnsProperty, value); }
-        }
-
-        public Brush RowBackground
-        {
-            get { return (Brush)this.GetValue(RowBackgroundProperty); }
-            set { this.SetValue(RowBackgroundProperty, value); }
-        }
-
-        public Brush AlternatingRowBackground
-        {
-            get { return (Brush)this.GetValue(AlternatingRowBackgroundProperty); }
-            set { this.SetValue(AlternatingRowBackgroundProperty, value); }
-        }
-
         public Style RowStyle
         {
             get { return (Style)this.GetValue(RowStyleProperty); }
             set { this.SetValue(RowStyleProperty, value); }
         }
 
-        public Style CellStyle
-        {
-            get { return (Style)this.GetValue(CellStyleProperty); }
-            set { this.SetValue(CellStyleProperty, value); }
-        }
-
         public Style ColumnHeaderStyle
         {
             get { return (Style)this.GetValue(ColumnHeaderStyleProperty); }
             set { this.SetValue(ColumnHeaderStyleProperty, value); }
-        }
-
-        public Style RowHeaderStyle
-        {
-            get { return (Style)this.GetValue(RowHeaderStyleProperty); }
-            set { this.SetValue(RowHeaderStyleProperty, value); }
         }
 
         public ScrollBarVisibility HorizontalScrollBarVisibility
@@ -608,18 +451,7 @@ namespace System.Windows.Controls
             set { this.SetValue(VerticalScrollBarVisibilityProperty, value); }
         }
 
-        public int FrozenColumnCount
-        {
-            get { return (int)this.GetValue(FrozenColumnCountProperty); }
-            set { this.SetValue(FrozenColumnCountProperty, value); }
-        }
-
         public DataGridColumn CurrentColumn { get; set; }
-
-        public object CurrentItem
-        {
-            get { return this.SelectedItem; }
-        }
 
         internal int ItemCount
         {
@@ -890,18 +722,9 @@ namespace System.Windows.Controls.Primitives
 
     public sealed class DataGridFrozenGrid : Grid
     {
-        public static readonly DependencyProperty IsFrozenProperty = DependencyProperty.RegisterAttached("IsFrozen", typeof(bool), typeof(DataGridFrozenGrid), null);
     }
 
     public class DataGridRowHeader : ContentControl
-    {
-    }
-
-    public class DataGridColumnHeader : ContentControl
-    {
-    }
-
-    public sealed class DataGridCellsPresenter : Panel
     {
     }
 }

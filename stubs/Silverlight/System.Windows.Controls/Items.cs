@@ -244,19 +244,6 @@ namespace System.Windows.Controls
             return panel == null || !panel.IsItemsHost ? null : panel.ItemsOwner;
         }
 
-        public static ItemsControl ItemsControlFromItemContainer(DependencyObject container)
-        {
-            for (UIElement e = container as UIElement; e != null; e = e.VisualParentElement)
-            {
-                ItemsControl owner = GetItemsOwner(e.VisualParentElement);
-                if (owner != null)
-                {
-                    return owner.generator.ItemFromContainer(e) != DependencyProperty.UnsetValue ? owner : null;
-                }
-            }
-            return null;
-        }
-
         static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ItemsControl ic = (ItemsControl)d;
@@ -433,11 +420,6 @@ namespace System.Windows.Controls
     {
         Panel panel;
 
-        internal Panel Panel
-        {
-            get { return this.panel; }
-        }
-
         /// <summary>Creates the owner's items panel and, unless it virtualizes, fills it with containers.</summary>
         internal void Attach(ItemsControl owner)
         {
@@ -568,14 +550,6 @@ namespace System.Windows.Controls
                 DependencyObject container = this.realized.Values[position.Index];
                 this.realized.RemoveAt(position.Index);
                 this.owner.ClearContainer(container, this.owner.Items[index]);
-            }
-        }
-
-        public void RemoveAll()
-        {
-            while (this.realized.Count > 0)
-            {
-                this.Remove(new GeneratorPosition(0, 0), 1);
             }
         }
 
@@ -737,17 +711,6 @@ namespace System.Windows.Controls
             }
         }
     }
-
-    public class VirtualizingStackPanel : VirtualizingPanel
-    {
-        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(VirtualizingStackPanel), null);
-
-        public Orientation Orientation
-        {
-            get { return (Orientation)this.GetValue(OrientationProperty); }
-            set { this.SetValue(OrientationProperty, value); }
-        }
-    }
 }
 
 namespace System.Windows.Controls.Primitives
@@ -801,8 +764,6 @@ namespace System.Windows.Controls.Primitives
 
         GeneratorPosition GeneratorPositionFromIndex(int itemIndex);
 
-        int IndexFromGeneratorPosition(GeneratorPosition position);
-
         IDisposable StartAt(GeneratorPosition position, GeneratorDirection direction, bool allowStartAtRealizedItem);
 
         DependencyObject GenerateNext(out bool isNewlyRealized);
@@ -810,7 +771,5 @@ namespace System.Windows.Controls.Primitives
         void PrepareItemContainer(DependencyObject container);
 
         void Remove(GeneratorPosition position, int count);
-
-        void RemoveAll();
     }
 }

@@ -117,19 +117,9 @@ namespace System.Windows.Controls
             element.SetValue(LeftProperty, length);
         }
 
-        public static double GetTop(UIElement element)
-        {
-            return (double)element.GetValue(TopProperty);
-        }
-
         public static void SetTop(UIElement element, double length)
         {
             element.SetValue(TopProperty, length);
-        }
-
-        public static int GetZIndex(UIElement element)
-        {
-            return (int)element.GetValue(ZIndexProperty);
         }
 
         public static void SetZIndex(UIElement element, int value)
@@ -145,62 +135,22 @@ namespace System.Windows.Controls
     public sealed class RowDefinition : DefinitionBase
     {
         public static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(GridLength), typeof(RowDefinition), new PropertyMetadata(new GridLength(1, GridUnitType.Star)));
-        public static readonly DependencyProperty MinHeightProperty = DependencyProperty.Register("MinHeight", typeof(double), typeof(RowDefinition), null);
-        public static readonly DependencyProperty MaxHeightProperty = DependencyProperty.Register("MaxHeight", typeof(double), typeof(RowDefinition), new PropertyMetadata(double.PositiveInfinity));
 
         public GridLength Height
         {
             get { return (GridLength)this.GetValue(HeightProperty); }
             set { this.SetValue(HeightProperty, value); }
         }
-
-        public double MinHeight
-        {
-            get { return (double)this.GetValue(MinHeightProperty); }
-            set { this.SetValue(MinHeightProperty, value); }
-        }
-
-        public double MaxHeight
-        {
-            get { return (double)this.GetValue(MaxHeightProperty); }
-            set { this.SetValue(MaxHeightProperty, value); }
-        }
-
-        /// <summary>No layout: an absolute height, else 0.</summary>
-        public double ActualHeight
-        {
-            get { return this.Height.IsAbsolute ? this.Height.Value : 0; }
-        }
     }
 
     public sealed class ColumnDefinition : DefinitionBase
     {
         public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(GridLength), typeof(ColumnDefinition), new PropertyMetadata(new GridLength(1, GridUnitType.Star)));
-        public static readonly DependencyProperty MinWidthProperty = DependencyProperty.Register("MinWidth", typeof(double), typeof(ColumnDefinition), null);
-        public static readonly DependencyProperty MaxWidthProperty = DependencyProperty.Register("MaxWidth", typeof(double), typeof(ColumnDefinition), new PropertyMetadata(double.PositiveInfinity));
 
         public GridLength Width
         {
             get { return (GridLength)this.GetValue(WidthProperty); }
             set { this.SetValue(WidthProperty, value); }
-        }
-
-        public double MinWidth
-        {
-            get { return (double)this.GetValue(MinWidthProperty); }
-            set { this.SetValue(MinWidthProperty, value); }
-        }
-
-        public double MaxWidth
-        {
-            get { return (double)this.GetValue(MaxWidthProperty); }
-            set { this.SetValue(MaxWidthProperty, value); }
-        }
-
-        /// <summary>No layout: an absolute width, else 0.</summary>
-        public double ActualWidth
-        {
-            get { return this.Width.IsAbsolute ? this.Width.Value : 0; }
         }
     }
 
@@ -216,9 +166,7 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
         public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
-        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
         public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-        public static readonly DependencyProperty ShowGridLinesProperty = DependencyProperty.Register("ShowGridLines", typeof(bool), typeof(Grid), null);
 
         readonly RowDefinitionCollection rows = new RowDefinitionCollection();
         readonly ColumnDefinitionCollection columns = new ColumnDefinitionCollection();
@@ -233,40 +181,14 @@ namespace System.Windows.Controls
             get { return this.columns; }
         }
 
-        public bool ShowGridLines
-        {
-            get { return (bool)this.GetValue(ShowGridLinesProperty); }
-            set { this.SetValue(ShowGridLinesProperty, value); }
-        }
-
-        public static int GetRow(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowProperty);
-        }
-
         public static void SetRow(FrameworkElement element, int value)
         {
             element.SetValue(RowProperty, value);
         }
 
-        public static int GetColumn(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnProperty);
-        }
-
         public static void SetColumn(FrameworkElement element, int value)
         {
             element.SetValue(ColumnProperty, value);
-        }
-
-        public static int GetRowSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowSpanProperty);
-        }
-
-        public static void SetRowSpan(FrameworkElement element, int value)
-        {
-            element.SetValue(RowSpanProperty, value);
         }
 
         public static int GetColumnSpan(FrameworkElement element)
@@ -287,7 +209,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Border), null);
         public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Border), null);
         public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Border), null);
-        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(Border), null);
         public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(Border), null);
 
         public UIElement Child
@@ -312,12 +233,6 @@ namespace System.Windows.Controls
         {
             get { return (Thickness)this.GetValue(BorderThicknessProperty); }
             set { this.SetValue(BorderThicknessProperty, value); }
-        }
-
-        public CornerRadius CornerRadius
-        {
-            get { return (CornerRadius)this.GetValue(CornerRadiusProperty); }
-            set { this.SetValue(CornerRadiusProperty, value); }
         }
 
         public Thickness Padding
@@ -371,15 +286,7 @@ namespace System.Windows.Controls
     public sealed class TextBlock : FrameworkElement
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBlock), new PropertyMetadata(""));
-        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(TextBlock), null);
-        public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(TextBlock), new PropertyMetadata(11.0));
-        public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(TextBlock), null);
         public static readonly DependencyProperty FontWeightProperty = DependencyProperty.Register("FontWeight", typeof(FontWeight), typeof(TextBlock), null);
-        public static readonly DependencyProperty FontStyleProperty = DependencyProperty.Register("FontStyle", typeof(FontStyle), typeof(TextBlock), null);
-        public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(TextBlock), new PropertyMetadata(TextWrapping.NoWrap));
-        public static readonly DependencyProperty TextTrimmingProperty = DependencyProperty.Register("TextTrimming", typeof(TextTrimming), typeof(TextBlock), null);
-        public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(TextBlock), new PropertyMetadata(TextAlignment.Left));
-        public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(TextBlock), null);
 
         public string Text
         {
@@ -387,58 +294,10 @@ namespace System.Windows.Controls
             set { this.SetValue(TextProperty, value); }
         }
 
-        public Brush Foreground
-        {
-            get { return (Brush)this.GetValue(ForegroundProperty); }
-            set { this.SetValue(ForegroundProperty, value); }
-        }
-
-        public double FontSize
-        {
-            get { return (double)this.GetValue(FontSizeProperty); }
-            set { this.SetValue(FontSizeProperty, value); }
-        }
-
-        public FontFamily FontFamily
-        {
-            get { return (FontFamily)this.GetValue(FontFamilyProperty); }
-            set { this.SetValue(FontFamilyProperty, value); }
-        }
-
         public FontWeight FontWeight
         {
             get { return (FontWeight)this.GetValue(FontWeightProperty); }
             set { this.SetValue(FontWeightProperty, value); }
-        }
-
-        public FontStyle FontStyle
-        {
-            get { return (FontStyle)this.GetValue(FontStyleProperty); }
-            set { this.SetValue(FontStyleProperty, value); }
-        }
-
-        public TextWrapping TextWrapping
-        {
-            get { return (TextWrapping)this.GetValue(TextWrappingProperty); }
-            set { this.SetValue(TextWrappingProperty, value); }
-        }
-
-        public TextTrimming TextTrimming
-        {
-            get { return (TextTrimming)this.GetValue(TextTrimmingProperty); }
-            set { this.SetValue(TextTrimmingProperty, value); }
-        }
-
-        public TextAlignment TextAlignment
-        {
-            get { return (TextAlignment)this.GetValue(TextAlignmentProperty); }
-            set { this.SetValue(TextAlignmentProperty, value); }
-        }
-
-        public Thickness Padding
-        {
-            get { return (Thickness)this.GetValue(PaddingProperty); }
-            set { this.SetValue(PaddingProperty, value); }
         }
     }
 

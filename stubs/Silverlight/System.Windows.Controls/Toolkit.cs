@@ -2,7 +2,6 @@
 // Separator, AutoCompleteBox, ObjectCollection) and its ScrollViewer/visual tree extensions, written
 // from this project's callers.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
@@ -32,8 +31,6 @@ namespace System.Windows.Controls
         public bool IsCancelable { get; private set; }
 
         public bool Cancel { get; set; }
-
-        public bool InCoercion { get; set; }
     }
 
     public enum SpinDirection
@@ -113,7 +110,6 @@ namespace System.Windows.Controls
     public abstract class UpDownBase<T> : Control
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(T), typeof(UpDownBase<T>), new PropertyMetadata(OnValuePropertyChanged));
-        public static readonly DependencyProperty IsEditableProperty = DependencyProperty.Register("IsEditable", typeof(bool), typeof(UpDownBase<T>), new PropertyMetadata(true));
         public static readonly DependencyProperty SpinnerStyleProperty = DependencyProperty.Register("SpinnerStyle", typeof(Style), typeof(UpDownBase<T>), null);
 
         TextBox text;
@@ -127,12 +123,6 @@ namespace System.Windows.Controls
         {
             get { return (T)this.GetValue(ValueProperty); }
             set { this.SetValue(ValueProperty, value); }
-        }
-
-        public bool IsEditable
-        {
-            get { return (bool)this.GetValue(IsEditableProperty); }
-            set { this.SetValue(IsEditableProperty, value); }
         }
 
         public Style SpinnerStyle
@@ -333,15 +323,7 @@ namespace System.Windows.Controls
 
     public class MenuItem : HeaderedItemsControl
     {
-        public static readonly DependencyProperty IconProperty = DependencyProperty.Register("Icon", typeof(object), typeof(MenuItem), null);
-
         public event RoutedEventHandler Click;
-
-        public object Icon
-        {
-            get { return this.GetValue(IconProperty); }
-            set { this.SetValue(IconProperty, value); }
-        }
 
         /// <summary>Raises Click and closes the menu that holds the item.</summary>
         protected virtual void OnClick()
@@ -371,18 +353,11 @@ namespace System.Windows.Controls
     public class HeaderedItemsControl : ItemsControl
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(HeaderedItemsControl), null);
-        public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(HeaderedItemsControl), null);
 
         public object Header
         {
             get { return this.GetValue(HeaderProperty); }
             set { this.SetValue(HeaderProperty, value); }
-        }
-
-        public DataTemplate HeaderTemplate
-        {
-            get { return (DataTemplate)this.GetValue(HeaderTemplateProperty); }
-            set { this.SetValue(HeaderTemplateProperty, value); }
         }
     }
 
@@ -465,44 +440,8 @@ namespace System.Windows.Controls
         }
     }
 
-    public static class ContextMenuService
-    {
-        public static readonly DependencyProperty ContextMenuProperty = DependencyProperty.RegisterAttached("ContextMenu", typeof(ContextMenu), typeof(ContextMenuService), null);
-
-        public static ContextMenu GetContextMenu(DependencyObject element)
-        {
-            return (ContextMenu)element.GetValue(ContextMenuProperty);
-        }
-
-        public static void SetContextMenu(DependencyObject element, ContextMenu value)
-        {
-            element.SetValue(ContextMenuProperty, value);
-        }
-    }
-
     public class AutoCompleteBox : Control
     {
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(AutoCompleteBox), new PropertyMetadata(""));
-        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(AutoCompleteBox), null);
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(AutoCompleteBox), null);
-
-        public string Text
-        {
-            get { return (string)this.GetValue(TextProperty); }
-            set { this.SetValue(TextProperty, value); }
-        }
-
-        public IEnumerable ItemsSource
-        {
-            get { return (IEnumerable)this.GetValue(ItemsSourceProperty); }
-            set { this.SetValue(ItemsSourceProperty, value); }
-        }
-
-        public object SelectedItem
-        {
-            get { return this.GetValue(SelectedItemProperty); }
-            set { this.SetValue(SelectedItemProperty, value); }
-        }
     }
 
     /// <summary>A plain list of objects for XAML.</summary>
@@ -513,11 +452,6 @@ namespace System.Windows.Controls
     public static class ScrollViewerExtensions
     {
         public static readonly DependencyProperty IsMouseWheelScrollingEnabledProperty = DependencyProperty.RegisterAttached("IsMouseWheelScrollingEnabled", typeof(bool), typeof(ScrollViewerExtensions), null);
-
-        public static bool GetIsMouseWheelScrollingEnabled(this ScrollViewer viewer)
-        {
-            return (bool)viewer.GetValue(IsMouseWheelScrollingEnabledProperty);
-        }
 
         public static void SetIsMouseWheelScrollingEnabled(this ScrollViewer viewer, bool value)
         {

@@ -91,14 +91,6 @@ namespace System.Windows.Data
         }
     }
 
-    public static class BindingOperations
-    {
-        public static BindingExpressionBase SetBinding(DependencyObject target, DependencyProperty dp, BindingBase binding)
-        {
-            return target.AttachBinding(dp, binding);
-        }
-    }
-
     public abstract class BindingExpressionBase
     {
     }
@@ -128,11 +120,6 @@ namespace System.Windows.Data
         public Binding ParentBinding { get; private set; }
 
         public object DataItem { get; private set; }
-
-        internal DependencyObject Target
-        {
-            get { return this.target; }
-        }
 
         internal void Detach()
         {
@@ -403,12 +390,6 @@ namespace System.Windows
         public PropertyPath(string path)
         {
             this.Path = path;
-        }
-
-        public PropertyPath(object parameter)
-        {
-            DependencyProperty dp = parameter as DependencyProperty;
-            this.Path = dp != null ? dp.Name : System.Convert.ToString(parameter, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public string Path { get; private set; }

@@ -106,8 +106,6 @@ namespace System.Windows.Input
 
         public Key Key { get; private set; }
 
-        public int PlatformKeyCode { get; internal set; }
-
         public bool Handled { get; set; }
     }
 
@@ -123,12 +121,7 @@ namespace System.Windows.Input
 
     public static class Cursors
     {
-        public static Cursor Arrow { get { return new Cursor("Arrow"); } }
         public static Cursor Hand { get { return new Cursor("Hand"); } }
-        public static Cursor SizeWE { get { return new Cursor("SizeWE"); } }
-        public static Cursor SizeNS { get { return new Cursor("SizeNS"); } }
-        public static Cursor Wait { get { return new Cursor("Wait"); } }
-        public static Cursor IBeam { get { return new Cursor("IBeam"); } }
     }
 
     public static class FocusManager

@@ -14,21 +14,6 @@ namespace System.Windows.Markup
         public string Name { get; private set; }
     }
 
-    public sealed class XmlLanguage
-    {
-        XmlLanguage(string tag)
-        {
-            this.IetfLanguageTag = tag;
-        }
-
-        public string IetfLanguageTag { get; private set; }
-
-        public static XmlLanguage GetLanguage(string ietfLanguageTag)
-        {
-            return new XmlLanguage(ietfLanguageTag);
-        }
-    }
-
     public static class XamlReader
     {
         public static object Load(string xaml)

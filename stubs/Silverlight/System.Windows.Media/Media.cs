@@ -14,21 +14,6 @@ namespace System.Windows.Media
         UniformToFill = 3
     }
 
-    public enum PenLineCap
-    {
-        Flat = 0,
-        Square = 1,
-        Round = 2,
-        Triangle = 3
-    }
-
-    public enum PenLineJoin
-    {
-        Miter = 0,
-        Bevel = 1,
-        Round = 2
-    }
-
     public struct Color
     {
         public byte A { get; set; }
@@ -76,33 +61,15 @@ namespace System.Windows.Media
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
         public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
-        public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
-        public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color LightGray { get { return Color.FromArgb(255, 211, 211, 211); } }
-        public static Color DarkGray { get { return Color.FromArgb(255, 169, 169, 169); } }
-        public static Color Orange { get { return Color.FromArgb(255, 255, 165, 0); } }
-        public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
     }
 
     public abstract class Brush : DependencyObject
     {
-        public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(Brush), new PropertyMetadata(1.0));
-
-        public double Opacity
-        {
-            get { return (double)this.GetValue(OpacityProperty); }
-            set { this.SetValue(OpacityProperty, value); }
-        }
     }
 
     public sealed class SolidColorBrush : Brush
     {
         public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(SolidColorBrush), null);
-
-        public SolidColorBrush()
-        {
-        }
 
         public SolidColorBrush(Color color)
         {
@@ -314,35 +281,6 @@ namespace System.Windows.Media
         }
     }
 
-    public sealed class TransformCollection : PresentationFrameworkCollection<Transform>
-    {
-    }
-
-    [ContentProperty("Children")]
-    public sealed class TransformGroup : Transform
-    {
-        readonly TransformCollection children = new TransformCollection();
-
-        public TransformCollection Children
-        {
-            get { return this.children; }
-        }
-
-        internal override Matrix Value
-        {
-            get
-            {
-                Matrix m = Matrix.Identity;
-                foreach (Transform t in this.children)
-                {
-                    Matrix n = t.Value;
-                    m = new Matrix(m.M11 * n.M11 + m.M12 * n.M21, m.M11 * n.M12 + m.M12 * n.M22, m.M21 * n.M11 + m.M22 * n.M21, m.M21 * n.M12 + m.M22 * n.M22, m.OffsetX * n.M11 + m.OffsetY * n.M21 + n.OffsetX, m.OffsetX * n.M12 + m.OffsetY * n.M22 + n.OffsetY);
-                }
-                return m;
-            }
-        }
-    }
-
     public abstract class Geometry : DependencyObject
     {
         /// <summary>A geometry with no figures.</summary>
@@ -366,20 +304,6 @@ namespace System.Windows.Media
         }
 
         internal abstract IEnumerable<Point> Points();
-    }
-
-    public sealed class RectangleGeometry : Geometry
-    {
-        public Rect Rect { get; set; }
-
-        internal override IEnumerable<Point> Points()
-        {
-            if (!this.Rect.IsEmpty)
-            {
-                yield return new Point(this.Rect.Left, this.Rect.Top);
-                yield return new Point(this.Rect.Right, this.Rect.Bottom);
-            }
-        }
     }
 
     public abstract class PathSegment : DependencyObject
@@ -459,14 +383,6 @@ namespace System.Windows.Media
                 }
             }
         }
-    }
-
-    public abstract class CacheMode : DependencyObject
-    {
-    }
-
-    public sealed class BitmapCache : CacheMode
-    {
     }
 }
 

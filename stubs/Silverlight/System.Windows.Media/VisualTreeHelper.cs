@@ -38,10 +38,5 @@ namespace System.Windows.Media
         {
             return new List<UIElement>();
         }
-
-        public static IEnumerable<UIElement> FindElementsInHostCoordinates(Rect intersectingRect, UIElement subtree)
-        {
-            return new List<UIElement>();
-        }
     }
 }

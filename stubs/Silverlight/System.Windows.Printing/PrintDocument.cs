@@ -11,7 +11,6 @@ namespace System.Windows.Printing
 
     public sealed class EndPrintEventArgs : EventArgs
     {
-        public Exception Error { get; internal set; }
     }
 
     public sealed class PrintPageEventArgs : EventArgs
@@ -22,8 +21,6 @@ namespace System.Windows.Printing
         }
 
         public Size PrintableArea { get; private set; }
-
-        public Thickness PageMargins { get; internal set; }
 
         public UIElement PageVisual { get; set; }
 
@@ -40,11 +37,6 @@ namespace System.Windows.Printing
         public event EventHandler<EndPrintEventArgs> EndPrint;
 
         public int PrintedPageCount { get; private set; }
-
-        public void Print(string documentName)
-        {
-            this.PrintBitmap(documentName);
-        }
 
         public void PrintBitmap(string documentName)
         {

@@ -10,11 +10,7 @@ namespace System.Windows.Shapes
         public static readonly DependencyProperty FillProperty = DependencyProperty.Register("Fill", typeof(Brush), typeof(Shape), null);
         public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register("Stroke", typeof(Brush), typeof(Shape), null);
         public static readonly DependencyProperty StrokeThicknessProperty = DependencyProperty.Register("StrokeThickness", typeof(double), typeof(Shape), new PropertyMetadata(1.0));
-        public static readonly DependencyProperty StrokeDashArrayProperty = DependencyProperty.Register("StrokeDashArray", typeof(DoubleCollection), typeof(Shape), null);
         public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(Shape), null);
-        public static readonly DependencyProperty StrokeStartLineCapProperty = DependencyProperty.Register("StrokeStartLineCap", typeof(PenLineCap), typeof(Shape), null);
-        public static readonly DependencyProperty StrokeEndLineCapProperty = DependencyProperty.Register("StrokeEndLineCap", typeof(PenLineCap), typeof(Shape), null);
-        public static readonly DependencyProperty StrokeLineJoinProperty = DependencyProperty.Register("StrokeLineJoin", typeof(PenLineJoin), typeof(Shape), null);
 
         public Brush Fill
         {
@@ -34,34 +30,10 @@ namespace System.Windows.Shapes
             set { this.SetValue(StrokeThicknessProperty, value); }
         }
 
-        public DoubleCollection StrokeDashArray
-        {
-            get { return (DoubleCollection)this.GetValue(StrokeDashArrayProperty); }
-            set { this.SetValue(StrokeDashArrayProperty, value); }
-        }
-
         public Stretch Stretch
         {
             get { return (Stretch)this.GetValue(StretchProperty); }
             set { this.SetValue(StretchProperty, value); }
-        }
-
-        public PenLineCap StrokeStartLineCap
-        {
-            get { return (PenLineCap)this.GetValue(StrokeStartLineCapProperty); }
-            set { this.SetValue(StrokeStartLineCapProperty, value); }
-        }
-
-        public PenLineCap StrokeEndLineCap
-        {
-            get { return (PenLineCap)this.GetValue(StrokeEndLineCapProperty); }
-            set { this.SetValue(StrokeEndLineCapProperty, value); }
-        }
-
-        public PenLineJoin StrokeLineJoin
-        {
-            get { return (PenLineJoin)this.GetValue(StrokeLineJoinProperty); }
-            set { this.SetValue(StrokeLineJoinProperty, value); }
         }
     }
 
@@ -81,10 +53,6 @@ namespace System.Windows.Shapes
             get { return (double)this.GetValue(RadiusYProperty); }
             set { this.SetValue(RadiusYProperty, value); }
         }
-    }
-
-    public sealed class Ellipse : Shape
-    {
     }
 
     public sealed class Line : Shape
@@ -122,17 +90,6 @@ namespace System.Windows.Shapes
     public sealed class Polygon : Shape
     {
         public static readonly DependencyProperty PointsProperty = DependencyProperty.Register("Points", typeof(PointCollection), typeof(Polygon), null);
-
-        public PointCollection Points
-        {
-            get { return (PointCollection)this.GetValue(PointsProperty); }
-            set { this.SetValue(PointsProperty, value); }
-        }
-    }
-
-    public sealed class Polyline : Shape
-    {
-        public static readonly DependencyProperty PointsProperty = DependencyProperty.Register("Points", typeof(PointCollection), typeof(Polyline), null);
 
         public PointCollection Points
         {

@@ -28,11 +28,6 @@ namespace System.Windows.Threading
         {
         }
 
-        public bool CheckAccess()
-        {
-            return true;
-        }
-
         public DispatcherOperation BeginInvoke(Action a)
         {
             return this.BeginInvoke(a, new object[0]);

@@ -66,11 +66,6 @@ namespace System.Windows
         {
             return MessageBoxResult.OK;
         }
-
-        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
-        {
-            return MessageBoxResult.OK;
-        }
     }
 }
 

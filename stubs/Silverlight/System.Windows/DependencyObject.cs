@@ -150,11 +150,6 @@ namespace System.Windows
             get { return Dispatcher.Main; }
         }
 
-        public bool CheckAccess()
-        {
-            return true;
-        }
-
         public object GetValue(DependencyProperty dp)
         {
             object value;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using System.Windows.Markup;
 
 namespace System.Windows
 {
@@ -16,8 +15,6 @@ namespace System.Windows
         public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), null);
         public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
-        public static readonly DependencyProperty MinWidthProperty = DependencyProperty.Register("MinWidth", typeof(double), typeof(FrameworkElement), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty MinHeightProperty = DependencyProperty.Register("MinHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(0.0));
         public static readonly DependencyProperty MaxWidthProperty = DependencyProperty.Register("MaxWidth", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
         public static readonly DependencyProperty MaxHeightProperty = DependencyProperty.Register("MaxHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
         public static readonly DependencyProperty ActualWidthProperty = DependencyProperty.Register("ActualWidth", typeof(double), typeof(FrameworkElement), null);
@@ -26,9 +23,7 @@ namespace System.Windows
         public static readonly DependencyProperty HorizontalAlignmentProperty = DependencyProperty.Register("HorizontalAlignment", typeof(HorizontalAlignment), typeof(FrameworkElement), new PropertyMetadata(HorizontalAlignment.Stretch));
         public static readonly DependencyProperty VerticalAlignmentProperty = DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
         public static readonly DependencyProperty NameProperty = DependencyProperty.Register("Name", typeof(string), typeof(FrameworkElement), new PropertyMetadata(""));
-        public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty CursorProperty = DependencyProperty.Register("Cursor", typeof(Cursor), typeof(FrameworkElement), null);
-        public static readonly DependencyProperty FlowDirectionProperty = DependencyProperty.Register("FlowDirection", typeof(FlowDirection), typeof(FrameworkElement), null);
 
         readonly List<FrameworkElement> inheritors = new List<FrameworkElement>();
         ResourceDictionary resources;
@@ -40,7 +35,6 @@ namespace System.Windows
         public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
         public event EventHandler LayoutUpdated;
-        public event EventHandler<ValidationErrorEventArgs> BindingValidationError;
 
         public object DataContext
         {
@@ -64,18 +58,6 @@ namespace System.Windows
         {
             get { return (double)this.GetValue(HeightProperty); }
             set { this.SetValue(HeightProperty, value); }
-        }
-
-        public double MinWidth
-        {
-            get { return (double)this.GetValue(MinWidthProperty); }
-            set { this.SetValue(MinWidthProperty, value); }
-        }
-
-        public double MinHeight
-        {
-            get { return (double)this.GetValue(MinHeightProperty); }
-            set { this.SetValue(MinHeightProperty, value); }
         }
 
         public double MaxWidth
@@ -124,35 +106,16 @@ namespace System.Windows
             set { this.SetValue(NameProperty, value); }
         }
 
-        public object Tag
-        {
-            get { return this.GetValue(TagProperty); }
-            set { this.SetValue(TagProperty, value); }
-        }
-
         public Cursor Cursor
         {
             get { return (Cursor)this.GetValue(CursorProperty); }
             set { this.SetValue(CursorProperty, value); }
         }
 
-        public FlowDirection FlowDirection
-        {
-            get { return (FlowDirection)this.GetValue(FlowDirectionProperty); }
-            set { this.SetValue(FlowDirectionProperty, value); }
-        }
-
-        public XmlLanguage Language { get; set; }
-
         public ResourceDictionary Resources
         {
             get { return this.resources ?? (this.resources = new ResourceDictionary()); }
             set { this.resources = value; }
-        }
-
-        internal bool HasResources
-        {
-            get { return this.resources != null; }
         }
 
         /// <summary>The logical parent: the panel, border, content control or popup that holds the element.</summary>
@@ -388,11 +351,6 @@ namespace System.Windows
             }
         }
 
-        internal IList<FrameworkElement> Inheritors
-        {
-            get { return this.inheritors; }
-        }
-
         internal bool IsLive
         {
             get
@@ -450,15 +408,6 @@ namespace System.Windows
             if (handler != null)
             {
                 handler(this, new RoutedEventArgs { OriginalSource = this });
-            }
-        }
-
-        internal void RaiseBindingValidationError(ValidationErrorEventArgs e)
-        {
-            EventHandler<ValidationErrorEventArgs> handler = this.BindingValidationError;
-            if (handler != null)
-            {
-                handler(this, e);
             }
         }
     }

@@ -27,43 +27,11 @@ namespace System.Windows
         Stretch = 3
     }
 
-    public enum TextAlignment
-    {
-        Center = 0,
-        Left = 1,
-        Right = 2,
-        Justify = 3
-    }
-
-    public enum TextWrapping
-    {
-        Wrap = 1,
-        NoWrap = 2
-    }
-
-    public enum TextTrimming
-    {
-        None = 0,
-        WordEllipsis = 1
-    }
-
-    public enum FlowDirection
-    {
-        LeftToRight = 0,
-        RightToLeft = 1
-    }
-
     public enum GridUnitType
     {
         Auto = 0,
         Pixel = 1,
         Star = 2
-    }
-
-    public enum MessageBoxButton
-    {
-        OK = 0,
-        OKCancel = 1
     }
 
     public enum MessageBoxResult
@@ -126,11 +94,6 @@ namespace System.Windows
             get { return new Size(double.NegativeInfinity, double.NegativeInfinity); }
         }
 
-        public bool IsEmpty
-        {
-            get { return this.Width < 0; }
-        }
-
         public double Width { get; set; }
 
         public double Height { get; set; }
@@ -164,10 +127,6 @@ namespace System.Windows
             this.Y = y;
             this.Width = width;
             this.Height = height;
-        }
-
-        public Rect(Point point, Size size) : this(point.X, point.Y, size.Width, size.Height)
-        {
         }
 
         public Rect(Point point1, Point point2) : this(Math.Min(point1.X, point2.X), Math.Min(point1.Y, point2.Y), Math.Abs(point2.X - point1.X), Math.Abs(point2.Y - point1.Y))
@@ -230,11 +189,6 @@ namespace System.Windows
         public override int GetHashCode()
         {
             return this.X.GetHashCode() ^ this.Y.GetHashCode() ^ this.Width.GetHashCode() ^ this.Height.GetHashCode();
-        }
-
-        public bool Contains(Point point)
-        {
-            return point.X >= this.X && point.X <= this.Right && point.Y >= this.Y && point.Y <= this.Bottom;
         }
 
         public void Intersect(Rect rect)
@@ -333,21 +287,6 @@ namespace System.Windows
         public double Value { get; private set; }
 
         public GridUnitType GridUnitType { get; private set; }
-
-        public bool IsAuto
-        {
-            get { return this.GridUnitType == GridUnitType.Auto; }
-        }
-
-        public bool IsStar
-        {
-            get { return this.GridUnitType == GridUnitType.Star; }
-        }
-
-        public bool IsAbsolute
-        {
-            get { return this.GridUnitType == GridUnitType.Pixel; }
-        }
     }
 
     public struct Duration
@@ -375,24 +314,6 @@ namespace System.Windows
         public static FontWeight Bold
         {
             get { return new FontWeight { Weight = 700 }; }
-        }
-    }
-
-    public struct FontStyle
-    {
-        internal int Style;
-    }
-
-    public static class FontStyles
-    {
-        public static FontStyle Normal
-        {
-            get { return new FontStyle(); }
-        }
-
-        public static FontStyle Italic
-        {
-            get { return new FontStyle { Style = 2 }; }
         }
     }
 }

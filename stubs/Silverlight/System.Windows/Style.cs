@@ -16,12 +16,6 @@ namespace System.Windows
         {
         }
 
-        public Setter(DependencyProperty property, object value)
-        {
-            this.Property = property;
-            this.Value = value;
-        }
-
         public DependencyProperty Property { get; set; }
 
         public object Value { get; set; }
@@ -52,13 +46,6 @@ namespace System.Windows
         public SetterBaseCollection Setters
         {
             get { return this.setters; }
-        }
-
-        public bool IsSealed { get; private set; }
-
-        public void Seal()
-        {
-            this.IsSealed = true;
         }
 
         internal static bool TryGetValue(Style style, DependencyProperty dp, out object value)
@@ -100,21 +87,9 @@ namespace System.Windows
         readonly Dictionary<object, object> items = new Dictionary<object, object>();
         readonly List<ResourceDictionary> merged = new List<ResourceDictionary>();
 
-        public Uri Source { get; set; }
-
         public IList<ResourceDictionary> MergedDictionaries
         {
             get { return this.merged; }
-        }
-
-        public int Count
-        {
-            get { return this.items.Count; }
-        }
-
-        public ICollection Keys
-        {
-            get { return this.items.Keys; }
         }
 
         public object this[object key]
@@ -125,27 +100,6 @@ namespace System.Windows
                 return this.TryGet(key, out value) ? value : null;
             }
             set { this.items[key] = value; }
-        }
-
-        public void Add(object key, object value)
-        {
-            this.items.Add(key, value);
-        }
-
-        public bool Contains(object key)
-        {
-            object value;
-            return this.TryGet(key, out value);
-        }
-
-        public void Remove(object key)
-        {
-            this.items.Remove(key);
-        }
-
-        public void Clear()
-        {
-            this.items.Clear();
         }
 
         internal bool TryGet(object key, out object value)
@@ -168,10 +122,5 @@ namespace System.Windows
         {
             return this.items.GetEnumerator();
         }
-    }
-
-    public class ValidationErrorEventArgs : RoutedEventArgs
-    {
-        public bool Handled { get; set; }
     }
 }

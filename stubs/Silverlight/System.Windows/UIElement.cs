@@ -43,10 +43,7 @@ namespace System.Windows
         public static readonly DependencyProperty RenderTransformProperty = DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), null);
         public static readonly DependencyProperty RenderTransformOriginProperty = DependencyProperty.Register("RenderTransformOrigin", typeof(Point), typeof(UIElement), null);
         public static readonly DependencyProperty IsHitTestVisibleProperty = DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
-        public static readonly DependencyProperty ClipProperty = DependencyProperty.Register("Clip", typeof(Geometry), typeof(UIElement), null);
         public static readonly DependencyProperty EffectProperty = DependencyProperty.Register("Effect", typeof(Effect), typeof(UIElement), null);
-        public static readonly DependencyProperty OpacityMaskProperty = DependencyProperty.Register("OpacityMask", typeof(Brush), typeof(UIElement), null);
-        public static readonly DependencyProperty UseLayoutRoundingProperty = DependencyProperty.Register("UseLayoutRounding", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
 
         internal UIElement VisualParentElement;
 
@@ -80,33 +77,11 @@ namespace System.Windows
             set { this.SetValue(IsHitTestVisibleProperty, value); }
         }
 
-        public Geometry Clip
-        {
-            get { return (Geometry)this.GetValue(ClipProperty); }
-            set { this.SetValue(ClipProperty, value); }
-        }
-
         public Effect Effect
         {
             get { return (Effect)this.GetValue(EffectProperty); }
             set { this.SetValue(EffectProperty, value); }
         }
-
-        public Brush OpacityMask
-        {
-            get { return (Brush)this.GetValue(OpacityMaskProperty); }
-            set { this.SetValue(OpacityMaskProperty, value); }
-        }
-
-        public bool UseLayoutRounding
-        {
-            get { return (bool)this.GetValue(UseLayoutRoundingProperty); }
-            set { this.SetValue(UseLayoutRoundingProperty, value); }
-        }
-
-        public CacheMode CacheMode { get; set; }
-
-        public bool AllowDrop { get; set; }
 
         /// <summary>No layout runs here: the desired size is the size last set on the element.</summary>
         public Size DesiredSize
@@ -116,11 +91,6 @@ namespace System.Windows
                 FrameworkElement fe = this as FrameworkElement;
                 return fe == null ? new Size() : new Size(fe.ActualWidth, fe.ActualHeight);
             }
-        }
-
-        public Size RenderSize
-        {
-            get { return this.DesiredSize; }
         }
 
         public void Measure(Size availableSize)
@@ -136,10 +106,6 @@ namespace System.Windows
         }
 
         public void InvalidateMeasure()
-        {
-        }
-
-        public void InvalidateArrange()
         {
         }
 
@@ -201,7 +167,8 @@ namespace System.Windows
 
         /// <summary>
         /// Raises a mouse or key event here and then on each parent until a handler marks it handled,
-        /// as Silverlight's routed input events do. Only code calls this: there is no input device.
+        /// as Silverlight's routed input events do (MouseEnter and MouseLeave stay on the element). Only
+        /// code calls this: there is no input device.
         /// </summary>
         internal void RaiseRouted(string name, RoutedEventArgs e)
         {
@@ -210,7 +177,7 @@ namespace System.Windows
                 element.RaiseOwn(name, e);
                 MouseButtonEventArgs mb = e as MouseButtonEventArgs;
                 KeyEventArgs k = e as KeyEventArgs;
-                if ((mb != null && mb.Handled) || (k != null && k.Handled))
+                if ((mb != null && mb.Handled) || (k != null && k.Handled) || name == "MouseEnter" || name == "MouseLeave")
                 {
                     return;
                 }
