@@ -5,9 +5,23 @@ using static MelleRa.GanttControls.Tests.Tasks;
 
 namespace MelleRa.GanttControls.Tests
 {
-    public class CalendarTests
+    // Holiday and exception dates are read with the current culture and day names go through
+    // ToLower, so each test runs under the invariant culture that its definitions are written in.
+    public class CalendarTests : IDisposable
     {
         const string Week = "MON 09:00:00 17:00:00;TUE 09:00:00 17:00:00;WED 09:00:00 17:00:00;THU 09:00:00 17:00:00;FRI 09:00:00 13:00:00;HOL 2024-01-15";
+
+        readonly System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+
+        public CalendarTests()
+        {
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+        }
+
+        public void Dispose()
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
 
         [Fact]
         public void CalendarsWithHolidaysAndExceptionsScheduleWork()

@@ -105,13 +105,22 @@ namespace MelleRa.GanttControls.Tests
         [Fact]
         public void ParsesPredecessorText()
         {
+            // Lags are read with the current culture; "8.2" needs a '.' decimal separator.
+            CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             int[] ids;
             DependencyType[] types;
             TimeSpan[] lags;
             string error;
 
-            DataBoundGanttModel.ProcessPredecessorString("1, 2SS, 3FS+8.2, 4FF-5, x", 8, out ids, out types, out lags, out error);
+            try
+            {
+                DataBoundGanttModel.ProcessPredecessorString("1, 2SS, 3FS+8.2, 4FF-5, x", 8, out ids, out types, out lags, out error);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(new[] { 1, 2, 3, 4 }, ids);
             Assert.Equal(new[] { DependencyType.FinishToStart, DependencyType.StartToStart, DependencyType.FinishToStart, DependencyType.FinishToFinish }, types);

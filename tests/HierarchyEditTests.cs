@@ -179,7 +179,7 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void ConvertsATaskToAMilestoneAndBackByOneBaseUnit()
+        public void ConvertsATaskToAMilestoneAndBackByOneUnitOfTheInnermostHeader()
         {
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
             IActivity task = model.CreateNewActivity(null);
@@ -195,22 +195,6 @@ namespace MelleRa.GanttControls.Tests
             GanttActivityView.ConvertToNormalTask(task, gantt);
             Assert.Equal(TimeSpan.FromHours(8), task.Effort);
             Assert.Equal(new DateTime(2024, 1, 8, 16, 0, 0), task.EndTime);
-        }
-
-        [Fact]
-        public void ConvertToNormalTaskUsesTheInnermostHeaderAndNeedsOne()
-        {
-            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
-            IActivity task = model.CreateNewActivity(null);
-            task.PreferredStartTime = task.StartTime = Monday;
-            GanttControl gantt = new GanttControl();
-            gantt.ItemsSource = model;
-            gantt.TimeScaleHeaders = new TimeScaleHeaderDefinitions(
-                new TimeScaleHeaderDefinition { Type = TimeScaleType.Days },
-                new TimeScaleHeaderDefinition { Type = TimeScaleType.Hours });
-
-            GanttActivityView.ConvertToNormalTask(task, gantt);
-            Assert.Equal(TimeSpan.FromHours(1), task.Effort);
 
             GanttActivityView.ConvertToMilestone(task);
             gantt.TimeScaleHeaders.Clear();

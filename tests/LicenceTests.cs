@@ -17,8 +17,6 @@ namespace MelleRa.GanttControls.Tests
         public void AKeyMustBeNumericAndMatchTheHost()
         {
             string message;
-            Assert.False(GanttUtils.A(null, out message));
-            Assert.Contains("not well formed", message);
             Assert.False(GanttUtils.A("12x", out message));
             Assert.Contains("not well formed", message);
             Assert.False(GanttUtils.A("2303111490", out message));

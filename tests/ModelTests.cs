@@ -161,9 +161,9 @@ namespace MelleRa.GanttControls.Tests
             loose.LagStringUnitsInHours = 8;
             IActivity a = NewTask(loose, null, Jan(8, 8), 16);
             IActivity b = NewTask(loose, null, Jan(8, 8), 8);
-            loose.CreateNewDependency(a, b, DependencyType.FinishToStart, TimeSpan.FromHours(4));
+            loose.CreateNewDependency(a, b, DependencyType.FinishToStart, TimeSpan.FromHours(16));
             Assert.Equal(Jan(8, 8), b.StartTime);
-            Assert.Equal(a.ID + "+0.5", b.PredecessorIndexString);
+            Assert.Equal(a.ID + "+2", b.PredecessorIndexString);
 
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
             model.CanShiftInProgressTasks = false;

@@ -106,7 +106,17 @@ namespace MelleRa.GanttControls.Tests
             Press(picker, 0);
             Assert.Equal(100.0, picker.Value);
 
-            Type(picker, "-3");
+            // Typed text is read with the current culture, whose minus sign may not be '-'.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                Type(picker, "-3");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Press(picker, 1);
             Assert.Equal(0.0, picker.Value);
 
@@ -117,7 +127,7 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void DateTimePickerTakesUpTheSpunTimeAndTheTypedDate()
+        public void DateTimePickerTakesUpTheSpunTimeAndTheTypedDateWithoutSeconds()
         {
             DateTimePicker picker = Show(new DateTimePicker());
 
@@ -128,6 +138,9 @@ namespace MelleRa.GanttControls.Tests
             picker.DatePickerControl.GetChild<TextBox>().Text = new DateTime(2024, 1, 12).ToString("d", CultureInfo.CurrentCulture);
             picker.RefreshValue();
             Assert.Equal(new DateTime(2024, 1, 12, 9, 30, 0), picker.SelectedDateTime);
+
+            picker.TimePickerControl.Value = new DateTime(1, 1, 1, 14, 30, 45);
+            Assert.Equal(new DateTime(2024, 1, 12, 14, 30, 0), picker.SelectedDateTime);
         }
 
         [Fact]

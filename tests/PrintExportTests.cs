@@ -11,8 +11,21 @@ using Xunit;
 
 namespace MelleRa.GanttControls.Tests
 {
-    public class PrintExportTests
+    public class PrintExportTests : IDisposable
     {
+        // Each print here goes to pages of 1000 x 1000; the host's area is put back after the test.
+        readonly Size printableArea = PrintDocument.HostPrintableArea;
+
+        public PrintExportTests()
+        {
+            PrintDocument.HostPrintableArea = new Size(1000, 1000);
+        }
+
+        public void Dispose()
+        {
+            PrintDocument.HostPrintableArea = printableArea;
+        }
+
         // A live gantt whose chart rows measure rowsHeight pixels (the host's layout) in a view
         // chartWidth wide.
         static GanttControl Show(double chartWidth, double rowsHeight)
@@ -49,7 +62,6 @@ namespace MelleRa.GanttControls.Tests
             GanttControl gantt = Show(1000, 2000);
             gantt.GanttTable.SetValue(FrameworkElement.ActualWidthProperty, 495.0);
             gantt.GanttTable.SetValue(FrameworkElement.ActualHeightProperty, 2000.0);
-            PrintDocument.HostPrintableArea = new Size(1000, 1000);
             GanttPrintVisuals visuals = null;
             int printed = 0;
             gantt.BeforePrint += (s, e) => visuals = e.PrintVisuals;
@@ -71,7 +83,6 @@ namespace MelleRa.GanttControls.Tests
             GanttControl gantt = Show(1500, 1950);
             gantt.GanttChart.TimeSpanHeaders.SetValue(FrameworkElement.ActualHeightProperty, 45.0);
             gantt.Dispatcher.RunPending();
-            PrintDocument.HostPrintableArea = new Size(1000, 1000);
             GanttPrintVisuals visuals = null;
             gantt.BeforePrint += (s, e) => visuals = e.PrintVisuals;
 
@@ -88,7 +99,6 @@ namespace MelleRa.GanttControls.Tests
         public void BeforePrintCapsTheEnlargementOfASmallGantt()
         {
             GanttControl gantt = Show(300, 200);
-            PrintDocument.HostPrintableArea = new Size(1000, 1000);
             GanttPrintVisuals visuals = null;
             gantt.BeforePrint += (s, e) =>
             {

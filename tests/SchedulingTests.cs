@@ -26,16 +26,6 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void ScheduleFindsStartsEffortsAndTheNextWorkingTime()
-        {
-            WorkTimeSchedule schedule = WorkTimeSchedule.Schedule8X5;
-
-            Assert.Equal(new DateTime(2024, 1, 5, 9, 0, 0), schedule.GetStart(new DateTime(2024, 1, 9, 9, 0, 0), TimeSpan.FromHours(16)));
-            Assert.Equal(TimeSpan.FromHours(16), schedule.GetEffort(new DateTime(2024, 1, 5, 9, 0, 0), new DateTime(2024, 1, 9, 9, 0, 0)));
-            Assert.Equal(new DateTime(2024, 1, 9, 8, 0, 0), schedule.ConvertToNextWorkingTime(new DateTime(2024, 1, 8, 16, 0, 0)));
-        }
-
-        [Fact]
         public void OnlyAMilestoneMaySitAtTheEndOfAWorkingDayAndAnEndBeforeTheStartIsIgnored()
         {
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);

@@ -286,8 +286,6 @@ namespace MelleRa.GanttControls.Tests
         public void AnAnchorCentresTheViewAndMapsTimesToX()
         {
             GanttChart chart = new GanttChart();
-            int anchorChanges = 0;
-            chart.AnchorTimeChanged += (s, e) => anchorChanges++;
 
             chart.AnchorTime = At(10, 0, 0);
 
@@ -295,9 +293,12 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(At(11, 16, 0), chart.ComputedEndTime);
             Assert.Equal(50, chart.ConvertTimeToX(At(8, 10, 0)));
             Assert.Equal(At(8, 12, 0), chart.ConvertXToTime(100));
+            // The default anchor is today, so only the change from a set anchor is counted.
+            int anchorChanges = 0;
+            chart.AnchorTimeChanged += (s, e) => anchorChanges++;
             chart.SetStartTime(At(9, 8, 0));
             Assert.Equal(At(11, 0, 0), chart.AnchorTime);
-            Assert.Equal(2, anchorChanges);
+            Assert.Equal(1, anchorChanges);
         }
 
         [Fact]

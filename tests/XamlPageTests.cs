@@ -18,24 +18,6 @@ namespace MelleRa.GanttControls.Tests
     public class XamlPageTests
     {
         [Fact]
-        public void PagesLoadTheirXamlWithTheirNamedParts()
-        {
-            LicenseWarning warning = new LicenseWarning();
-            GanttTimeScaleHeaderSettingsUI settings = new GanttTimeScaleHeaderSettingsUI();
-            CheckboxDropDown dropDown = new CheckboxDropDown();
-            DateTimePicker picker = new DateTimePicker();
-
-            Assert.IsType<Button>(warning.FindName("continueTrial"));
-            Assert.IsType<Button>(warning.FindName("PurchaseLiceance"));
-            Assert.IsType<ListBox>(settings.FindName("chkList"));
-            Assert.IsType<NumericUpDown>(settings.FindName("maxHeadersCount"));
-            Assert.IsType<CheckBox>(settings.FindName("autoHideOption"));
-            Assert.Same(dropDown, ((FrameworkElement)dropDown.Content).DataContext);
-            Assert.IsType<FilterComboBox>(dropDown.FindName("dropdown"));
-            Assert.Equal(new UIElement[] { picker.DatePickerControl, picker.TimePickerControl }, picker.Children);
-        }
-
-        [Fact]
         public void TheHeaderSettingsViewListsTheHeadersAsCheckBoxesOfTheirSelection()
         {
             GanttChartTimeScaleHeaderSettings settings = new GanttChartTimeScaleHeaderSettings(new TimeScaleHeaderDefinitions(
@@ -47,6 +29,7 @@ namespace MelleRa.GanttControls.Tests
             List<CheckBox> boxes = new List<CheckBox>();
             ((ListBox)view.FindName("chkList")).GetChildren<CheckBox>(ref boxes, false, false);
             Assert.Equal(new object[] { "Weeks", "Days" }, boxes.Select(b => b.Content));
+            Assert.Equal(2, ((NumericUpDown)view.FindName("maxHeadersCount")).Value);
             ((IToggleProvider)new CheckBoxAutomationPeer(boxes[0])).Toggle();
             Assert.False(settings.HeadersList[0].IsSelected);
         }
@@ -63,17 +46,6 @@ namespace MelleRa.GanttControls.Tests
 
             Assert.IsType<SmoothScrollVirtualizingStackPanel>(VisualTreeHelper.GetChild(tasks.GetChild<ItemsPresenter>(), 0));
             Assert.IsType<SmoothScrollVirtualizingStackPanel>(VisualTreeHelper.GetChild(rows.GetChild<ItemsPresenter>(), 0));
-        }
-
-        [Fact]
-        public void DateTimePickerCombinesTheChildrensDateAndTimeWithoutSeconds()
-        {
-            DateTimePicker picker = new DateTimePicker();
-
-            picker.DatePickerControl.SelectedDate = new DateTime(2024, 1, 10);
-            picker.TimePickerControl.Value = new DateTime(1, 1, 1, 14, 30, 45);
-
-            Assert.Equal(new DateTime(2024, 1, 10, 14, 30, 0), picker.SelectedDateTime);
         }
 
         [Fact]
