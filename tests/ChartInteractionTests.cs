@@ -125,10 +125,11 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void DraggingTheResizeThumbADayRightStretchesTheTaskUnlessEffortIsReadOnly()
+        public void DraggingTheResizeThumbEndsTheTaskAtTheWorkingTimeUnderItsNewEdgeUnlessEffortIsReadOnly()
         {
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
             GanttControl gantt = Show(model, "A");
+            gantt.GanttChart.SetStartTime(Monday.Date);
             List<ActivityTimeChangedEventArgs> changes = new List<ActivityTimeChangedEventArgs>();
             gantt.ActivityTimeChanged += (s, e) => changes.Add(e);
             Thumb thumb = BarThumb(gantt, "TaskResizeThumb");
@@ -137,14 +138,21 @@ namespace MelleRa.GanttControls.Tests
             Drag(thumb, 25, 0);
             Assert.Empty(changes);
             gantt.IsEffortReadOnly = false;
-            Drag(thumb, 25, 0);
+            // 25 px a day: 55 px is 2.2 days, 0.2 of Wednesday's 8 working hours after 08:00.
+            Drag(thumb, 30, 0);
 
             IActivity task = model.Activities[0];
-            Assert.Equal(new DateTime(2024, 1, 9, 16, 0, 0), task.EndTime);
-            Assert.Equal(TimeSpan.FromHours(16), task.Duration);
+            Assert.Equal(new DateTime(2024, 1, 10, 9, 45, 0), task.EndTime);
             ActivityTimeChangedEventArgs change = Assert.Single(changes);
             Assert.Equal(ActivityTimeChangeType.DurationResized, change.Type);
-            Assert.Equal(new DateTime(2024, 1, 9, 16, 0, 0), change.UserSpecifiedTime);
+            Assert.Equal(new DateTime(2024, 1, 10, 9, 45, 0), change.UserSpecifiedTime);
+
+            // Shrinking a 6 h bar on Friday by 10 px leaves 0.35 of Friday's 8 working hours (10:48).
+            task.PreferredStartTime = task.StartTime = new DateTime(2024, 1, 12, 8, 0, 0);
+            task.Effort = TimeSpan.FromHours(6);
+            gantt.Dispatcher.RunPending();
+            Drag(BarThumb(gantt, "TaskResizeThumb"), -10, 0);
+            Assert.Equal(new DateTime(2024, 1, 12, 11, 0, 0), task.EndTime);
         }
 
         [Fact]

@@ -597,17 +597,14 @@ namespace MelleRa.Windows.Controls.Gantt.View
         }
 
         /// <summary>
-        /// newWidth is in pixels from the original left. It is converted to hours on the base
-        /// scale, rounded by the control, and added to the original start.
+        /// newWidth is in pixels from the original left. The new right edge is mapped to a time
+        /// on the working schedule from the original start, as a bar move does, and rounded by
+        /// the control.
         /// </summary>
         public void ResizeTo(double newWidth)
         {
-            double durationInHours = TimeComputingUtils.ConvertUnitsInBaseScaleTypeToDurationInHours(_renderer.BaseTimeScaleType, origianlStart, originalLeft / _ganttChart.BaseTimeUnitWidth, (originalLeft + newWidth) / _ganttChart.BaseTimeUnitWidth, null);
-            TimeSpan newDuration = TimeSpan.FromHours(durationInHours);
-            TimeSpan roundedOffDuration = _ganttChart.RoundUp(newDuration);
-
-            DateTime newEnd = origianlStart + roundedOffDuration;           
-            SetProposedEndTime(newEnd);
+            DateTime newEnd = TimeComputingUtils.ConvertToEndTimeInBaseScaleType(_renderer.BaseTimeScaleType, origianlStart, originalLeft / _ganttChart.BaseTimeUnitWidth, (originalLeft + newWidth) / _ganttChart.BaseTimeUnitWidth, _renderer.WorkTimeSchedule);
+            SetProposedEndTime(_ganttChart.RoundUp(newEnd));
         }
     }
 }
