@@ -139,6 +139,12 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new[] { Jan(8, 0), Jan(12, 0) }, loads.Select(l => l.TimePeriod.Start));
             Assert.Equal(new[] { Jan(11, 0), Jan(13, 0) }, loads.Select(l => l.TimePeriod.End));
             Assert.Equal(new double[] { 100, 50 }, loads.Select(l => l.LoadPerc));
+
+            // A task that loses its assignment leaves the load, with no dispatcher too.
+            tuesday.Assignments.Clear();
+            LoadInfo load = Assert.Single(loads);
+            Assert.Equal(Jan(11, 0), load.TimePeriod.End);
+            Assert.DoesNotContain(tuesday, model.GetResourceActivityList(ann));
         }
     }
 }

@@ -212,6 +212,10 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             foreach (IActivity activity in AssignedActivities)
             {
                 ResourceAssignment assignment = activity.Assignments.GetAssignmentForResource(Resource);
+                // "Times" of a task whose assignment was just removed arrives before the task
+                // leaves this list; it no longer loads the resource.
+                if (assignment == null)
+                    continue;
                 double loadPerc = assignment.AllocationUnits;
                 DateTime startTime = activity.StartTime;
 
