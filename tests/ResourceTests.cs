@@ -146,5 +146,19 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(Jan(11, 0), load.TimePeriod.End);
             Assert.DoesNotContain(tuesday, model.GetResourceActivityList(ann));
         }
+
+        [Fact]
+        public void LoadPeriodsAreWidenedToWholeDaysOnlyWhenAskedTo()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            SimpleGanttResource ann = AddResource(model, "Ann");
+            NewTask(model, ann, 100, Jan(10, 8), 4);
+
+            LoadInfo exact = Assert.Single(new ResourceLoadTracker(model, null, false).ResourceLoadLists[ann].LoadInfos);
+            LoadInfo widened = Assert.Single(new ResourceLoadTracker(model, null, true).ResourceLoadLists[ann].LoadInfos);
+
+            Assert.Equal(new[] { Jan(10, 8), Jan(10, 12) }, new[] { exact.TimePeriod.Start, exact.TimePeriod.End });
+            Assert.Equal(new[] { Jan(10, 0), Jan(10, 12) }, new[] { widened.TimePeriod.Start, widened.TimePeriod.End });
+        }
     }
 }

@@ -238,12 +238,12 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     ReadOnlyCollection<TimePeriod> periods = schedule.ConvertToNextWorkingTimeIntervals(startTime, duration);
                     foreach (TimePeriod period in periods)
                     {
-                        // If the minute before the period is working time, the start stays put.
-                        // Otherwise, when the previous working time falls on an earlier day, the
-                        // start is widened to midnight so day-level rendering covers the
-                        // non-working gap.
+                        // Without rounding to days, or if the minute before the period is working
+                        // time, the start stays put. Otherwise, when the previous working time
+                        // falls on an earlier day, the start is widened to midnight so day-level
+                        // rendering covers the non-working gap.
                         DateTime pStart = schedule.ConverToPreviousWorkingTime(period.Start - TimeSpan.FromMinutes(1));
-                        if (pStart == (period.Start - TimeSpan.FromMinutes(1)))
+                        if (!_enableRoundToDays || pStart == (period.Start - TimeSpan.FromMinutes(1)))
                         {
                             pStart = period.Start;
                         }
@@ -255,7 +255,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                         // Mirror of the start rule: when the next working time lands on another
                         // day, the end is widened to the following midnight.
                         DateTime pEnd = schedule.ConvertToNextWorkingTime(period.End + TimeSpan.FromMinutes(1));
-                        if (pEnd == period.End + TimeSpan.FromMinutes(1))
+                        if (!_enableRoundToDays || pEnd == period.End + TimeSpan.FromMinutes(1))
                         {
                             pEnd = period.End;
                         }
