@@ -4,8 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
 using System.Xml.Linq;
 using MelleRa.ProjectModel;
+using MelleRa.Windows.Controls.Gantt;
+using MelleRa.Windows.Controls.Gantt.Utils;
 using Xunit;
 
 namespace MelleRa.GanttControls.Tests
@@ -85,6 +90,30 @@ namespace MelleRa.GanttControls.Tests
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void AGanttControlShowsTheProjectAndARenamedResourceOnItsTask()
+        {
+            Project project = Load(Sample);
+            GanttControl gantt = new GanttControl
+            {
+                NameBinding = new Binding("TaskName"),
+                StartTimeBinding = new Binding("StartDate"),
+                AssignedResourcesBinding = new Binding("AssignedResources"),
+                ResourceItemsSource = project.ResourceList,
+                ResourceNameBinding = new Binding("ResourceName"),
+                WorkTimeSchedule = project.BaseCalendar.Schedule,
+                ItemsSource = project.Tasks,
+            };
+            Application.Current.RootVisual = gantt;
+            gantt.Dispatcher.RunPending();
+
+            project.ResourceList[0].ResourceName = "Anna";
+
+            ItemsControl resources = (ItemsControl)gantt.GanttTable.Columns[6].GetCellContent(gantt.ActivityViews[0]);
+            Assert.Equal("Design", gantt.ActivityViews[0].Activity.ActivityName);
+            Assert.Equal("Anna", resources.GetChild<ContentPresenter>().Content);
         }
 
         [Fact]

@@ -363,9 +363,7 @@ namespace MelleRa.ProjectModel
                     XElement.Element(Namespace + "Name") == null)
                 {
                     XElement.SetElementValue(Namespace + "Name", value);
-                    // The notice uses the name "Name", not "ResourceName", so bindings to
-                    // ResourceName do not hear this change.
-                    OnPropertyChanged("Name");
+                    OnPropertyChanged("ResourceName");
                 }
             }
         }
