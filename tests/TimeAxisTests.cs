@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
+using System.Windows.Input;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
@@ -326,6 +328,38 @@ namespace MelleRa.GanttControls.Tests
 
             chart.ScrollBy(50);
             Assert.Equal(At(10, 2, 0), chart.ComputedStartTime);
+        }
+
+        [Fact]
+        public void AHeaderPanMovesTheFittedViewAndLaterScrollsMoveFromTheCurrentStart()
+        {
+            GanttControl gantt = new GanttControl { ItemsSource = new SimpleGanttModel() };
+            gantt.TimeScaleHeaders = new TimeScaleHeaderDefinitions(Header(TimeScaleType.Days), Header(TimeScaleType.Hours));
+            gantt.BaseTimeUnitWidth = 16;
+            Application.Current.RootVisual = gantt;
+            gantt.Dispatcher.RunPending();
+            GanttChart chart = gantt.GanttChart;
+            chart.ResizeToFit = true;
+            TimeSpanHeaders headers = chart.GetChild<TimeSpanHeaders>();
+            chart.SetStartTime(new DateTime(2024, 3, 26, 8, 0, 0));
+
+            // Ctrl and the left button drag the headers 32 px left.
+            Keyboard.Modifiers = ModifierKeys.Control;
+            try
+            {
+                headers.RaiseRouted("MouseLeftButtonDown", new MouseButtonEventArgs(headers, new Point(100, 0)));
+                headers.RaiseRouted("MouseMove", new MouseEventArgs(headers, new Point(68, 0)));
+                Assert.Equal(new DateTime(2024, 3, 26, 10, 0, 0), chart.ComputedStartTime);
+                headers.RaiseRouted("MouseLeftButtonUp", new MouseButtonEventArgs(headers, new Point(68, 0)));
+            }
+            finally
+            {
+                Keyboard.Modifiers = ModifierKeys.None;
+            }
+
+            chart.SetStartTime(new DateTime(2024, 3, 28, 8, 0, 0));
+            chart.ScrollBy(32);
+            Assert.Equal(new DateTime(2024, 3, 28, 10, 0, 0), chart.ComputedStartTime);
         }
 
         [Fact]

@@ -639,6 +639,19 @@ namespace MelleRa.Windows.Controls.Gantt
             panningUtil.AnchorTimeChanged += panningUtil_AnchorTimeChanged;
         }
 
+        /// <summary>
+        /// Unhooks and drops the helper when a pan ends, so later ScrollBy calls move from the
+        /// current anchor again.
+        /// </summary>
+        internal void EndPanning()
+        {
+            if (panningUtil != null)
+            {
+                panningUtil.AnchorTimeChanged -= panningUtil_AnchorTimeChanged;
+                panningUtil = null;
+            }
+        }
+
         void panningUtil_AnchorTimeChanged(object sender, EventArgs e)
         {
             // The anchor computed by the helper is copied back. The range is then recomputed

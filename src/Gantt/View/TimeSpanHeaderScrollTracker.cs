@@ -57,11 +57,12 @@ namespace MelleRa.Windows.Controls.Gantt.View
 
 
         /// <summary>
-        /// The computed start time is refreshed once, when dragging ends.
+        /// The computed start time is refreshed once, when dragging ends, and the pan ends.
         /// </summary>
         protected override void OnDoneDragging()
         {
             Headers.GanttChart.RefreshComputedStartTime();
+            Headers.GanttChart.EndPanning();
         }
 
     }
