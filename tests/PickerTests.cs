@@ -144,13 +144,17 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void NumericUpDownSuffixedShowsAndReadsBackItsSuffix()
+        public void NumericUpDownSuffixedShowsAndReadsBackItsSuffixAndStopsAtItsMaximum()
         {
-            NumericUpDownSuffixed picker = Show(new NumericUpDownSuffixed { Template = (ControlTemplate)XamlReader.Load(UpDownTemplate), Suffix = "days" });
+            NumericUpDownSuffixed picker = Show(new NumericUpDownSuffixed { Template = (ControlTemplate)XamlReader.Load(UpDownTemplate), Suffix = "days", Maximum = 10 });
 
             Type(picker, "5 Days");
             Assert.Equal(5.0, picker.Value);
             Assert.Equal("5 days", picker.GetChild<TextBox>().Text);
+
+            Type(picker, "50 days");
+            picker.Dispatcher.RunPending();
+            Assert.Equal(10.0, picker.Value);
         }
     }
 }

@@ -18,10 +18,14 @@ namespace MelleRa.GanttControls.Tests
     public class XamlPageTests
     {
         [Fact]
-        public void TheHeaderSettingsViewListsTheHeadersAsCheckBoxesOfTheirSelection()
+        public void TheHeaderSettingsViewKeepsTheBoundWidthsAndListsTheHeadersAsCheckBoxesOfTheirSelection()
         {
             GanttChartTimeScaleHeaderSettings settings = new GanttChartTimeScaleHeaderSettings(new TimeScaleHeaderDefinitions(
-                new TimeScaleHeaderDefinition { Type = TimeScaleType.Weeks }, new TimeScaleHeaderDefinition { Type = TimeScaleType.Days }));
+                new TimeScaleHeaderDefinition { Type = TimeScaleType.Weeks }, new TimeScaleHeaderDefinition { Type = TimeScaleType.Days }))
+            {
+                BottomHeaderMaxWidth = 50,
+                TopHeaderMinWidth = 60,
+            };
             GanttTimeScaleHeaderSettingsUI view = new GanttTimeScaleHeaderSettingsUI { DataContext = settings };
             Application.Current.RootVisual = view;
             view.Dispatcher.RunPending();
@@ -30,6 +34,7 @@ namespace MelleRa.GanttControls.Tests
             ((ListBox)view.FindName("chkList")).GetChildren<CheckBox>(ref boxes, false, false);
             Assert.Equal(new object[] { "Weeks", "Days" }, boxes.Select(b => b.Content));
             Assert.Equal(2, ((NumericUpDown)view.FindName("maxHeadersCount")).Value);
+            Assert.Equal(new[] { 50.0, 60.0 }, new[] { settings.BottomHeaderMaxWidth, settings.TopHeaderMinWidth });
             ((IToggleProvider)new CheckBoxAutomationPeer(boxes[0])).Toggle();
             Assert.False(settings.HeadersList[0].IsSelected);
         }

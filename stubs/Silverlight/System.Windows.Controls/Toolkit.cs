@@ -287,14 +287,20 @@ namespace System.Windows.Controls
             }
         }
 
-        /// <summary>A value outside Minimum..Maximum is brought to the nearest bound.</summary>
+        /// <summary>A value outside Minimum..Maximum is brought to the nearest bound, unless another value was set meanwhile.</summary>
         protected override void OnValueChanging(RoutedPropertyChangingEventArgs<double> e)
         {
             double clamped = Math.Max(this.Minimum, Math.Min(this.Maximum, e.NewValue));
             if (clamped != e.NewValue)
             {
                 e.Cancel = true;
-                this.Dispatcher.BeginInvoke(() => this.Value = clamped);
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    if (this.Value == e.OldValue)
+                    {
+                        this.Value = clamped;
+                    }
+                });
                 return;
             }
             base.OnValueChanging(e);
