@@ -336,7 +336,7 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void AClickOnABarSelectsItsTaskAndCtrlClicksToggle()
+        public void AClickOnABarSelectsItsTaskCtrlClicksToggleAndNoSelectedActivityClearsThemAll()
         {
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
             GanttControl gantt = Show(model, "A", "B", "C");
@@ -350,13 +350,17 @@ namespace MelleRa.GanttControls.Tests
                 Mouse(bars[2], "MouseLeftButtonDown");
                 Assert.Equal(new[] { "A", "C" }, gantt.SelectedActivities.Select(a => a.ActivityName));
                 Mouse(bars[0], "MouseLeftButtonDown");
+                Assert.Equal(new[] { "C" }, gantt.SelectedActivities.Select(a => a.ActivityName));
+                Mouse(bars[1], "MouseLeftButtonDown");
             }
             finally
             {
                 Keyboard.Modifiers = ModifierKeys.None;
             }
 
-            Assert.Equal(new[] { "C" }, gantt.SelectedActivities.Select(a => a.ActivityName));
+            gantt.SelectedActivity = null;
+            Assert.Empty(gantt.SelectedActivities);
+            Assert.DoesNotContain(gantt.ActivityViews.Cast<GanttActivityView>(), v => v.IsSelected);
         }
 
         // Edits the cell of the given column in the selected row with a new time, then ends the edit.

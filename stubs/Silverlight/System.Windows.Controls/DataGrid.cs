@@ -669,13 +669,15 @@ namespace System.Windows.Controls
                 return;
             }
             grid.syncingSelection = true;
+            List<object> removed = new List<object>(grid.selectedItems);
             grid.selectedItems.Clear();
             if (e.NewValue != null)
             {
                 grid.selectedItems.Add(e.NewValue);
             }
             grid.syncingSelection = false;
-            grid.SyncSelected(e.OldValue == null ? new object[0] : new object[] { e.OldValue }, e.NewValue == null ? new object[0] : new object[] { e.NewValue });
+            bool stays = removed.Remove(e.NewValue);
+            grid.SyncSelected(removed, e.NewValue == null || stays ? new object[0] : new object[] { e.NewValue });
         }
 
         static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
