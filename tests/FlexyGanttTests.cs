@@ -266,6 +266,37 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
+        public void HidesTheDependencyOfCollapsedRowsAndBringsItBackOnExpanding()
+        {
+            Job job1 = At(8, 12);
+            Job job2 = At(13, 15);
+            Team beta = new Team { Jobs = new ObservableCollection<Job> { job1 } };
+            Team gamma = new Team { Jobs = new ObservableCollection<Job> { job2 } };
+            Team alpha = new Team { Jobs = new ObservableCollection<Job>(), Subs = new ObservableCollection<Team> { beta, gamma } };
+            FlexyGantt gantt = new FlexyGantt
+            {
+                ItemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("Subs") },
+                DependencyLineStartRowItemBinding = new Binding("FromRow"),
+                DependencyLineEndRowItemBinding = new Binding("ToRow"),
+                DependencyLineStartItemBinding = new Binding("From"),
+                DependencyLineEndItemBinding = new Binding("To"),
+                DependencyLineTypeBinding = new Binding("Type"),
+                DependencyListSource = new[] { new Link { FromRow = beta, ToRow = gamma, From = job1, To = job2, Type = DependencyType.FinishToStart } }
+            };
+            Show(gantt, alpha);
+
+            gantt.FlexyTree.CollapseAll();
+            gantt.Dispatcher.RunPending();
+            Assert.Empty(Find<GanttDependencyLine>(gantt));
+            gantt.FlexyTree.ExpandRealizedNodes();
+            gantt.Dispatcher.RunPending();
+
+            Assert.Equal(new[] { 0, 1, 2 }, gantt.FlatTreeItemsSource.Select(n => n.DisplayIndex));
+            FGDependencyView view = (FGDependencyView)Assert.Single(gantt.DependencyViews);
+            Assert.Contains(Find<GanttDependencyLine>(gantt), l => l.DataContext == view);
+        }
+
+        [Fact]
         public void ShowsOnlyTasksInsideTheVisibleTimeRange()
         {
             Job before = new Job { Start = new DateTime(2024, 1, 2), End = new DateTime(2024, 1, 3) };

@@ -30,6 +30,7 @@ namespace System.Windows
         internal FrameworkElement LogicalParent;
         internal Dictionary<string, object> NameScope;
         bool isLoaded;
+        static bool layoutPassQueued;
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
@@ -232,6 +233,7 @@ namespace System.Windows
                 }
             }
             bool live = now != null && now.IsLive;
+            bool shown = this.isLoaded;
             if (live && !this.isLoaded)
             {
                 Application.QueueLoaded(this);
@@ -239,6 +241,10 @@ namespace System.Windows
             else if (!live && this.isLoaded)
             {
                 this.RaiseUnloaded();
+            }
+            if (live || shown)
+            {
+                QueueLayoutPass();
             }
         }
 
@@ -292,6 +298,10 @@ namespace System.Windows
 
         internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
         {
+            if (this.isLoaded && (e.Property == WidthProperty || e.Property == HeightProperty || e.Property == MarginProperty || e.Property == VisibilityProperty))
+            {
+                QueueLayoutPass();
+            }
             if (e.Property == DataContextProperty)
             {
                 foreach (BindingExpression be in this.Bindings)
@@ -385,6 +395,42 @@ namespace System.Windows
             if (handler != null)
             {
                 handler(this, new RoutedEventArgs { OriginalSource = this });
+            }
+            QueueLayoutPass();
+        }
+
+        /// <summary>
+        /// Queues one layout pass for the next turn of the dispatcher, as a change to the shown tree or
+        /// to a property that affects layout does. No layout runs: the pass raises LayoutUpdated on the
+        /// shown elements.
+        /// </summary>
+        static void QueueLayoutPass()
+        {
+            if (layoutPassQueued)
+            {
+                return;
+            }
+            layoutPassQueued = true;
+            Threading.Dispatcher.Main.BeginInvoke(() =>
+            {
+                layoutPassQueued = false;
+                FrameworkElement root = Application.Current.RootVisual as FrameworkElement;
+                if (root != null)
+                {
+                    root.LayoutPass();
+                }
+            });
+        }
+
+        void LayoutPass()
+        {
+            if (!this.isLoaded)
+            {
+                return;
+            }
+            foreach (FrameworkElement child in this.inheritors.ToArray())
+            {
+                child.LayoutPass();
             }
             EventHandler layout = this.LayoutUpdated;
             if (layout != null)
