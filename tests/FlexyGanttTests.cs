@@ -297,12 +297,13 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void ShowsOnlyTasksInsideTheVisibleTimeRange()
+        public void ShowsOnlyTasksInsideTheVisibleTimeRangeOverTheRowBackground()
         {
             Job before = new Job { Start = new DateTime(2024, 1, 2), End = new DateTime(2024, 1, 3) };
             Job across = new Job { Start = new DateTime(2024, 1, 7), End = new DateTime(2024, 1, 9) };
             Job unset = new Job { End = new DateTime(2024, 1, 9) };
-            FlexyGantt gantt = Show(new FlexyGantt { UseTimeRangeFilteredTasksInRows = true }, new Team { Jobs = new ObservableCollection<Job> { before, across, unset } });
+            ControlTemplate shade = (ControlTemplate)XamlReader.Load("<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'><TextBlock Text='Shade' /></ControlTemplate>");
+            FlexyGantt gantt = Show(new FlexyGantt { UseTimeRangeFilteredTasksInRows = true, TasksListRowBackgroundTemplate = shade }, new Team { Jobs = new ObservableCollection<Job> { before, across, unset } });
 
             // 300 px at 75 px a day around Wednesday: Mon 01-08 to Fri 01-12.
             gantt.BaseTimeUnitWidth = 75;
@@ -313,6 +314,8 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new DateTime(2024, 1, 12), gantt.GanttChart.ComputedEndTime);
             TasksListControl row = Find<TasksListControl>(gantt)[0];
             Assert.Equal(new[] { across }, row.Items);
+            gantt.Dispatcher.RunPending();
+            Assert.All(Find<TasksListControl>(gantt), r => Assert.Contains(Find<TextBlock>(r), t => t.Text == "Shade"));
 
             gantt.FilterTasksByTimeRange += (sender, e) => e.FilteredList = new[] { before };
             gantt.GanttChart.AnchorTime = new DateTime(2024, 1, 11);

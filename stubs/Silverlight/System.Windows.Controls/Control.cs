@@ -1,6 +1,7 @@
 // Stand-in for Silverlight 5: Control, templates and visual states, written from this project's callers.
 // A template is applied when a host asks (ApplyTemplate, or when the element is shown under
-// Application.RootVisual); visual states are recorded, no animation runs.
+// Application.RootVisual, or on the next layout pass after the Template of a shown control changed);
+// visual states are recorded, no animation runs.
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -298,7 +298,7 @@ namespace System.Windows
 
         internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (this.isLoaded && (e.Property == WidthProperty || e.Property == HeightProperty || e.Property == MarginProperty || e.Property == VisibilityProperty))
+            if (this.isLoaded && (e.Property == WidthProperty || e.Property == HeightProperty || e.Property == MarginProperty || e.Property == VisibilityProperty || e.Property == Controls.Control.TemplateProperty))
             {
                 QueueLayoutPass();
             }
@@ -401,8 +401,9 @@ namespace System.Windows
 
         /// <summary>
         /// Queues one layout pass for the next turn of the dispatcher, as a change to the shown tree or
-        /// to a property that affects layout does. No layout runs: the pass raises LayoutUpdated on the
-        /// shown elements.
+        /// to a property that affects layout does. No layout runs: the pass applies the template of a shown
+        /// control that has none built (its Template was set while it was shown) and raises LayoutUpdated
+        /// on the shown elements.
         /// </summary>
         static void QueueLayoutPass()
         {
@@ -427,6 +428,11 @@ namespace System.Windows
             if (!this.isLoaded)
             {
                 return;
+            }
+            Controls.Control control = this as Controls.Control;
+            if (control != null)
+            {
+                control.ApplyTemplate();
             }
             foreach (FrameworkElement child in this.inheritors.ToArray())
             {
