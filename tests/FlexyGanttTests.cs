@@ -266,12 +266,44 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void ShowsOnlyTasksInsideTheVisibleTimeRange()
+        public void HidesTheDependencyOfCollapsedRowsAndBringsItBackOnExpanding()
+        {
+            Job job1 = At(8, 12);
+            Job job2 = At(13, 15);
+            Team beta = new Team { Jobs = new ObservableCollection<Job> { job1 } };
+            Team gamma = new Team { Jobs = new ObservableCollection<Job> { job2 } };
+            Team alpha = new Team { Jobs = new ObservableCollection<Job>(), Subs = new ObservableCollection<Team> { beta, gamma } };
+            FlexyGantt gantt = new FlexyGantt
+            {
+                ItemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("Subs") },
+                DependencyLineStartRowItemBinding = new Binding("FromRow"),
+                DependencyLineEndRowItemBinding = new Binding("ToRow"),
+                DependencyLineStartItemBinding = new Binding("From"),
+                DependencyLineEndItemBinding = new Binding("To"),
+                DependencyLineTypeBinding = new Binding("Type"),
+                DependencyListSource = new[] { new Link { FromRow = beta, ToRow = gamma, From = job1, To = job2, Type = DependencyType.FinishToStart } }
+            };
+            Show(gantt, alpha);
+
+            gantt.FlexyTree.CollapseAll();
+            gantt.Dispatcher.RunPending();
+            Assert.Empty(Find<GanttDependencyLine>(gantt));
+            gantt.FlexyTree.ExpandRealizedNodes();
+            gantt.Dispatcher.RunPending();
+
+            Assert.Equal(new[] { 0, 1, 2 }, gantt.FlatTreeItemsSource.Select(n => n.DisplayIndex));
+            FGDependencyView view = (FGDependencyView)Assert.Single(gantt.DependencyViews);
+            Assert.Contains(Find<GanttDependencyLine>(gantt), l => l.DataContext == view);
+        }
+
+        [Fact]
+        public void ShowsOnlyTasksInsideTheVisibleTimeRangeOverTheRowBackground()
         {
             Job before = new Job { Start = new DateTime(2024, 1, 2), End = new DateTime(2024, 1, 3) };
             Job across = new Job { Start = new DateTime(2024, 1, 7), End = new DateTime(2024, 1, 9) };
             Job unset = new Job { End = new DateTime(2024, 1, 9) };
-            FlexyGantt gantt = Show(new FlexyGantt { UseTimeRangeFilteredTasksInRows = true }, new Team { Jobs = new ObservableCollection<Job> { before, across, unset } });
+            ControlTemplate shade = (ControlTemplate)XamlReader.Load("<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'><TextBlock Text='Shade' /></ControlTemplate>");
+            FlexyGantt gantt = Show(new FlexyGantt { UseTimeRangeFilteredTasksInRows = true, TasksListRowBackgroundTemplate = shade }, new Team { Jobs = new ObservableCollection<Job> { before, across, unset } });
 
             // 300 px at 75 px a day around Wednesday: Mon 01-08 to Fri 01-12.
             gantt.BaseTimeUnitWidth = 75;
@@ -282,6 +314,8 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new DateTime(2024, 1, 12), gantt.GanttChart.ComputedEndTime);
             TasksListControl row = Find<TasksListControl>(gantt)[0];
             Assert.Equal(new[] { across }, row.Items);
+            gantt.Dispatcher.RunPending();
+            Assert.All(Find<TasksListControl>(gantt), r => Assert.Contains(Find<TextBlock>(r), t => t.Text == "Shade"));
 
             gantt.FilterTasksByTimeRange += (sender, e) => e.FilteredList = new[] { before };
             gantt.GanttChart.AnchorTime = new DateTime(2024, 1, 11);
