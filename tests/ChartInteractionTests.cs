@@ -410,6 +410,26 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
+        public void TypingIDsInAPredecessorsCellLinksTheTasksAndShowsTheNormalisedText()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B", "C");
+            IActivity a = model.Activities[0], b = model.Activities[1], c = model.Activities[2];
+            GanttTable table = gantt.GanttTable;
+            gantt.SelectedActivity = c;
+            table.CurrentColumn = table.Columns[7];
+
+            Assert.True(table.BeginEdit());
+            ((TextBox)table.Columns[7].GetCellContent(table.SelectedItem)).Text = a.ID + ", " + b.ID + "SS+2, " + c.ID + ", 999999";
+            Assert.True(table.CommitEdit());
+
+            Assert.Equal(new[] { a, b }, model.Dependencies.Select(d => d.FromActivity));
+            Assert.All(model.Dependencies, d => Assert.Same(c, d.ToActivity));
+            Assert.Equal(new DateTime(2024, 1, 9, 8, 0, 0), c.StartTime);
+            Assert.Equal(a.ID + "," + b.ID + "SS+2", ((TextBlock)table.Columns[7].GetCellContent(table.SelectedItem)).Text);
+        }
+
+        [Fact]
         public void BeforeContextMenuAddsToTheBarMenuOrCancelsIt()
         {
             GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
