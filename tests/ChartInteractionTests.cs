@@ -287,6 +287,20 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
+        public void ADependencyLineIsDrawnWithTheGanttsDependencyLineStroke()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B");
+            model.CreateNewDependency(model.Activities[0], model.Activities[1]);
+            gantt.Dispatcher.RunPending();
+            Path line = Find<Path>(Find<GanttDependencyLine>(gantt.GanttChart)[0])[0];
+
+            Assert.Equal(Color.FromArgb(0xFF, 0x3A, 0x6E, 0xA5), ((SolidColorBrush)line.Stroke).Color);
+            gantt.DependencyLineBarStroke = new SolidColorBrush(Colors.Red);
+            Assert.Equal(Colors.Red, ((SolidColorBrush)line.Stroke).Color);
+        }
+
+        [Fact]
         public void ASpecialLineIsDrawnAtItsDateWithItsBrush()
         {
             GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
