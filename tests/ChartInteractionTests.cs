@@ -287,6 +287,32 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
+        public void HeaderCellsPickADateFormatAndHoveringOneHighlightsItsChartColumn()
+        {
+            GanttControl gantt = new GanttControl { ItemsSource = new SimpleGanttModel(), HighlightBehavior = GanttHighlightBehavior.HighlightInChartOnHeaderMouseHover };
+            gantt.TimeScaleHeaders = new TimeScaleHeaderDefinitions(new TimeScaleHeaderDefinition { Type = TimeScaleType.Days, TextFormat = "dddd dd MMMM|ddd dd" });
+            Application.Current.RootVisual = gantt;
+            gantt.Dispatcher.RunPending();
+            gantt.GanttChart.TimeUnitHighlightFill = new SolidColorBrush(Colors.Red);
+            // The chart's cells take the header row's units from its cache when the row has built
+            // them first, as it does on a zoom.
+            gantt.ZoomBySteps(1);
+            gantt.Dispatcher.RunPending();
+
+            List<SmartDateTimeTextBlockGrid> cells = Find<SmartDateTimeTextBlockGrid>(gantt.GanttChart.GetChild<TimeSpanHeaders>());
+            Assert.NotEmpty(cells);
+            Assert.All(cells, cell => Assert.Equal(((DateTime)((TimeUnit)cell.DataContext).Tag).ToString("dddd dd MMMM"), Find<TextBlock>(cell)[0].Text));
+            TimeUnit unit = (TimeUnit)cells[1].DataContext;
+            GanttTimeUnitBackground column = Find<GanttTimeUnitBackground>(gantt.GanttChart).Single(b => b.TimeUnit == unit);
+            Mouse((UIElement)cells[1].Parent, "MouseEnter");
+            Assert.True(unit.IsHighlighted);
+            Assert.Same(gantt.GanttChart.TimeUnitHighlightFill, column.Background);
+            Mouse((UIElement)cells[1].Parent, "MouseLeave");
+            Assert.False(unit.IsHighlighted);
+            Assert.NotSame(gantt.GanttChart.TimeUnitHighlightFill, column.Background);
+        }
+
+        [Fact]
         public void ADependencyLineIsDrawnWithTheGanttsDependencyLineStroke()
         {
             SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
