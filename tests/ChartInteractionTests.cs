@@ -287,7 +287,7 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
-        public void HeaderCellsPickADateFormatAndHoveringOneHighlightsItsChartColumn()
+        public void TheHeadersHideTheZoomSliderPickADateFormatAndHighlightTheHoveredColumn()
         {
             GanttControl gantt = new GanttControl { ItemsSource = new SimpleGanttModel(), HighlightBehavior = GanttHighlightBehavior.HighlightInChartOnHeaderMouseHover };
             gantt.TimeScaleHeaders = new TimeScaleHeaderDefinitions(new TimeScaleHeaderDefinition { Type = TimeScaleType.Days, TextFormat = "dddd dd MMMM|ddd dd" });
@@ -299,7 +299,9 @@ namespace MelleRa.GanttControls.Tests
             gantt.ZoomBySteps(1);
             gantt.Dispatcher.RunPending();
 
-            List<SmartDateTimeTextBlockGrid> cells = Find<SmartDateTimeTextBlockGrid>(gantt.GanttChart.GetChild<TimeSpanHeaders>());
+            TimeSpanHeaders headers = gantt.GanttChart.GetChild<TimeSpanHeaders>();
+            Assert.Equal(Visibility.Collapsed, Find<Slider>(headers)[0].Visibility);
+            List<SmartDateTimeTextBlockGrid> cells = Find<SmartDateTimeTextBlockGrid>(headers);
             Assert.NotEmpty(cells);
             Assert.All(cells, cell => Assert.Equal(((DateTime)((TimeUnit)cell.DataContext).Tag).ToString("dddd dd MMMM"), Find<TextBlock>(cell)[0].Text));
             TimeUnit unit = (TimeUnit)cells[1].DataContext;
