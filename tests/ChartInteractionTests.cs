@@ -451,6 +451,35 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new DateTime(2024, 1, 11, 12, 0, 0), change.UserSpecifiedTime);
         }
 
+        // Whether the Start, End, Effort and Progress % cells of the selected row begin an edit.
+        static bool[] Editable(GanttTable table)
+        {
+            return new[] { 2, 3, 4, 5 }.Select(column =>
+            {
+                table.CurrentColumn = table.Columns[column];
+                bool began = table.BeginEdit();
+                table.Dispatcher.RunPending();
+                table.CancelEdit();
+                return began;
+            }).ToArray();
+        }
+
+        [Fact]
+        public void EachReadOnlySwitchKeepsItsTableCellsFromEditing()
+        {
+            GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
+            gantt.SelectedActivity = gantt.Model.Activities[0];
+
+            gantt.IsStartTimesReadOnly = true;
+            Assert.Equal(new[] { false, true, true, true }, Editable(gantt.GanttTable));
+            gantt.IsStartTimesReadOnly = false;
+            gantt.IsEffortReadOnly = true;
+            Assert.Equal(new[] { true, false, false, true }, Editable(gantt.GanttTable));
+            gantt.IsEffortReadOnly = false;
+            gantt.IsProgressPercentReadOnly = true;
+            Assert.Equal(new[] { true, true, true, false }, Editable(gantt.GanttTable));
+        }
+
         [Fact]
         public void TypingIDsInAPredecessorsCellLinksTheTasksAndShowsTheNormalisedText()
         {

@@ -315,6 +315,21 @@ namespace MelleRa.Windows.Controls.Gantt
         }
 
 
+        protected override void OnBeginningEdit(DataGridBeginningEditEventArgs e)
+        {
+            // The cells follow the same switches as the chart's bars: the start follows
+            // IsStartTimesReadOnly, the end and effort IsEffortReadOnly, the progress
+            // IsProgressPercentReadOnly. A refused edit is not passed on to BeginningEdit.
+            if ((e.Column == this.startCol && IsStartTimesReadOnly) || ((e.Column == this.endCol || e.Column == this.effortCol) && IsEffortReadOnly)
+                || (e.Column == this.progCol && IsProgressPercentReadOnly))
+            {
+                e.Cancel = true;
+                return;
+            }
+
+            base.OnBeginningEdit(e);
+        }
+
         /// <summary>
         /// MinValue means no time was edited; it carries the committed value from OnCellEditEnding
         /// to OnCellEditEnded for the same cell.
