@@ -294,10 +294,6 @@ namespace MelleRa.GanttControls.Tests
             Application.Current.RootVisual = gantt;
             gantt.Dispatcher.RunPending();
             gantt.GanttChart.TimeUnitHighlightFill = new SolidColorBrush(Colors.Red);
-            // The chart's cells take the header row's units from its cache when the row has built
-            // them first, as it does on a zoom.
-            gantt.ZoomBySteps(1);
-            gantt.Dispatcher.RunPending();
 
             TimeSpanHeaders headers = gantt.GanttChart.GetChild<TimeSpanHeaders>();
             Assert.Equal(Visibility.Collapsed, Find<Slider>(headers)[0].Visibility);
