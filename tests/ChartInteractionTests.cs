@@ -295,6 +295,44 @@ namespace MelleRa.GanttControls.Tests
         }
 
         [Fact]
+        public void TheHeadersHideTheZoomSliderPickADateFormatAndHighlightTheHoveredColumn()
+        {
+            GanttControl gantt = new GanttControl { ItemsSource = new SimpleGanttModel(), HighlightBehavior = GanttHighlightBehavior.HighlightInChartOnHeaderMouseHover };
+            gantt.TimeScaleHeaders = new TimeScaleHeaderDefinitions(new TimeScaleHeaderDefinition { Type = TimeScaleType.Days, TextFormat = "dddd dd MMMM|ddd dd" });
+            Application.Current.RootVisual = gantt;
+            gantt.Dispatcher.RunPending();
+            gantt.GanttChart.TimeUnitHighlightFill = new SolidColorBrush(Colors.Red);
+
+            TimeSpanHeaders headers = gantt.GanttChart.GetChild<TimeSpanHeaders>();
+            Assert.Equal(Visibility.Collapsed, Find<Slider>(headers)[0].Visibility);
+            List<SmartDateTimeTextBlockGrid> cells = Find<SmartDateTimeTextBlockGrid>(headers);
+            Assert.NotEmpty(cells);
+            Assert.All(cells, cell => Assert.Equal(((DateTime)((TimeUnit)cell.DataContext).Tag).ToString("dddd dd MMMM"), Find<TextBlock>(cell)[0].Text));
+            TimeUnit unit = (TimeUnit)cells[1].DataContext;
+            GanttTimeUnitBackground column = Find<GanttTimeUnitBackground>(gantt.GanttChart).Single(b => b.TimeUnit == unit);
+            Mouse((UIElement)cells[1].Parent, "MouseEnter");
+            Assert.True(unit.IsHighlighted);
+            Assert.Same(gantt.GanttChart.TimeUnitHighlightFill, column.Background);
+            Mouse((UIElement)cells[1].Parent, "MouseLeave");
+            Assert.False(unit.IsHighlighted);
+            Assert.NotSame(gantt.GanttChart.TimeUnitHighlightFill, column.Background);
+        }
+
+        [Fact]
+        public void ADependencyLineIsDrawnWithTheGanttsDependencyLineStroke()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B");
+            model.CreateNewDependency(model.Activities[0], model.Activities[1]);
+            gantt.Dispatcher.RunPending();
+            Path line = Find<Path>(Find<GanttDependencyLine>(gantt.GanttChart)[0])[0];
+
+            Assert.Equal(Color.FromArgb(0xFF, 0x3A, 0x6E, 0xA5), ((SolidColorBrush)line.Stroke).Color);
+            gantt.DependencyLineBarStroke = new SolidColorBrush(Colors.Red);
+            Assert.Equal(Colors.Red, ((SolidColorBrush)line.Stroke).Color);
+        }
+
+        [Fact]
         public void ASpecialLineIsDrawnAtItsDateWithItsBrush()
         {
             GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
@@ -419,6 +457,55 @@ namespace MelleRa.GanttControls.Tests
             ActivityTimeChangedEventArgs change = Assert.Single(changes);
             Assert.Equal(ActivityTimeChangeType.DurationResized, change.Type);
             Assert.Equal(new DateTime(2024, 1, 11, 12, 0, 0), change.UserSpecifiedTime);
+        }
+
+        // Whether the Start, End, Effort and Progress % cells of the selected row begin an edit.
+        static bool[] Editable(GanttTable table)
+        {
+            return new[] { 2, 3, 4, 5 }.Select(column =>
+            {
+                table.CurrentColumn = table.Columns[column];
+                bool began = table.BeginEdit();
+                table.Dispatcher.RunPending();
+                table.CancelEdit();
+                return began;
+            }).ToArray();
+        }
+
+        [Fact]
+        public void EachReadOnlySwitchKeepsItsTableCellsFromEditing()
+        {
+            GanttControl gantt = Show(new SimpleGanttModel(WorkTimeSchedule.Schedule8X5), "A");
+            gantt.SelectedActivity = gantt.Model.Activities[0];
+
+            gantt.IsStartTimesReadOnly = true;
+            Assert.Equal(new[] { false, true, true, true }, Editable(gantt.GanttTable));
+            gantt.IsStartTimesReadOnly = false;
+            gantt.IsEffortReadOnly = true;
+            Assert.Equal(new[] { true, false, false, true }, Editable(gantt.GanttTable));
+            gantt.IsEffortReadOnly = false;
+            gantt.IsProgressPercentReadOnly = true;
+            Assert.Equal(new[] { true, true, true, false }, Editable(gantt.GanttTable));
+        }
+
+        [Fact]
+        public void TypingIDsInAPredecessorsCellLinksTheTasksAndShowsTheNormalisedText()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            GanttControl gantt = Show(model, "A", "B", "C");
+            IActivity a = model.Activities[0], b = model.Activities[1], c = model.Activities[2];
+            GanttTable table = gantt.GanttTable;
+            gantt.SelectedActivity = c;
+            table.CurrentColumn = table.Columns[7];
+
+            Assert.True(table.BeginEdit());
+            ((TextBox)table.Columns[7].GetCellContent(table.SelectedItem)).Text = a.ID + ", " + b.ID + "SS+2, " + c.ID + ", 999999";
+            Assert.True(table.CommitEdit());
+
+            Assert.Equal(new[] { a, b }, model.Dependencies.Select(d => d.FromActivity));
+            Assert.All(model.Dependencies, d => Assert.Same(c, d.ToActivity));
+            Assert.Equal(new DateTime(2024, 1, 9, 8, 0, 0), c.StartTime);
+            Assert.Equal(a.ID + "," + b.ID + "SS+2", ((TextBlock)table.Columns[7].GetCellContent(table.SelectedItem)).Text);
         }
 
         [Fact]
