@@ -105,8 +105,8 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         private void NotifyingDataSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Add and Remove are applied one item at a time; Reset rebuilds everything from the
-            // source.
+            // Add, Remove and Replace are applied one item at a time; Reset rebuilds everything
+            // from the source.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -116,9 +116,9 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                     OnItemsRemoved(e.OldItems);
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    // A replaced item is not supported and raises NotSupportedException out of the
-                    // collection's change notification.
-                    throw new NotSupportedException();
+                    OnItemsRemoved(e.OldItems);
+                    OnItemsAdded(e.NewItems);
+                    break;
                 case NotifyCollectionChangedAction.Reset:
                     UpdateList();
                     break;
@@ -144,6 +144,12 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                 dv.Dispose();
                 dv.VerticalPositionChanged -= depView_VerticalPositionChanged;
             }
+            foreach (IDependencyView dv in HiddenList)
+            {
+                dv.Dispose();
+                dv.VerticalPositionChanged -= depView_VerticalPositionChanged;
+            }
+            HiddenList.Clear();
             // Clearing happens before the source is checked, so setting the source to null leaves
             // an empty list with every old view detached.
             this.Clear();
@@ -200,13 +206,15 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         {
             // The indexer looks a view up by its data item; a removed item with no view is
             // ignored.
-            IDependencyView dependencyView = this[item];
+            IDependencyView dependencyView = this[item] ?? HiddenList[item];
             if (dependencyView != null)
             {
-                // Only this list is searched, so a view for the removed item that sits in the
-                // hidden list stays there with its handler attached.
+                // Both this list and the hidden list are searched, so the view for the removed
+                // item leaves whichever list holds it.
                 this.Remove(dependencyView);
+                HiddenList.Remove(dependencyView);
                 dependencyView.VerticalPositionChanged -= depView_VerticalPositionChanged;
+                dependencyView.Dispose();
             }
         }
 
@@ -442,11 +450,12 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         private void SetupBinding(Binding binding, DependencyProperty prop, object dataContext)
         {
-            // A fresh binding is built for each view, copying only path, converter and mode from
-            // the shared template.
+            // A fresh binding is built for each view, copying only path, converter, converter
+            // parameter and mode from the shared template.
             Binding newBinding = new Binding();
             newBinding.Path = binding.Path;
             newBinding.Converter = binding.Converter;
+            newBinding.ConverterParameter = binding.ConverterParameter;
             newBinding.Mode = binding.Mode;
             // A null context keeps the view's own DataContext, the link item, as the binding
             // source.
@@ -539,7 +548,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         public static readonly DependencyProperty StartItemProperty =
             DependencyProperty.Register("StartItem", typeof(object), typeof(FGDependencyView),
-            new PropertyMetadata(null));
+            new PropertyMetadata(null, DependencyTypeChanged));
 
         #endregion
 
@@ -579,7 +588,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         public static readonly DependencyProperty EndItemProperty =
             DependencyProperty.Register("EndItem", typeof(object), typeof(FGDependencyView),
-            new PropertyMetadata(null));
+            new PropertyMetadata(null, DependencyTypeChanged));
 
         #endregion
 
