@@ -75,11 +75,11 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                     break;
 
                 case NotifyCollectionChangedAction.Replace:
-                    // Replace is not mirrored and ends with an exception. Move is ignored, so
-                    // order may diverge after a move.
-                    throw new NotSupportedException();
-
                 case NotifyCollectionChangedAction.Move:
+                    // Replace and Move are mirrored by removing the old items and inserting the
+                    // new ones at their new index.
+                    OnItemsRemoved(e);
+                    OnItemsAdded(e);
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
