@@ -110,9 +110,9 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
 		public Point GetDropCueLocationIn(UIElement uielement)
 		{
-			// Drop cue point is the bar's left plus the press offset plus the drag so far, in the
-			// bar's own coordinates.
-			double dropCueCanvasLeft = ShiftTracker.Global.TrackingTaskItemControl.CanvasLeft + ShiftTracker.Global.StartX + ShiftTracker.Global.DeltaX;
+			// Drop cue point is the press offset plus the drag so far, in the bar's own
+			// coordinates.
+			double dropCueCanvasLeft = ShiftTracker.Global.StartX + ShiftTracker.Global.DeltaX;
 			double dropCueCanvasTop = ShiftTracker.Global.StartY + ShiftTracker.Global.DeltaY;
 			return ShiftTracker.Global.TrackingTaskItemControl.TransformToVisual(uielement).Transform(new Point(dropCueCanvasLeft, dropCueCanvasTop));
 		}
