@@ -617,6 +617,10 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                 {
                     // The container for an item may not exist yet, so entity can be null here.
                     entity = this.ItemContainerGenerator.ContainerFromItem(o) as TaskItemControl;
+                    if (entity == null)
+                    {
+                        continue;
+                    }
                     block = OnNewEntityAdded(entity);
                     if (!blocks.Contains(block))
                     {
