@@ -108,6 +108,18 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
+                    IEnumerable customFilteredItems = this.FlexyGantt.RaiseFilterTasksByTimeRange(this.SourceItems);
+                    if (customFilteredItems != null)
+                    {
+                        Clear();
+                        foreach (object o in customFilteredItems)
+                        {
+                            Add(o);
+                        }
+
+                        break;
+                    }
+
                     foreach (object i in e.NewItems as IEnumerable)
                     {
                         if (IsInTimeRange(i))
