@@ -2443,14 +2443,14 @@ namespace MelleRa.Windows.Controls.Gantt
                 // returned null if chart data has not caught up to grid with bound data
                 r = GetGanttTable().AnotherLoadedRow as FrameworkElement;
                 rchart = UseChartVirtualization ?
-                    GetMatchingChartRow(r.DataContext) :
+                    (r != null ? GetMatchingChartRow(r.DataContext) : null) :
                     GetMatchingChartRow(rowIndex);
             }
             if (rchart == null)
             {
                 r = GetGanttTable().YetAnotherLoadedRow as FrameworkElement;
                 rchart = UseChartVirtualization ?
-                    GetMatchingChartRow(r.DataContext) :
+                    (r != null ? GetMatchingChartRow(r.DataContext) : null) :
                     GetMatchingChartRow(rowIndex);
             }
             if (rchart != null)
