@@ -1306,12 +1306,12 @@ namespace MelleRa.Windows.Controls.Gantt
                         {
                             // adjustedCount includes every descendant of an expanded parent, so
                             // the table knows how many visible rows really moved.
-                            adjustedCount += GetChildCount(av.Activity);
+                            adjustedCount += GetVisibleChildCount(av.Activity);
                             // When a shallower row than the first is met, its descendants inside
                             // the drag range are skipped, so they are not added to the dragged
                             // list a second time.
                             if (av.IndentLevel < startIndentLevel)
-                                i += GetChildCount(av.Activity);
+                                i += GetVisibleChildCount(av.Activity);
                         }
                     }
                 }
@@ -1407,6 +1407,23 @@ namespace MelleRa.Windows.Controls.Gantt
             }
             return ch;
 
+        }
+        /// <summary>
+        /// Counts the descendants that have rows in the flat list, going below a child only when
+        /// that child is expanded.
+        /// </summary>
+        int GetVisibleChildCount(IActivity activity)
+        {
+            int ch = 0;
+            foreach (var ac in activity.ChildActivities)
+            {
+                if (!ActivityViews.Contains(ac))
+                    continue;
+                ch++;
+                if (ActivityViews[ac].IsExpanded)
+                    ch += GetVisibleChildCount(ac);
+            }
+            return ch;
         }
         private List<int> GetActivitiesToBeMadeChildren(int index, int indentLevel)
         {
