@@ -132,18 +132,41 @@ namespace MelleRa.Windows.Controls.Gantt
             IActivityView parentView = null;
             if (args.Parent != null)
             {
-                // The indexer throws KeyNotFoundException for a parent with no row, so the null
-                // check after it is never reached.
+                // A parent with no row is filtered out or hidden under a collapsed ancestor, so the
+                // new child needs no row either.
+                if (!Contains(args.Parent))
+                {
+                    return;
+                }
                 parentView = this[args.Parent];
                 if (parentView == null)
                 {
                     throw new NotSupportedException("Encountered a new activity whose parent activity is not already in the view.");
                 }
+                // Children of a collapsed parent get their rows when the parent is expanded.
+                if (parentView.Activity.IsExpanded == false)
+                {
+                    return;
+                }
                 level = parentView.IndentLevel + 1;
             }
             // level is handed on but never used when building the view, which gets its parent view
             // instead.
-            AddActivities(newActivity, parentView, model, level);
+            if (parentView == null)
+            {
+                AddActivities(newActivity, parentView, model, level);
+            }
+            else
+            {
+                // The new row goes after the parent's existing visible subtree, keeping the
+                // depth-first order.
+                int index = IndexOf(parentView) + 1;
+                while (index < Count && this[index].IndentLevel > parentView.IndentLevel)
+                {
+                    index++;
+                }
+                Insert(index, new GanttActivityView(newActivity, parentView, model, gantt));
+            }
         }
 
         private void CreateFromModel()
