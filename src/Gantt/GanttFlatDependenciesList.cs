@@ -31,13 +31,23 @@ namespace MelleRa.Windows.Controls.Gantt
 
       void Dependencies_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
       {
+         if (e.Action == NotifyCollectionChangedAction.Reset)
+         {
+            CreateFromModel(model);
+            return;
+         }
          if (e.OldItems != null)
          {
             foreach (IActivityDependency item in e.OldItems)
             {
-               // A dependency that has no view is skipped rather than causing an exception.
+               // A dependency that has no view is skipped rather than causing an exception. A
+               // dropped view is disposed, so it stops following the linked tasks.
                if (ContainsKey(item))
-                  Remove(this[item]);
+               {
+                  IDependencyView view = this[item];
+                  Remove(view);
+                  view.Dispose();
+               }
             }
          }
          if (e.NewItems != null)
@@ -53,6 +63,10 @@ namespace MelleRa.Windows.Controls.Gantt
 
       private void CreateFromModel(IGanttModel model)
       {
+         foreach (var view in this)
+         {
+            view.Dispose();
+         }
          Clear();
          foreach (var dep in model.Dependencies)
          {
