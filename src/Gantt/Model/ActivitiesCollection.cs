@@ -64,22 +64,21 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
 
         /// <summary>
-        /// Only runs the unsubscribe when summary times are automatic. base.ClearItems raises a
+        /// Unsubscribes the cleared children after base.ClearItems. base.ClearItems raises a
         /// Reset with no OldItems, so OnCollectionChanged cannot unsubscribe cleared children.
         /// </summary>
         protected override void ClearItems()
         {
 
-            if (this.Model.AutoCalculateSummaryTaskTimes)
-            {
-                // Unsubscribe to child start/end times changes
-                foreach (IActivity child in this)
-                {
-                    UnsubscribeToChildEvents(child);
-                }
-            }
+            IActivity[] children = this.ToArray();
 
             base.ClearItems();
+
+            // Unsubscribe to child start/end times changes
+            foreach (IActivity child in children)
+            {
+                UnsubscribeToChildEvents(child);
+            }
 
         }
 
@@ -105,9 +104,15 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 }
             }
 
-            // Once the last child is removed, the summary times go back to the empty sentinels.
+            if (e.Action == NotifyCollectionChangedAction.Replace && Model.CustomProgressCalculation == null)
+            {
+                ProgressPercent = this.Average(child => child.ProgressPercent);
+            }
+
+            // Once the last child is removed or the collection is cleared, the summary times go
+            // back to the empty sentinels.
             // PreferredStartTime is reset to MaxValue here, while the field starts at MinValue.
-            if (e.Action == NotifyCollectionChangedAction.Remove && Count == 0 &&
+            if ((e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset) && Count == 0 &&
                 this.Model.AutoCalculateSummaryTaskTimes)
             {
                 StartTime = DateTime.MaxValue;
