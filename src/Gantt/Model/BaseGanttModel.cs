@@ -824,11 +824,10 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
         internal static TimeSpan ComputeDuration(IActivity activity, TimeSpan forEffort, bool adjustDurationOnAssignment)
         {
-            // With no assignments, or with adjustment off, the activity's own Effort is returned
-            // rather than forEffort.
+            // With no assignments, or with adjustment off, the duration equals forEffort.
             if (!adjustDurationOnAssignment || activity.Assignments.Count == 0)
             {
-                return activity.Effort;
+                return forEffort;
             }
 
             bool hasCustomResSchedules = false;
@@ -939,8 +938,26 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         private void actitivites_ChildCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             IActivity parent = sender as IActivity;
-            // Only one of the two lists is handled. When a change reports new items, any old items
-            // in the same notification are not unregistered here.
+            // A reset does not report the cleared items, so the index is rebuilt from the tree.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                _dictActivityById.Clear();
+                foreach (IActivity activity in _actitivites)
+                {
+                    RecursivelyRegisterActivities(activity);
+                }
+                return;
+            }
+            // Old items are unregistered before new items are registered, so a replacement may
+            // reuse the same ID.
+            if (e.OldItems != null)
+            {
+                foreach (IActivity activity in e.OldItems)
+                {
+                    // Unregister removed activities
+                    RecursivelyUnRegisterActivities(activity);
+                }
+            }
             if (e.NewItems != null)
             {
                 foreach (IActivity activity in e.NewItems)
@@ -954,14 +971,6 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     }
                     // Register new activities
                     RecursivelyRegisterActivities(activity);
-                }
-            }
-            else if (e.OldItems != null)
-            {
-                foreach (IActivity activity in e.OldItems)
-                {
-                    // Unregister removed activities
-                    RecursivelyUnRegisterActivities(activity);
                 }
             }
         }
@@ -1377,8 +1386,9 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             }
             else
             {
-                // Pairs that have already passed are skipped, which keeps shared subgraphs from
-                // being walked repeatedly.
+                // Pairs that have already passed, or are being checked further up, are skipped,
+                // which keeps shared subgraphs from being walked repeatedly and ends a cycle of
+                // dependencies.
                 if (IsInDepResultsCache(from, to))
                 {
                     return true;
@@ -1389,6 +1399,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             {
                 return false;
             }
+
+            AddToDepResultsCache(from, to);
 
             foreach (IActivity child in (to.ChildActivities))
             {
@@ -1428,8 +1440,6 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             {
                 return false;
             }
-
-            AddToDepResultsCache(from, to);
 
             // If we're leaving recursion for the first time, clear the cache
             if (level == 0)
