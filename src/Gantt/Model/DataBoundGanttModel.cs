@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 using MelleRa.Windows.Controls.Gantt.Utils;
@@ -442,7 +443,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                         {
                             //Eg. 5FS+3
                             double lagInUnits = 0;
-                            if (!double.TryParse(predSplit[1].Trim(), out lagInUnits))
+                            if (!double.TryParse(predSplit[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lagInUnits))
                             {
                                 errorMessage += predSplit[1].Trim() + " is not a valid lag string. Specify a valid number.";
                             }
@@ -508,11 +509,11 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     // hours.
                     if (dep.Lag > TimeSpan.Zero)
                     {
-                        depString += "+" + (dep.Lag.TotalHours/lagStringUnitsInHours).ToString();
+                        depString += "+" + (dep.Lag.TotalHours/lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture);
                     }
                     else if (dep.Lag < TimeSpan.Zero)
                     {
-                        depString += "-" + (-(dep.Lag.TotalHours/lagStringUnitsInHours)).ToString();
+                        depString += "-" + (-(dep.Lag.TotalHours/lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture);
                     }
 
                     output += depString;
@@ -671,6 +672,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             // created with a null parent and keeps the default of 0 unless it is set.
             dataBoundActivity.IndentLevel = IndentLevel;
             base.SubscribeToChildEvents(activity);
+            _activityByID[activity.ID] = activity;
+            _idByActivity[activity] = activity.ID;
         }
 
         void dbActivity_ConvertResourceListFromResourceString(object source, ConvertResourceListFromResourceStringEventArgs args)
@@ -683,6 +686,13 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             DataBoundActivity dataBoundActivity = activity as DataBoundActivity;
             dataBoundActivity.ConvertResourceListFromResourceString -= new ConvertResourceListFromResourceStringHandler(dbActivity_ConvertResourceListFromResourceString);
             base.UnsubscribeToChildEvents(activity);
+            int oldID;
+            IActivity mapped;
+            if (_idByActivity.TryGetValue(activity, out oldID))
+            {
+                _idByActivity.Remove(activity);
+                if (_activityByID.TryGetValue(oldID, out mapped) && mapped == activity) _activityByID.Remove(oldID);
+            }
         }
 
         internal void OnConvertResourceListFromResourceString(ConvertResourceListFromResourceStringEventArgs args)
