@@ -94,8 +94,10 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         /// <returns>The dependency or null</returns>
         public bool DoesConstraintExist(IActivity from, IActivity to, bool onlyDirect)
         {
-            // Walks predecessors recursively when onlyDirect is false. There is no visited set, so
-            // a cycle of dependencies would recurse without end.
+            // Walks predecessors recursively when onlyDirect is false; a visited set stops the walk
+            // at activities already seen, so a cycle of dependencies ends.
+            HashSet<IActivity> visited = new HashSet<IActivity>();
+            visited.Add(to);
             IList<IActivityDependency> predecessors = GetPredecessors(to);
 
             foreach (IActivityDependency dep in predecessors)
@@ -105,7 +107,25 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     return true;
                 }
 
-                if (onlyDirect == false && DoesConstraintExist(from, dep.FromActivity, onlyDirect))
+                if (onlyDirect == false && DoesConstraintExist(from, dep.FromActivity, visited))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        private bool DoesConstraintExist(IActivity from, IActivity to, HashSet<IActivity> visited)
+        {
+            if (!visited.Add(to))
+            {
+                return false;
+            }
+
+            foreach (IActivityDependency dep in GetPredecessors(to))
+            {
+                if (dep.FromActivity == from || DoesConstraintExist(from, dep.FromActivity, visited))
                 {
                     return true;
                 }
@@ -186,7 +206,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
             // Dependencies are removed from the index and disposed before listeners are notified.
             // New ones are indexed first, so handlers can already look them up.
-            if (e.OldItems != null)
+            if (e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move && e.Action != NotifyCollectionChangedAction.Replace)
             {
                 foreach (IActivityDependency todep in e.OldItems)
                 {
@@ -195,7 +215,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     todep.Dispose();
                 }
             }
-            if (e.NewItems != null)
+            if (e.NewItems != null && e.Action != NotifyCollectionChangedAction.Move && e.Action != NotifyCollectionChangedAction.Replace)
             {
                 foreach (IActivityDependency todep in e.NewItems)
                 {
@@ -229,15 +249,18 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
 
         /// <summary>
-        /// ObservableCollection raises Replace through OnCollectionChanged with old and new items,
-        /// so that handler may index and dispose these items again.
+        /// ObservableCollection raises Replace through OnCollectionChanged with old and new items;
+        /// that handler skips Replace, as this method indexes and disposes these items. The new
+        /// item is indexed before base.SetItem notifies, so handlers can already look it up.
         /// </summary>
         protected override void SetItem(int index, IActivityDependency item)
         {
+            UnsubscribeToChildEvents(this[index]);
             ClearDependencyCacheInfo(this[index]);
             this[index].Dispose();
+            CacheDependencyInfo(item);
+            SubscribeToChildEvents(item);
             base.SetItem(index, item);
-            CacheDependencyInfo(this[index]);
         }
 
         #region Dependency Cache management
