@@ -38,7 +38,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (e.OldItems != null)
+            if (e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move && e.Action != NotifyCollectionChangedAction.Replace)
             {
                 foreach (IGanttResource res in e.OldItems)
                 {
@@ -60,6 +60,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
         /// <summary>
         /// Remove the old item's key and dispose it before replacing it, then index the new item.
+        /// OnCollectionChanged leaves the old item of a Replace to this method.
         /// </summary>
         protected override void SetItem(int index, IGanttResource item)
         {
