@@ -97,6 +97,11 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         /// </summary>
         private Dictionary<IActivity, DepTreeItem> _dict = new Dictionary<IActivity, DepTreeItem>();
 
+        /// <summary>
+        /// Dependencies whose predecessors are currently being reprocessed further up the call stack.
+        /// </summary>
+        private HashSet<IActivityDependency> _active = new HashSet<IActivityDependency>();
+
         public OrderedDependencyList(DependenciesCollection deps)
         {
             _deps = deps;
@@ -164,15 +169,17 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     {
                         InsertBefore(frmdep, todep);
                         // Moving frmdep may put it ahead of its own predecessors, so each of those
-                        // is reprocessed; a dependency cycle can recurse without end.
+                        // is reprocessed; dependencies already being reprocessed further up are skipped.
+                        _active.Add(dep);
                         var predDeps = _deps.GetPredecessors(frmdep.Activity);
                         foreach (var predDep in predDeps)
                         {
-                            if (predDep != dep)
+                            if (predDep != dep && !_active.Contains(predDep))
                             {
                                 ProcessDependency(predDep);
                             }
                         }
+                        _active.Remove(dep);
                     }
                 }
             }
