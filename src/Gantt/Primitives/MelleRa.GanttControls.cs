@@ -28,8 +28,8 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
             );
 
         /// <summary>
-        /// Comma-separated display texts of the checked rows. It stays "" until SelectedItems first
-        /// changes.
+        /// Comma-separated display texts of the checked rows. It stays "" until SelectedItems or
+        /// ItemsSource first changes.
         /// </summary>
         public static readonly DependencyProperty SelectionTextProperty =
             DependencyProperty.Register("SelectionText", typeof(string), typeof(CheckboxDropDown),
@@ -242,6 +242,7 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
             // Built against the current SelectedItems, so setting SelectedItems before ItemsSource
             // still checks the matching rows.
             dropdown.ItemsSource = SelectionModel.BuildSelectionModel(newValue, SelectedItems, DisplayMember).ToList();
+            UpdateSelectionText();
         }
 
         protected virtual void OnSelectedItemsChanged(System.Collections.IEnumerable oldValue, System.Collections.IEnumerable newValue)
@@ -304,7 +305,7 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
         {
             var filterTB = sender as TextBox;
 
-            foreach (var item in dropdown.ItemsSource as System.Collections.Generic.IEnumerable<SelectionModel>)
+            foreach (var item in (dropdown.ItemsSource as System.Collections.Generic.IEnumerable<SelectionModel>) ?? Enumerable.Empty<SelectionModel>())
             {
                 // Case-insensitive substring match. An empty filter keeps every row, since
                 // IndexOf("") is 0.
