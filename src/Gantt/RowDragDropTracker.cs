@@ -142,6 +142,7 @@ namespace MelleRa.Windows.Controls.Gantt
             source.SelectionChanged += new SelectionChangedEventHandler(source_SelectionChanged);
             source.KeyDown += new KeyEventHandler(source_KeyDown);
             source.KeyUp += new KeyEventHandler(source_KeyUp);
+            source.LayoutUpdated += new EventHandler(source_Updated);
            
             source.VerticalScrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(VerticalScrollBar_ValueChanged);
             // handleCanvas is null until the first selection creates the popup. CreatePopup
@@ -258,11 +259,11 @@ namespace MelleRa.Windows.Controls.Gantt
             // FindElementsInHostCoordinates needs host coordinates, so the grid offset is added to
             // the grid-relative point.
             currentMousePosition = new Point(currentMousePosition.X + DataGridRect.X, currentMousePosition.Y + DataGridRect.Y);
-            if (currentMousePosition.Y > UltimateRowPositionExcludingScrollBar)
+            if (currentMousePosition.Y > UltimateRowPositionExcludingScrollBar + DataGridRect.Y)
             {
                 // A point over the horizontal scroll bar is pulled up one row so that the hit test
                 // still finds a row.
-                currentMousePosition.Y = UltimateRowPositionExcludingScrollBar - source.RowHeight;
+                currentMousePosition.Y = UltimateRowPositionExcludingScrollBar - source.RowHeight + DataGridRect.Y;
             }
             IEnumerable<UIElement> elements = VisualTreeHelper.FindElementsInHostCoordinates(currentMousePosition, source);
             DataGridRow row = elements.OfType<DataGridRow>().FirstOrDefault();
@@ -836,7 +837,7 @@ namespace MelleRa.Windows.Controls.Gantt
         /// </summary>
         private bool CheckDrop()
         {
-            if (isEscKeyPressed)
+            if (isEscKeyPressed && grid != null)
             {
                 if (timer.IsEnabled)
                 {
@@ -1102,6 +1103,7 @@ namespace MelleRa.Windows.Controls.Gantt
                 rowHeaderWidth = rect.Width;
                 firstSelectionChanged = true;
                 popup = CreatePopup(rect);
+                source.VerticalScrollBar.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(VerticalScrollBar_ValueChanged);
                 source.VerticalScrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(VerticalScrollBar_ValueChanged);
 
             }
@@ -1165,7 +1167,7 @@ namespace MelleRa.Windows.Controls.Gantt
                 bool isInLastQuarter = false;
                 bool isUpdated = false;
                 Rect rect = DataGridRect;
-                Point position = new Point(rect.X, rect.Bottom);
+                Point position = new Point(0, rect.Height);
                 UpdateDropCue(position, ref  newCueRowIndex, ref isInFirstQuarter, ref isMidOfRow, ref isInLastQuarter, ref isUpdated, ref isInLastPosition);
                 RaiseDropCheck(position, newCueRowIndex, isInFirstQuarter, isMidOfRow, isInLastQuarter, isUpdated, isInLastPosition);
                 var verticalOffsetPercent = source.GetVerticalScrollPosition();
@@ -1192,7 +1194,7 @@ namespace MelleRa.Windows.Controls.Gantt
                 bool isMidOfRow = false;
                 Rect rect = DataGridRect;
                 bool isInLastPosition = false;
-                Point position = new Point(rect.X, rect.Y);
+                Point position = new Point(0, 0);
                 bool isInLastQuarter = false;
                 bool isUpdated = false;
                 UpdateDropCue(position, ref  newCueRowIndex, ref  isInFirstQuarter, ref  isMidOfRow, ref isInLastQuarter, ref isUpdated, ref isInLastPosition);
@@ -1219,6 +1221,8 @@ namespace MelleRa.Windows.Controls.Gantt
         public void Dispose()
         {
             this.UnhookEvents();
+            this.source.Loaded -= new RoutedEventHandler(source_Loaded);
+            this.source.Unloaded -= new RoutedEventHandler(source_Unloaded);
             this.timer = null;
             this.handleCanvas = null;
             this.dropCue = null;
