@@ -83,8 +83,8 @@ namespace MelleRa.Windows.Controls.Gantt
                 return;
             }
 
-            // Periods are kept sorted and non-overlapping; each branch below merges with at most
-            // one neighbour and then returns.
+            // Periods are kept sorted and non-overlapping; each branch below merges with every
+            // neighbour it reaches and then returns.
             for (int i = 0; i < Count; i++)
             {
                 TimePeriod item = _intervals[i];
@@ -111,20 +111,22 @@ namespace MelleRa.Windows.Controls.Gantt
                         if (tp.Start < _start)
                             _start = tp.Start;
                         _duration += tp.Duration - item.Duration;
+                        MergeFollowing(i);
                         if (tp.End > _end)
                             _end = tp.End;
                         return;
                     }
 
                     TimePeriod tp2 = previousPeriod.Value;
-                    // Bridges the previous period and this item; only two stored periods are
-                    // merged, so a new period that spans more of them leaves overlapping entries.
+                    // Bridges the previous period and this item; later stored periods that the
+                    // merged period reaches are joined as well.
                     TimePeriod tp3 = item.Union(tp2).Union(timePeriod);
                     _intervals.RemoveAt(i);
                     _intervals[i - 1] = tp3;
                     // The total duration stays the sum of the stored periods: remove the old
                     // lengths and add the merged length.
                     _duration += tp3.Duration - item.Duration - tp2.Duration;
+                    MergeFollowing(i - 1);
                     if (tp3.End > _end)
                         _end = tp3.End;
                     return;
@@ -150,6 +152,7 @@ namespace MelleRa.Windows.Controls.Gantt
                     // result overwrites it.
                     _intervals[i] = tp3;
                     _duration += tp3.Duration - item.Duration - tp2.Duration;
+                    MergeFollowing(i);
                     if (tp3.End > _end)
                         _end = tp3.End;
                     return;
@@ -163,6 +166,22 @@ namespace MelleRa.Windows.Controls.Gantt
                 _start = timePeriod.Start;
             _duration += timePeriod.Duration;
             _end = timePeriod.End;
+        }
+
+        /// <summary>
+        /// Joins the stored periods that follow the specified index and overlap the period at that index.
+        /// </summary>
+        private void MergeFollowing(int index)
+        {
+            while (index + 1 < _intervals.Count && _intervals[index + 1].Start <= _intervals[index].End)
+            {
+                TimePeriod current = _intervals[index];
+                TimePeriod next = _intervals[index + 1];
+                TimePeriod merged = current.Union(next);
+                _intervals[index] = merged;
+                _intervals.RemoveAt(index + 1);
+                _duration += merged.Duration - current.Duration - next.Duration;
+            }
         }
 
         /// <summary>
