@@ -445,13 +445,13 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         {
             // Copies a xWidth by yHeight block from source, starting at the source position, to
             // the destination position. Pixels are stored row by row, with index y * PixelWidth +
-            // x.
+            // x. Pixels outside either bitmap are skipped.
             for (int y = ySourcePos; y < ySourcePos + yHeight; y++)
                 for (int x = xSourcePos; x < xSourcePos + xWidth; x++)
                 {
                     int spos = y * source.PixelWidth + x;
                     int dpos = (yDestPos + y - ySourcePos) * bm.PixelWidth + (xDestPos + x - xSourcePos);
-                    if ((xDestPos + x) < source.PixelWidth && (yDestPos + y) < source.PixelHeight && (xDestPos + x) >= 0 && (yDestPos + y) >= 0)
+                    if (x < source.PixelWidth && y < source.PixelHeight && (xDestPos + x - xSourcePos) < bm.PixelWidth && (yDestPos + y - ySourcePos) < bm.PixelHeight && (xDestPos + x - xSourcePos) >= 0 && (yDestPos + y - ySourcePos) >= 0)
                         bm.Pixels[dpos] = source.Pixels[spos];
                 }
         }
