@@ -666,8 +666,8 @@ public class TimeComputingUtils
 
     public static DateTime GetStartOfNextWeek( DateTime startDate )
     {
-        // Ceiling to the next day absorbs the fractional part, so the result lands on midnight.
-        DateTime dt = startDate + TimeSpan.FromDays( GetRemainingDaysInWeek( startDate ) );
+        // Counting whole days from midnight of startDate's day, the result lands on midnight.
+        DateTime dt = startDate.Date + TimeSpan.FromDays( GetRemainingDaysInWeek( startDate.Date ) );
         return CeilToNextDay( dt );
     }
 
