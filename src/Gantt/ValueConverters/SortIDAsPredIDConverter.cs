@@ -48,8 +48,9 @@ namespace MelleRa.Windows.Controls.Gantt.ValueConverters
                 for (int i = 0; i < depIDs.Length; i++)
                 {
                     int id = depIDs[i];
-                    // No null check: an ID with no activity throws.
+                    // IDs matching no activity are skipped.
                     IActivity dependentActivity = GC.Model[id];
+                    if (dependentActivity == null) { continue; }
                     string propStr = CreateDepStringFor(dependentActivity.SortOrder, depTypes[i], lags[i], lagUnits);
                     propTextStr += propStr;
                     propTextStr += ",";
@@ -114,12 +115,12 @@ namespace MelleRa.Windows.Controls.Gantt.ValueConverters
             if (lag > TimeSpan.Zero)
             {
                 // Example: with 8-hour units, a 16-hour lag prints "+2".
-                propStr += "+" + (lag.TotalHours / lagStringUnitsInHours).ToString();
+                propStr += "+" + (lag.TotalHours / lagStringUnitsInHours).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (lag < TimeSpan.Zero)
             {
                 // Negative lag is negated so the number follows an explicit "-".
-                propStr += "-" + ((-(lag.TotalHours / lagStringUnitsInHours))).ToString();
+                propStr += "-" + ((-(lag.TotalHours / lagStringUnitsInHours))).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             return propStr;
         }
