@@ -35,10 +35,11 @@ namespace MelleRa.Windows.Controls.Gantt.View
 		protected override void RemoveItem(int index)
 		{
 			// The outgoing item is marked -1 before removal while it can still be reached by
-			// index. Remaining items are not renumbered here.
+			// index. Remaining items are renumbered after removal.
 			SetIndex(this[index], -1);
 			
 			base.RemoveItem(index);
+			UpdateIndexProperties();
 		}
 
 		protected override void SetItem(int index, TimeScaleHeaderDefinition item)
