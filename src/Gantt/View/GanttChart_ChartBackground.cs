@@ -115,10 +115,11 @@ namespace MelleRa.Windows.Controls.Gantt.View
 
             foreach (CustomRangeInfo info in infos)
             {
-                // A range is kept when its start or its end lies inside the view. A range that
-                // starts before the view and ends after it matches neither test.
+                // A range is kept when its start or its end lies inside the view, or when it
+                // starts before the view and ends after it.
                 if ((info.StartTime >= this.ViewStartTime && info.StartTime < this.ViewEndTime)
-                    || (info.EndTime > this.ViewStartTime && info.EndTime <= this.ViewEndTime))
+                    || (info.EndTime > this.ViewStartTime && info.EndTime <= this.ViewEndTime)
+                    || (info.StartTime < this.ViewStartTime && info.EndTime > this.ViewEndTime))
                 {
                     TimeSpan timeSpanBetween = info.EndTime - info.StartTime;
                     TimeScaleType timeType = TimeScaleType.Hours;
@@ -189,7 +190,15 @@ namespace MelleRa.Windows.Controls.Gantt.View
             SetBinding(Canvas.LeftProperty, bl);
 
             parent.SizeChanged += new SizeChangedEventHandler(parent_SizeChanged);
+            this.Loaded += new RoutedEventHandler(GanttCustomRangeBackground_Loaded);
             this.Unloaded += new RoutedEventHandler(GanttCustomRangeBackground_Unloaded);
+        }
+
+        void GanttCustomRangeBackground_Loaded(object sender, RoutedEventArgs e)
+        {
+            _parent.SizeChanged -= new SizeChangedEventHandler(parent_SizeChanged);
+            _parent.SizeChanged += new SizeChangedEventHandler(parent_SizeChanged);
+            UpdateHeight();
         }
 
         void GanttCustomRangeBackground_Unloaded(object sender, RoutedEventArgs e)
