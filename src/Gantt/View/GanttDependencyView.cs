@@ -74,6 +74,13 @@ namespace MelleRa.Windows.Controls.Gantt.View
 
         public void Dispose()
         {
+            Dependency.PropertyChanged -= dependency_PropertyChanged;
+
+            StartActivity.PropertyChanged -= Activity_PropertyChanged;
+            EndActivity.PropertyChanged -= Activity_PropertyChanged;
+
+            StartActivity.VerticalPositionChanged -= Activity_VerticalPositionChanged;
+            EndActivity.VerticalPositionChanged -= Activity_VerticalPositionChanged;
         }
 
         /// <summary>
