@@ -235,9 +235,22 @@ namespace MelleRa.Windows.Controls.Gantt.View
             
 
             MouseLeftButtonDown += Common_MouseLeftButtonDown;
-            // The viewport event handler is attached in the constructor and never removed in this
-            // class, so the chart keeps this bar alive.
+            // The viewport event handler is attached in the constructor, removed when the bar is
+            // unloaded and attached again when it is loaded.
             this.GanttChart.ViewportTimeRangeChanged += GanttChart_ViewportTimeRangeChanged;
+            Loaded += GanttTaskItemBar_Loaded;
+            Unloaded += GanttTaskItemBar_Unloaded;
+        }
+
+        private void GanttTaskItemBar_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.GanttChart.ViewportTimeRangeChanged -= GanttChart_ViewportTimeRangeChanged;
+            this.GanttChart.ViewportTimeRangeChanged += GanttChart_ViewportTimeRangeChanged;
+        }
+
+        private void GanttTaskItemBar_Unloaded(object sender, RoutedEventArgs e)
+        {
+            this.GanttChart.ViewportTimeRangeChanged -= GanttChart_ViewportTimeRangeChanged;
         }
 
        
