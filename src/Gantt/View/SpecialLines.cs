@@ -20,6 +20,17 @@ namespace MelleRa.Windows.Controls.Gantt.View
             this.DefaultStyleKey = typeof(SpecialLines);
             this.SpecialLineInfos = new ObservableCollection<SpecialLineInfo>();
             this.Unloaded += SpecialLines_Unloaded;
+            this.Loaded += SpecialLines_Loaded;
+        }
+
+        private void SpecialLines_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (this.SpecialLineInfos != null)
+            {
+                SpecialLineInfos.CollectionChanged -= new NotifyCollectionChangedEventHandler(spLines_CollectionChanged);
+                SpecialLineInfos.CollectionChanged += new NotifyCollectionChangedEventHandler(spLines_CollectionChanged);
+                UpdateTimeUnits();
+            }
         }
 
         public ObservableCollection<SpecialLineInfo> SpecialLineInfos
@@ -67,8 +78,8 @@ namespace MelleRa.Windows.Controls.Gantt.View
         }
 
         /// <summary>
-        /// Detaches from the collection on unload. Nothing here re-attaches on a later Loaded, so a
-        /// reloaded control keeps the collection but stops reacting to its changes.
+        /// Detaches from the collection on unload. A later Loaded re-attaches, so a reloaded
+        /// control keeps reacting to its changes.
         /// </summary>
         void SpecialLines_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -167,33 +178,23 @@ namespace MelleRa.Windows.Controls.Gantt.View
                             DateTime curDateTime = this.ViewStartTime;
                             // Month distance counted as calendar months, ignoring the day. For
                             // example, a view start in March 2020 and a line date in May 2021 give
-                            // 12 + 2 = 14.
+                            // 12 + 2 = 14; a line date in January 2021 gives 12 - 2 = 10.
                             int wholeMonthsOffset = (info.LineDateTime.Year - curDateTime.Year) * 12;
                             int monthsDelta = (info.LineDateTime.Month - curDateTime.Month);
-                            if (monthsDelta > 0)
-                            {
-                                wholeMonthsOffset += monthsDelta;
-                            }
-                            else
-                            {
-                                // With a non-positive delta this subtracts 12 - |delta| instead of
-                                // adding delta. For example, line date in January 2021 and start
-                                // in March 2020 gives 12 - (12 - 2) = 2.
-                                wholeMonthsOffset -= (12 - Math.Abs(monthsDelta));
-                            }
+                            wholeMonthsOffset += monthsDelta;
                             
 
-                            // The month count is passed with TimeScaleType.Days, so each month is
-                            // converted as one day.
-                            unit.Width = TimeComputingUtils.ConvertToUnitsOfBaseType(this.BaseTimeScaleType, TimeScaleType.Days, wholeMonthsOffset)
+                            // The month count is passed with TimeScaleType.Months, so each month is
+                            // converted as one month.
+                            unit.Width = TimeComputingUtils.ConvertToUnitsOfBaseType(this.BaseTimeScaleType, TimeScaleType.Months, wholeMonthsOffset)
                                 * this.BaseTimeUnitWidth;
                             break;
                         case TimeScaleType.Years:
                             unit.Type = TimeScaleType.Years;
                             unit.Tag = info;
-                            // The year difference is passed with TimeScaleType.Weeks, so each year
-                            // is converted as one week.
-                            unit.Width = TimeComputingUtils.ConvertToUnitsOfBaseType(this.BaseTimeScaleType, TimeScaleType.Weeks, (info.LineDateTime.Year - this.ViewStartTime.Year))
+                            // The year difference is passed with TimeScaleType.Years, so each year
+                            // is converted as one year.
+                            unit.Width = TimeComputingUtils.ConvertToUnitsOfBaseType(this.BaseTimeScaleType, TimeScaleType.Years, (info.LineDateTime.Year - this.ViewStartTime.Year))
                                 * this.BaseTimeUnitWidth;
                             break;
                     }
