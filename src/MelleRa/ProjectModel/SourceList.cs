@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using MelleRa.Windows.Controls.Gantt;
@@ -93,14 +94,14 @@ namespace MelleRa.ProjectModel
         {
             get
             {
-                // The getter always returns 0, so any nonzero value is seen as a change. The new
-                // order is passed on to the owning list, which moves the task, and it is never
-                // stored on the task.
+                // The getter always returns 0, so any nonzero value is seen as a change, and 0 is
+                // passed on as well. The new order is passed on to the owning list, which moves
+                // the task if needed, and it is never stored on the task.
                 return 0;
             }
             set
             {
-                if (SortOrder != value)
+                if (SortOrder != value || value == 0)
                 {
                     OnSortOrderChanged(value);
                 }
@@ -261,11 +262,11 @@ namespace MelleRa.ProjectModel
                 }
                 if (lag > 0)
                 {
-                    predIndices += string.Format("+ {0}", lag);
+                    predIndices += string.Format(CultureInfo.InvariantCulture, "+ {0}", lag);
                 }
                 else if (lag < 0)
                 {
-                    predIndices += string.Format("- {0}", -lag);
+                    predIndices += string.Format(CultureInfo.InvariantCulture, "- {0}", -lag);
                 }
                 predIndices += ",";
             }
@@ -480,7 +481,7 @@ namespace MelleRa.ProjectModel
             {
                 // Units are stored as a fraction and shown as a percent, floored. 0.755 becomes
                 // 75. A missing element reads as 100.
-                return (int) Math.Floor(GetDoubleDescendantValue("Units", 1)*100);
+                return (int) Math.Floor((decimal)GetDoubleDescendantValue("Units", 1)*100);
             }
             set
             {
