@@ -100,16 +100,16 @@ namespace MelleRa.ProjectModel
                 string[] taskResources = task.AssignedResources.Split(',');
                 foreach (string resText in taskResources)
                 {
-                    // Only bracketed entries are trimmed, so a space after a comma makes the name
-                    // lookup miss.
+                    // Every entry is trimmed before the lookup, so a space after a comma does not
+                    // make the name lookup miss.
                     string resName = resText;
                     double units = 100;
                     if (resName.IndexOf('[') != -1)
                     {
                         units = ConverterUtils.ParseAllocUnitsString(resName.Substring(resText.IndexOf('[')));
                         resName = resText.Substring(0, resName.IndexOf('['));
-                        resName = resName.Trim();
                     }
+                    resName = resName.Trim();
                     ProjectResource resource = project.ResourceList.GetResourceByName(resName);
                     int resUint = 0;
                     if (resource == null && int.TryParse(resName, out resUint))
