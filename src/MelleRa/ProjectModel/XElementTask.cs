@@ -168,8 +168,8 @@ namespace MelleRa.ProjectModel
             {
                 if (EndDate != value || XElement.Element(Namespace + SubElemNames.EndDateField) == null)
                 {
-                    string datetime = XmlConvert.ToString(value.ToLocalTime(), XmlDateTimeSerializationMode.Utc);
-                    XElement.SetElementValue(Namespace + SubElemNames.EndDateField, value);
+                    string datetime = XmlConvert.ToString(value, XmlDateTimeSerializationMode.Utc);
+                    XElement.SetElementValue(Namespace + SubElemNames.EndDateField, datetime);
                     OnPropertyChanged("EndDate");
                     IsDirty = true;
 
