@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using MelleRa.Windows.Controls.Gantt;
 using Xunit;
 using static MelleRa.GanttControls.Tests.Tasks;
@@ -56,6 +57,21 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(Jan(15, 15), schedule.GetEnd(Jan(13, 0), TimeSpan.FromHours(30)));
             string written = new Calendar(Week).ToString();
             Assert.Equal(Jan(17, 13), new Calendar(written).Schedule.GetEnd(Jan(12, 9), TimeSpan.FromHours(16)));
+        }
+
+        [Fact]
+        public void APeriodSpanningSeveralStoredPeriodsJoinsThemAll()
+        {
+            // One-hour periods from 08:00 to 23:00, an hour apart.
+            TimePeriodCollection periods = new TimePeriodCollection(Enumerable.Range(0, 8).Select(i => new TimePeriod(Jan(8, 8 + 2 * i), Jan(8, 9 + 2 * i))));
+
+            periods.Add(new TimePeriod(Jan(8, 7), Jan(8, 12)));
+            periods.Add(new TimePeriod(Jan(8, 13), Jan(8, 17)));
+            periods.Add(new TimePeriod(Jan(8, 18), Jan(8, 22)));
+
+            Assert.Equal(new[] { Jan(8, 7), Jan(8, 18) }, periods.Select(p => p.Start));
+            Assert.Equal(new[] { Jan(8, 17), Jan(8, 23) }, periods.Select(p => p.End));
+            Assert.Equal(TimeSpan.FromHours(15), periods.Duration);
         }
 
         [Fact]

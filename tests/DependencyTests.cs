@@ -19,6 +19,9 @@ namespace MelleRa.GanttControls.Tests
             IActivity b = NewTask(model, null, Jan(8, 8), 8);
 
             IActivityDependency link = model.CreateNewDependency(a, b);
+            // Moving a link inside the collection keeps it in force.
+            model.CreateNewDependency(a, NewTask(model, null, Jan(8, 8), 8));
+            model.Dependencies.Move(0, 1);
 
             Assert.Equal(Jan(10, 8), b.StartTime);
             Assert.Equal(Jan(10, 16), b.EndTime);
@@ -84,6 +87,12 @@ namespace MelleRa.GanttControls.Tests
             Exception error = Assert.Throws<Exception>(() => model.CreateNewDependency(z, x));
             Assert.StartsWith("Cannot add a dependency", error.Message);
             Assert.Equal(2, model.Dependencies.Count);
+
+            // A cycle made with validation off ends the later checks instead of recursing.
+            model.ValidateDependencySetting = false;
+            model.CreateNewDependency(z, x);
+            model.ValidateDependencySetting = true;
+            Assert.True(model.CanAddNewDependency(x, model.CreateNewActivity(null)));
         }
 
         [Fact]
@@ -105,9 +114,9 @@ namespace MelleRa.GanttControls.Tests
         [Fact]
         public void ParsesPredecessorText()
         {
-            // Lags are read with the current culture; "8.2" needs a '.' decimal separator.
+            // Lags are read the same in every culture, also where ',' is the decimal separator.
             CultureInfo culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             int[] ids;
             DependencyType[] types;
             TimeSpan[] lags;

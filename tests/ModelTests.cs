@@ -82,6 +82,11 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(Jan(12, 10), parent.EndTime);
             parent.IsExpanded = false;
             Assert.False(c1.IsVisible);
+
+            parent.ChildActivities.Clear();
+            Assert.Equal(0, parent.ProgressPercent);
+            Assert.Null(model[c1.ID]);
+            Assert.Equal(1, model.ActivitiesCount);
         }
 
         [Fact]
