@@ -86,6 +86,25 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new[] { "B", "X" }, a.ChildActivities.Select(t => t.ActivityName));
         }
 
+        [Fact]
+        public void ARowDraggedWithAnExpandedParentMovesOnlyTheRowsShownUnderIt()
+        {
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            model.CreateNewActivity(null).ActivityName = "A";
+            IActivity b = model.CreateNewActivity(null);
+            b.ActivityName = "B";
+            IActivity c = b.CreateNewChildActivity(null);
+            c.ActivityName = "C";
+            c.CreateNewChildActivity(null).ActivityName = "D";
+            c.IsExpanded = false;
+            GanttControl gantt = Show(model, "E");
+
+            gantt.GanttTable.MoveRows(1, 2, 3);
+
+            Assert.Equal(new[] { "A0", "E0", "B0", "C1" }, Names(gantt));
+            Assert.Equal(new[] { "A", "E", "B" }, model.Activities.Select(a => a.ActivityName));
+        }
+
         // A live bar's template part, by its x:Name.
         static Thumb BarThumb(GanttControl gantt, string name)
         {
@@ -361,6 +380,11 @@ namespace MelleRa.GanttControls.Tests
             GanttCustomRangeBackground[] shades = Find<GanttCustomRangeBackground>(gantt.GanttChart).ToArray();
             Assert.Equal(new[] { 25.0, 0.0 }, shades.Select(Canvas.GetLeft));
             Assert.Equal(new[] { 37.5, 25.0 }, shades.Select(r => r.Width));
+
+            // A range that starts before the view and ends after it shades all of it.
+            ranges.DiscreetCustomRanges.Add(new CustomRangeInfo(Monday.Date.AddDays(-1), gantt.GanttChart.ComputedEndTime.AddDays(1), null));
+            shades = Find<GanttCustomRangeBackground>(gantt.GanttChart).ToArray();
+            Assert.Equal(new[] { 25.0, -25.0, 0.0 }, shades.Select(Canvas.GetLeft));
         }
 
         [Fact]

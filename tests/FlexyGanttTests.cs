@@ -117,6 +117,14 @@ namespace MelleRa.GanttControls.Tests
             Assert.Same(gantt.FlatTreeItemsSource, gantt.FlexyTable.ItemsSource);
             Assert.Equal(new object[] { alpha, beta }, gantt.FlatTreeItemsSource.Select(n => n.Data));
             Assert.Equal(0, gantt.FlexyTree.Opacity);
+
+            // The rows follow a replaced and a moved item of an observable source.
+            Team gamma = new Team { Jobs = new ObservableCollection<Job>() };
+            ObservableCollection<Team> teams = new ObservableCollection<Team> { alpha, beta };
+            gantt.ItemsSource = teams;
+            teams[0] = gamma;
+            teams.Move(0, 1);
+            Assert.Equal(new object[] { beta, gamma }, gantt.FlatTreeItemsSource.Select(n => n.Data));
         }
 
         [Fact]
@@ -273,6 +281,7 @@ namespace MelleRa.GanttControls.Tests
             Team beta = new Team { Jobs = new ObservableCollection<Job> { job1 } };
             Team gamma = new Team { Jobs = new ObservableCollection<Job> { job2 } };
             Team alpha = new Team { Jobs = new ObservableCollection<Job>(), Subs = new ObservableCollection<Team> { beta, gamma } };
+            ObservableCollection<Link> links = new ObservableCollection<Link> { new Link { FromRow = beta, ToRow = gamma, From = job1, To = job2, Type = DependencyType.FinishToStart } };
             FlexyGantt gantt = new FlexyGantt
             {
                 ItemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding("Subs") },
@@ -281,7 +290,7 @@ namespace MelleRa.GanttControls.Tests
                 DependencyLineStartItemBinding = new Binding("From"),
                 DependencyLineEndItemBinding = new Binding("To"),
                 DependencyLineTypeBinding = new Binding("Type"),
-                DependencyListSource = new[] { new Link { FromRow = beta, ToRow = gamma, From = job1, To = job2, Type = DependencyType.FinishToStart } }
+                DependencyListSource = links
             };
             Show(gantt, alpha);
 
@@ -294,6 +303,17 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new[] { 0, 1, 2 }, gantt.FlatTreeItemsSource.Select(n => n.DisplayIndex));
             FGDependencyView view = (FGDependencyView)Assert.Single(gantt.DependencyViews);
             Assert.Contains(Find<GanttDependencyLine>(gantt), l => l.DataContext == view);
+
+            // A replaced link gets a view of its own; a link removed while its rows are hidden
+            // does not come back with them.
+            links[0] = new Link { FromRow = gamma, ToRow = beta, From = job2, To = job1, Type = DependencyType.StartToStart };
+            Assert.Same(links[0], Assert.Single(gantt.DependencyViews).DataSource);
+            gantt.FlexyTree.CollapseAll();
+            links.RemoveAt(0);
+            gantt.FlexyTree.ExpandRealizedNodes();
+            gantt.Dispatcher.RunPending();
+            Assert.Empty(gantt.DependencyViews);
+            Assert.Empty(Find<GanttDependencyLine>(gantt));
         }
 
         [Fact]
@@ -319,6 +339,8 @@ namespace MelleRa.GanttControls.Tests
 
             gantt.FilterTasksByTimeRange += (sender, e) => e.FilteredList = new[] { before };
             gantt.GanttChart.AnchorTime = new DateTime(2024, 1, 11);
+            Assert.Equal(new[] { before }, row.Items);
+            ((Team)gantt.FlatTreeItemsSource[0].Data).Jobs.Add(new Job { Start = new DateTime(2024, 1, 10), End = new DateTime(2024, 1, 11) });
             Assert.Equal(new[] { before }, row.Items);
         }
     }

@@ -139,6 +139,12 @@ namespace MelleRa.GanttControls.Tests
 
             design.AssignedResources = "Bob";
             Assert.Equal(new[] { "2" }, Save(project).Descendants(Ns + "ResourceUID").Select(e => e.Value));
+
+            // A space after the comma still names the resource, and 29 % reads back as 29 %.
+            design.AssignedResources = "Ann[29%], Bob";
+            Project reloaded = Load(Save(project).ToString());
+            Assert.Equal(new[] { "2", "1" }, Save(reloaded).Descendants(Ns + "ResourceUID").Select(e => e.Value));
+            Assert.StartsWith("Bob,Ann [29", reloaded.Tasks[0].AssignedResources);
         }
 
         [Fact]

@@ -69,6 +69,7 @@ namespace MelleRa.GanttControls.Tests
             ((IToggleProvider)new CheckBoxAutomationPeer(beta.GetChild<CheckBox>())).Toggle();
             Assert.Equal(new object[] { "Alpha", "Beta", "Gamma" }, dropDown.SelectedItems);
             Assert.Equal(1, changes);
+            Assert.Equal("Beta", new CheckboxDropDown { SelectedItems = new[] { "Beta" }, ItemsSource = new[] { "Alpha", "Beta" } }.SelectionText);
         }
     }
 }
