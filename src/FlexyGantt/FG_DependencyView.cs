@@ -548,7 +548,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         public static readonly DependencyProperty StartItemProperty =
             DependencyProperty.Register("StartItem", typeof(object), typeof(FGDependencyView),
-            new PropertyMetadata(null, DependencyTypeChanged));
+            new PropertyMetadata(null, TimeSourceChanged));
 
         #endregion
 
@@ -588,7 +588,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         public static readonly DependencyProperty EndItemProperty =
             DependencyProperty.Register("EndItem", typeof(object), typeof(FGDependencyView),
-            new PropertyMetadata(null, DependencyTypeChanged));
+            new PropertyMetadata(null, TimeSourceChanged));
 
         #endregion
 
@@ -629,12 +629,13 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         public static readonly DependencyProperty DependencyTypeProperty =
             DependencyProperty.Register("DependencyType", typeof(DependencyType), typeof(FGDependencyView),
-            new PropertyMetadata(DependencyType.FinishToStart, DependencyTypeChanged));
+            new PropertyMetadata(DependencyType.FinishToStart, TimeSourceChanged));
 
         /// <summary>
-        /// Handle DependencyType change. 
+        /// Handle a DependencyType, StartItem or EndItem change: each decides which time the start
+        /// and end times are bound to.
         /// </summary>
-        static void DependencyTypeChanged(DependencyObject d,
+        static void TimeSourceChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
             FGDependencyView depView = d as FGDependencyView;
