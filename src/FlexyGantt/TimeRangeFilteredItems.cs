@@ -81,8 +81,8 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
         private bool IsInTimeRange(object item)
         {
-            DateTime itemStartTime = (DateTime)new ValueBinder<DateTime>(item, StartTimeBinding, BindingMode.OneWay).Value;
-            DateTime itemEndTime = (DateTime)new ValueBinder<DateTime>(item, EndTimeBinding, BindingMode.OneWay).Value;
+            DateTime itemStartTime = new ValueBinder<DateTime>(item, StartTimeBinding, BindingMode.OneWay).Value;
+            DateTime itemEndTime = new ValueBinder<DateTime>(item, EndTimeBinding, BindingMode.OneWay).Value;
             // An item with either time unset (DateTime.MinValue) is always excluded.
             if (itemStartTime != DateTime.MinValue && itemEndTime != DateTime.MinValue)
             {
@@ -120,7 +120,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                         break;
                     }
 
-                    foreach (object i in e.NewItems as IEnumerable)
+                    foreach (object i in e.NewItems)
                     {
                         if (IsInTimeRange(i))
                         {
@@ -131,7 +131,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (object i in e.OldItems as IEnumerable)
+                    foreach (object i in e.OldItems)
                     {
                         Remove(i);
                     }
