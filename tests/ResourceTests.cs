@@ -145,6 +145,18 @@ namespace MelleRa.GanttControls.Tests
             LoadInfo load = Assert.Single(loads);
             Assert.Equal(Jan(11, 0), load.TimePeriod.End);
             Assert.DoesNotContain(tuesday, model.GetResourceActivityList(ann));
+
+            // A load that overlaps the tail of one entry and runs on into the next is split at
+            // both, and the pieces stay in order.
+            SimpleGanttModel allDay = new SimpleGanttModel(WorkTimeSchedule.Schedule24X5);
+            SimpleGanttResource bob = AddResource(allDay, "Bob");
+            NewTask(allDay, bob, 100, Jan(8, 0), 8);
+            NewTask(allDay, bob, 100, Jan(8, 12), 4);
+            NewTask(allDay, bob, 100, Jan(8, 4), 10);
+            loads = new ResourceLoadTracker(allDay, null, false).ResourceLoadLists[bob].LoadInfos;
+            Assert.Equal(new[] { 0, 4, 8, 12, 14 }, loads.Select(l => l.TimePeriod.Start.Hour));
+            Assert.Equal(new[] { 4, 8, 12, 14, 16 }, loads.Select(l => l.TimePeriod.End.Hour));
+            Assert.Equal(new double[] { 100, 200, 100, 200, 100 }, loads.Select(l => l.LoadPerc));
         }
 
         [Fact]

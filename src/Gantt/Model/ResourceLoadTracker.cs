@@ -298,7 +298,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             }
             else
             {
-                for (int i =0;i<=iLoadInfoCount-1 ; i++)
+                // The count is read on each pass, as the splits below insert entries.
+                for (int i =0;i<=_orderedLoadInfos.Count-1 ; i++)
                 {
                     LoadInfo log = _orderedLoadInfos[i];
 
@@ -310,7 +311,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                         return;
                     }
 
-                    else if (i==iLoadInfoCount-1 && log.TimePeriod.End <= li.TimePeriod.Start)
+                    else if (i==_orderedLoadInfos.Count-1 && log.TimePeriod.End <= li.TimePeriod.Start)
                     {
                         CombineWithPrevOrInsert(i+1, li);
                         return;
