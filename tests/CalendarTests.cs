@@ -33,6 +33,12 @@ namespace MelleRa.GanttControls.Tests
 
             Assert.Equal(Jan(17, 13), calendar.Schedule.GetEnd(Jan(12, 9), TimeSpan.FromHours(16)));
             Assert.Equal(Jan(18, 17), CalendarWithExceptions.CreateWorkTimeSchedule(exceptions).GetEnd(Jan(12, 9), TimeSpan.FromHours(16)));
+
+            // Moving a holiday, or replacing it with another time on the same date, keeps its key.
+            calendar.HolidayList.Add(Jan(16, 0));
+            calendar.HolidayList.Move(1, 0);
+            ((System.Collections.ObjectModel.Collection<DateTime>)calendar.HolidayList)[1] = Jan(15, 12);
+            Assert.True(calendar.HolidayList.ContainsKey(Jan(15, 0).Ticks) && calendar.HolidayList.ContainsKey(Jan(16, 0).Ticks));
         }
 
         [Fact]

@@ -61,6 +61,16 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <param name="e">CollectionNotificationChanged event e.</param>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
+            // Remove old items from dictionary
+            if (e.OldItems != null)
+            {
+                // Old items go first, so a Replace or Move that keeps the key is not taken for a
+                // duplicate.
+                foreach (T2 oldItem in e.OldItems)
+                {
+                    dict.Remove(GetKeyFromValue(oldItem));
+                }
+            }
             // Add new items to dictionary
             if (e.NewItems != null)
             {
@@ -81,16 +91,6 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
 
                     // Add value to dictionary
                     dict.Add(key, newItem);
-                }
-            }
-            // Remove old items from dictionary
-            if (e.OldItems != null)
-            {
-                // For a Replace the new item was added above before the old one is removed here,
-                // so if both have the same key the entry is removed.
-                foreach (T2 oldItem in e.OldItems)
-                {
-                    dict.Remove(GetKeyFromValue(oldItem));
                 }
             }
             // Clear all
