@@ -10,6 +10,7 @@ using System.Windows.Data;
 using System.Xml.Linq;
 using MelleRa.ProjectModel;
 using MelleRa.Windows.Controls.Gantt;
+using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using Xunit;
 
@@ -171,6 +172,13 @@ namespace MelleRa.GanttControls.Tests
             project.ResourceList.Insert(1, cid);
 
             Assert.Equal(new[] { "Ann", "Cid", "Bob" }, Save(project).Descendants(Ns + "Resource").Select(r => (string)r.Element(Ns + "Name")));
+
+            // InitFrom replaces the resources with the model's, in the list and in the file.
+            SimpleGanttModel model = new SimpleGanttModel(WorkTimeSchedule.Schedule8X5);
+            model.GanttResources.Add(new SimpleGanttResource { ResourceID = "7", ResourceName = "Dee" });
+            project.InitFrom(model);
+            Assert.Equal(new[] { "Dee" }, Save(project).Descendants(Ns + "Resource").Select(r => (string)r.Element(Ns + "Name")));
+            Assert.Null(project.ResourceList.GetResourceByName("Ann"));
         }
     }
 }

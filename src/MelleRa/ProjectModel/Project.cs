@@ -258,6 +258,8 @@ namespace MelleRa.ProjectModel
                 foreach (ProjectResource pA in e.OldItems)
                     pA.XElement.Remove();
             }
+            else if (e.Action == NotifyCollectionChangedAction.Reset)
+                ResourcesElem.Elements(ProjectXMLNamespace + resElemName).Remove();
         }
 
         private int GetNextUsableID()

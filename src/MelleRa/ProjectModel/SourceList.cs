@@ -376,8 +376,8 @@ namespace MelleRa.ProjectModel
     }
 
     /// <summary>
-    /// Lookups by ID and by name are kept in sync from collection events. Only Add and Remove are
-    /// handled, so Replace, Reset or a later change to ID or name leaves the lookups stale. A
+    /// Lookups by ID and by name are kept in sync from collection events. Only Add, Remove and
+    /// Reset are handled, so Replace or a later change to ID or name leaves the lookups stale. A
     /// duplicate ID or name overwrites the earlier entry.
     /// </summary>
     public class ResourceList : ObservableCollection<ProjectResource>
@@ -417,6 +417,11 @@ namespace MelleRa.ProjectModel
                     resourcesByID.Remove(item.ID);
                     resourcesByName.Remove(item.ResourceName);
                 }
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                resourcesByID.Clear();
+                resourcesByName.Clear();
             }
             base.OnCollectionChanged(e);
         }
