@@ -143,6 +143,12 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(new double[] { 40, 50, 20, 200, 20 }, new[] { gantt.RowHeight, gantt.BaseTimeUnitWidth,
                 gantt.BaseTimeUnitWidthMinimum, gantt.BaseTimeUnitWidthMaximum, gantt.MinTimeUnitWidthForHeaderVisibility });
             Assert.Throws<NotSupportedException>(() => gantt.ZoomUIByFactor(0));
+
+            // Shrinking keeps the header width at its floor of 10.
+            gantt = new GanttControl();
+            gantt.ZoomUIByFactor(0.5);
+            Assert.Equal(new double[] { 10, 13, 5, 50, 10 }, new[] { gantt.RowHeight, gantt.BaseTimeUnitWidth,
+                gantt.BaseTimeUnitWidthMinimum, gantt.BaseTimeUnitWidthMaximum, gantt.MinTimeUnitWidthForHeaderVisibility });
         }
 
         [Fact]

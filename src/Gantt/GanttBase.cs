@@ -511,7 +511,7 @@ namespace MelleRa.Windows.Controls.Gantt
                 return;
             }
             RowHeight = Math.Ceiling(factor * RowHeight);
-            MinTimeUnitWidthForHeaderVisibility = Math.Ceiling(factor * MinTimeUnitWidthForHeaderVisibility);
+            MinTimeUnitWidthForHeaderVisibility = Math.Max(10, Math.Ceiling(factor * MinTimeUnitWidthForHeaderVisibility));
             BaseTimeUnitWidthMaximum = Math.Ceiling(factor * BaseTimeUnitWidthMaximum);
             BaseTimeUnitWidthMinimum = Math.Ceiling(factor * BaseTimeUnitWidthMinimum);
             BaseTimeUnitWidth = Math.Ceiling(factor * BaseTimeUnitWidth);
@@ -1381,8 +1381,7 @@ namespace MelleRa.Windows.Controls.Gantt
 
         private static void MTUWFHVChangedStatic(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // The floor of 10 is fixed. ZoomUIByFactor with a factor below 1 can therefore throw
-            // when it scales the default value of 10 down.
+            // The floor of 10 is fixed; ZoomUIByFactor scales no lower than that.
             if ((double)e.NewValue < 10)
                 throw new Exception("MinTimeUnitWidthForHeaderVisibility cannot be less than 10.");
         }
