@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
@@ -87,6 +88,29 @@ namespace MelleRa.GanttControls.Tests
             Assert.Equal(0, parent.ProgressPercent);
             Assert.Null(model[c1.ID]);
             Assert.Equal(1, model.ActivitiesCount);
+
+            // An activity of the application's own IActivity type rolls up too.
+            IActivity own = DispatchProxy.Create<IActivity, OwnActivity>();
+            own.StartTime = Jan(9, 8);
+            own.EndTime = Jan(9, 16);
+            ((OwnActivity)(object)own).Values["ChildActivities"] = new ActivitiesCollection(own, model);
+            parent.ChildActivities.Add(own);
+            Assert.Equal(new[] { Jan(9, 8), Jan(9, 16) }, new[] { parent.StartTime, parent.EndTime });
+        }
+
+        /// <summary>An IActivity that is no BaseActivity: it keeps what is set and gives defaults.</summary>
+        public class OwnActivity : DispatchProxy
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name.StartsWith("set_"))
+                    Values[method.Name.Substring(4)] = args[0];
+                else if (method.Name.StartsWith("get_") && Values.ContainsKey(method.Name.Substring(4)))
+                    return Values[method.Name.Substring(4)];
+                return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            }
         }
 
         [Fact]

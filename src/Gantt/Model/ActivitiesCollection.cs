@@ -155,9 +155,9 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             activity.PropertyChanged += new PropertyChangedEventHandler(activity_PropertyChanged);
             activity.AdjustStartTimeForConstraints += new AdjustStartTimeForConstraintsEventHandler(activity_AdjustStartTimeForConstraints);
 
-            // Past this point every child is assumed to be a BaseActivity, so the cast throws for
-            // any other IActivity in automatic mode.
-            DateTime constrainedStart = ((BaseActivity)activity).ComputeConstrainedStartTime();
+            // Only a BaseActivity computes its constraints; another IActivity keeps its start.
+            BaseActivity baseActivity = activity as BaseActivity;
+            DateTime constrainedStart = baseActivity != null ? baseActivity.ComputeConstrainedStartTime() : activity.StartTime;
             // Shift if required to accomodate start constraints
             if (activity.StartTime < constrainedStart)
             {
